@@ -1,0 +1,15 @@
+using ResidentSideBar.Api.Service;
+
+namespace ResidentSideBar.Business
+{
+    public class LockSideBarOperation : OperationBase
+    {
+        public override (string, string) InterExecute(string sessionId, string content)
+        {
+            //锁定场景栏
+            var reuslt = SceneManager.LockScene(sessionId, content, out var msg);
+
+            return (reuslt.ToString(), msg);
+        }
+    }
+}

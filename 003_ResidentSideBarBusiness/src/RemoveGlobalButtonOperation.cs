@@ -1,0 +1,15 @@
+using ResidentSideBar.Api.Service;
+
+namespace ResidentSideBar.Business
+{
+    public class RemoveGlobalButtonOperation : OperationBase
+    {
+        public override (string, string) InterExecute(string sessionId, string content)
+        {
+            //移除全局按钮
+            var flag = GlobalManager.DeleteByButtonId(sessionId, content, out var msg);
+
+            return (flag.ToString(), msg);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using ResidentSideBar.Api.Service;
+
+namespace ResidentSideBar.Business
+{
+    public class UnLockSideBarOperation : OperationBase
+    {
+        public override (string, string) InterExecute(string sessionId, string content)
+        {
+            // Content is treated as the scene id to unlock.
+            var result = SceneManager.UnLockScene(sessionId, content, out var msg);
+
+            return (result.ToString(), msg);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using Sytazo;
+using Sytazo.Composition;
+using Sytazo.Windows;
+using ResidentSideBar.Api.Interface;
+using ResidentSideBar.Api.Interface.ResidentSideBar.Api.Interface;
+
+namespace ResidentSideBar.Api
+{
+    public static class Service
+    {
+        /// <summary>
+        /// Settable by the host; this class never assigns it, so it stays null until the host sets
+        /// it.
+        /// </summary>
+        public static SingleInstanceApp SingleInstanceApp { get; set; }
+   
+        /// <summary>
+        /// 应用程序信息
+        /// </summary>
+        public static IAppInfo Info => Sytazo.Composition.Container.Current.Get<IAppInfo>();
+
+        /// <summary>
+        /// 应用程序路径信息
+        /// </summary>
+        public static IAppPath Path => Sytazo.Composition.Container.Current.Get<IAppPath>();
+
+        /// <summary>
+        /// 应用生命周期管理接口
+        /// </summary>
+        public static IAppLife AppLife => Sytazo.Composition.Container.Current.Get<IAppLife>();
+
+        /// <summary>
+        /// 局部效果
+        /// </summary>
+        public static ISessionManager SessionManager => Sytazo.Composition.Container.Current.Get<ISessionManager>();
+
+        /// <summary>
+        /// 全局效果
+        /// </summary>
+        public static IGlobalManager GlobalManager => Sytazo.Composition.Container.Current.Get<IGlobalManager>();
+
+        /// <summary>
+        /// 场景效果
+        /// </summary>
+        public static ISceneManager SceneManager => Sytazo.Composition.Container.Current.Get<ISceneManager>();
+
+        /// <summary>
+        /// Resolved the same way as the other managers; the interface lives in the nested namespace
+        /// imported above.
+        /// </summary>
+        public static  IRegister RegisterOperation=> Sytazo.Composition.Container.Current.Get<IRegister>();
+
+        /// <summary>
+        /// Created once with the static class and never replaced, so every subscriber shares this
+        /// single aggregator.
+        /// </summary>
+        public static EventAggregator EventAggregator { get; } = new EventAggregator();
+
+    }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Media;
+using static System.Math;
+
+namespace SOLLEVO.UIStandard
+{
+    /// <summary>
+    /// Values must be the progress as a double, the bar brush, the background brush and the width
+    /// as a double; the result is a brush drawing a ring of that progress.
+    /// </summary>
+    internal class ValueToProcessConverter : IMultiValueConverter
+    {
+        /// <summary>
+        ///     笔触粗细
+        /// </summary>
+        public static readonly double Thickness = 4;
+
+        private SolidColorBrush BarBrush;
+        private SolidColorBrush BackBrush;
+        private Point _centerPoint;
+        private double _eps = 1e-9;
+        private double _radius;
+
+        public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var process = value[0];
+            double d;
+            if (process is double)
+            {
+                d = (double)process;
+            }
+            else
+            {
+                throw new ArgumentException();
+            }
+
+            var brush = value[1] as SolidColorBrush;
+            if (brush == null) throw new ArgumentException();
+
+            var backBrush = value[2] as SolidColorBrush;
+            if (backBrush == null) throw new ArgumentException();
+
+            BarBrush = brush;
+            BackBrush = backBrush;
+
+            // Progress is a percentage capped at 100; values below 0 are not clamped.
+            var value1 = d > 100 ? 100 : d;
+
+            var width = (double)value[3];
+
+            // The ring's radius is half the width, centred in a square of that width.
+            _radius = width / 2;
+            _centerPoint = new Point(_radius, _radius);
+            return DrawBrush(value1, 100, _radius, _radius,Thickness);
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        ///     通过角度找到相应的坐标坐标
+        /// </summary>
+        /// <param name="centerPoint">中心点</param>
+        /// <param name="r">半径</param>
+        /// <param name="angel">角度</param>
+        /// <returns>坐标</returns>
+        private Point GetPointByAngel(Point centerPoint, double r, double angel)
+        {
+            // Angle 0 is at the top and angles increase clockwise in screen coordinates, so 90
+            // degrees gives the point to the right of the centre.
+            return new Point
+            {
+                X = Sin(angel * PI / 180) * r + centerPoint.X,
+                Y = centerPoint.Y - Cos(angel * PI / 180) * r
+            };
+        }
+
+        /// <summary>
+        /// Draws the bar as a closed band: the outer arc clockwise, a small end cap, the inner arc
+        /// back counter-clockwise, and a cap back to the start.
+        /// </summary>
+        private Geometry DrawingArcGeometry(Point bigFirstPoint, Point bigSecondPoint, Point smallFirstPoint,
+            Point smallSecondPoint, double bigRadius, double smallRadius,
+            bool isLargeArc)
+        {
+            var pahtFigure = new PathFigure { IsClosed = true };
+            pahtFigure.StartPoint = bigFirstPoint;
+            pahtFigure.Segments.Add(new ArcSegment
+            {
+                Point = bigSecondPoint,
+                IsLargeArc = isLargeArc,
+                Size = new Size(bigRadius, bigRadius),
+                SweepDirection = SweepDirection.Clockwise
+            });
+            pahtFigure.Segments.Add(new ArcSegment
+            {
+                Point = smallSecondPoint,
+                IsLargeArc = false,
+                Size = new Size(2.0, 2.0),
+                SweepDirection = SweepDirection.Clockwise
+            });
+            pahtFigure.Segments.Add(new ArcSegment
+            {
+                Point = smallFirstPoint,
+                IsLargeArc = isLargeArc,
+                Size = new Size(smallRadius, smallRadius),
+                SweepDirection = SweepDirection.Counterclockwise
+            });
+            pahtFigure.Segments.Add(new ArcSegment
+            {
+                Point = bigFirstPoint,
+                IsLargeArc = false,
+                Size = new Size(2.0, 2.0),
+                SweepDirection = SweepDirection.Clockwise
+            });
+            return new PathGeometry { Figures = { pahtFigure } };
+        }
+
+
+        private Geometry GetGeometry(double value, double maxValue, double radiusX, double thickness)
+        {
+            var arcFlag = false;
+            // For example a value of 75 out of 100 gives 270 degrees; above 180 the arcs must use
+            // the large-arc flag.
+            var angle = value / maxValue * 360;
+            if (angle > 180)
+            {
+                arcFlag = true;
+            }
+
+            // Outer and inner radii lie half the pen thickness either side of the ring radius, so
+            // the band covers the same area as the background circle's stroke.
+            var bigRadius = radiusX + thickness / 2; //大的radius，通过改变radius来进行调节画出的弧线是在Circle的内圈，还是外圈
+            var smallRadius = radiusX - thickness / 2; // 小的radius
+            var bigFirstPoint = GetPointByAngel(_centerPoint, bigRadius, 0);
+            var bigSecondPoint = GetPointByAngel(_centerPoint, bigRadius, angle);
+            var smallFirstPoint = GetPointByAngel(_centerPoint, smallRadius, 0);
+            var smallSecondPoint = GetPointByAngel(_centerPoint, smallRadius, angle);
+
+            return DrawingArcGeometry(bigFirstPoint, bigSecondPoint, smallFirstPoint, smallSecondPoint, bigRadius,
+                smallRadius, arcFlag);
+        }
+
+        private void DrawingGeometry(DrawingContext drawingContext, double value, double maxValue, double radiusX, double radiusY, double thickness)
+        {
+            // At exactly the maximum the start and end points coincide and an arc would draw
+            // nothing, so a full circle is stroked in the bar colour instead.
+            if (Abs(value - maxValue) > _eps)
+            {
+                drawingContext.DrawEllipse(null, new Pen(BackBrush, thickness), _centerPoint, radiusX, radiusY);
+                drawingContext.DrawGeometry(BarBrush, new Pen(), GetGeometry(value, maxValue, radiusX, thickness));
+            }
+            else
+            {
+                drawingContext.DrawEllipse(null, new Pen(BarBrush, thickness), _centerPoint, radiusX, radiusY);
+            }
+
+            // Closing the context is what commits the drawing to the group or visual; the callers
+            // rely on this call instead of closing it themselves.
+            drawingContext.Close();
+        }
+
+        private Visual DrawShape(double value, double maxValue, double radiusX, double radiusY, double thickness)
+        {
+            var dv = new DrawingVisual();
+            var drawingContext = dv.RenderOpen();
+            DrawingGeometry(drawingContext, value, maxValue, radiusX, radiusY, thickness);
+            return dv;
+        }
+        
+        private Brush DrawBrush(double value, double maxValue, double radiusX, double radiusY, double thickness)
+        {
+            var drawingGroup = new DrawingGroup();
+            var drawingContext = drawingGroup.Open();
+            DrawingGeometry(drawingContext, value, maxValue, radiusX, radiusY, thickness);
+            return new DrawingBrush(drawingGroup);
+        }
+    }
+}
