@@ -1,0 +1,32 @@
+using System;
+using Sytazo.CommandLine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class SytazoCommandLineTests
+    {
+        [Fact]
+        public void ProgramExecutor_ReturnsExitCodeAndOutput()
+        {
+            var output = ProgramExecutor.Execute("/bin/sh", "-c \"echo out; echo err 1>&2; exit 3\"");
+
+            Assert.Equal(3, output.ExitCode);
+            Assert.False(output.IsExitNormally);
+            Assert.Equal("out\n", output.StandardOutput);
+            Assert.True(output.HasErrorOutput);
+        }
+
+        [Fact]
+        public void CommandLine_Execute_ReturnsOutputAndThrowsOnFailure()
+        {
+            TestHelper.UseStub("cmd");
+
+            var output = CommandLine.Execute("echo hello");
+            Assert.StartsWith("hello", output.StandardOutput);
+            Assert.DoesNotContain("echo hello", output.StandardOutput);
+
+            Assert.Throws<InvalidOperationException>(() => CommandLine.Execute("exit 1"));
+        }
+    }
+}
