@@ -46,26 +46,26 @@ namespace MailService
             var arguments = new Docopt().Apply(Usage, args,
                 help: true, version: "Mail Protocol V1.0", exit: true);
 
-            var emailAddress = arguments[Address].ToString();
-            if (string.IsNullOrWhiteSpace(emailAddress))
-                throw new ArgumentException(nameof(Address));
-
-            var userName = arguments[UserName].ToString();
-            if (string.IsNullOrWhiteSpace(userName))
-                throw new ArgumentException(nameof(UserName));
-
-            var smtpServer = arguments[SmtpServer].ToString();
-            if (string.IsNullOrWhiteSpace(smtpServer))
-                throw new ArgumentException(nameof(SmtpServer));
-
-            if (!arguments.TryGetValue(Port, out var portObject) ||
-                !int.TryParse(portObject.ToString(), out var port))
-                throw new ArgumentException(nameof(Port));
-
-            var password = arguments[Password]?.ToString() ?? string.Empty;
-
             try
             {
+                var emailAddress = arguments[Address].ToString();
+                if (string.IsNullOrWhiteSpace(emailAddress))
+                    throw new ArgumentException(nameof(Address));
+
+                var userName = arguments[UserName].ToString();
+                if (string.IsNullOrWhiteSpace(userName))
+                    throw new ArgumentException(nameof(UserName));
+
+                var smtpServer = arguments[SmtpServer].ToString();
+                if (string.IsNullOrWhiteSpace(smtpServer))
+                    throw new ArgumentException(nameof(SmtpServer));
+
+                if (!arguments.TryGetValue(Port, out var portObject) ||
+                    !int.TryParse(portObject.ToString(), out var port))
+                    throw new ArgumentException(nameof(Port));
+
+                var password = arguments[Password]?.ToString() ?? string.Empty;
+
                 //网络状态校验
                 var systemState = 0;
                 var isConnect = InternetGetConnectedState(ref systemState, 0);

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 
 namespace Program.Tests
 {
@@ -23,7 +25,21 @@ namespace Program.Tests
             }
         }
 
-        public static string BinPath(string exe) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
+        /// <summary>A program in its own part's output folder (where its stand-in DLLs are built).</summary>
+        public static string PartExe(string part, string exe)
+        {
+            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(RepoRoot, part, "bin", bin.Parent.Name, bin.Name, exe);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         public static string NewFolder()
         {
@@ -43,10 +59,10 @@ namespace Program.Tests
             }
         }
 
-        public static (int ExitCode, string Output) RunMono(string exe, string args = "", string input = null,
+        public static (int ExitCode, string Output) RunMono(string exePath, string args = "", string input = null,
             IDictionary<string, string> env = null, int timeoutMs = 60000)
         {
-            var info = new ProcessStartInfo("mono", $"\"{BinPath(exe)}\" {args}")
+            var info = new ProcessStartInfo("mono", $"\"{exePath}\" {args}")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

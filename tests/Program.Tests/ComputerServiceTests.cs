@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ComputerServiceTests
+    {
+        private static readonly string Exe = TestHelper.PartExe("017_ComputerService", "ComputerService.exe");
+
+        [Fact]
+        public void SetComputerName_RenamesThroughKernel32AndPrintsTrue()
+        {
+            var file = Path.Combine(TestHelper.NewFolder(), "name.txt");
+            var env = new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file };
+
+            var run = TestHelper.RunMono(Exe, "SetComputerName MEETING-ROOM-7", env: env);
+
+            Assert.Equal("true", run.Output.Trim());
+            Assert.Equal("MEETING-ROOM-7", File.ReadAllText(file).Trim());
+        }
+
+        [Theory]
+        [InlineData("SetComputerName")]
+        [InlineData("SetComputerName \" \"")]
+        [InlineData("")]
+        public void MissingOrBlankName_PrintsFalse(string args)
+        {
+            var file = Path.Combine(TestHelper.NewFolder(), "name.txt");
+
+            var run = TestHelper.RunMono(Exe, args, env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file });
+
+            Assert.Equal("false", run.Output.Trim());
+            Assert.False(File.Exists(file));
+        }
+    }
+}
