@@ -29,7 +29,7 @@ namespace ResidentSideBar.Defender
             {
                 try
                 {
-                    version = FileVersionInfo.GetVersionInfo(SideBarPath).ProductVersion;
+                    version = FileVersionInfo.GetVersionInfo(SideBarPath).ProductVersion ?? version;
                 }
                 catch (Exception)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Sytazo.IO;
+using ResidentSideBar.Util;
 namespace SideSlipService
 {
     public class App : System.Windows.Application

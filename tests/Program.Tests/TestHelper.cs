@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
 
 namespace Program.Tests
 {
@@ -30,6 +31,40 @@ namespace Program.Tests
         {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             return Path.Combine(RepoRoot, part, "bin", bin.Parent.Name, bin.Name, exe);
+        }
+
+        /// <summary>Copies a part's output folder to a new folder, to put files beside its exe.</summary>
+        public static string CopyPart(string part, string exe)
+        {
+            var folder = NewFolder();
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(PartExe(part, exe))))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            return Path.Combine(folder, exe);
+        }
+
+        /// <summary>Writes a bash script that records each start in starts.txt beside it.</summary>
+        public static string WriteScript(string path, string body)
+        {
+            File.WriteAllText(path, $"#!/usr/bin/env bash\necho $$ >> \"{Path.GetDirectoryName(path)}/starts.txt\"\n{body}\n");
+            Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
+            return path;
+        }
+
+        public static int Starts(string script)
+        {
+            var file = Path.Combine(Path.GetDirectoryName(script), "starts.txt");
+            return File.Exists(file) ? File.ReadAllLines(file).Length : 0;
+        }
+
+        /// <summary>Sets a string value in Mono's file registry under root (MONO_REGISTRY_PATH).</summary>
+        public static void SetMonoRegistryValue(string root, string keyPath, string name, string value)
+        {
+            var folder = Path.Combine(root, keyPath.ToLowerInvariant().Replace("localmachine", "LocalMachine").Replace('\\', '/'));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "values.xml"),
+                $"<values>\n<value name=\"{SecurityElement.Escape(name)}\"\ntype=\"string\">{SecurityElement.Escape(value)}</value>\n</values>\n");
         }
 
         public static int FreePort()

@@ -3,7 +3,7 @@ using Sytazo.Mcu;
 using System;
 using System.Threading;
 
-namespace SideSlipService
+namespace ResidentSideBar.Util
 {
     /// <summary>
     /// Decides at startup whether this process keeps running, and exits the whole process with code
@@ -11,6 +11,16 @@ namespace SideSlipService
     /// </summary>
     public static class LifeOrDeathService
     {
+        /// <summary>
+        /// True when the machine-level environment variable IgnoreOtherConditions is "1" or
+        /// "true": the process then keeps running without the generation check.
+        /// </summary>
+        public static bool IsIgnoreOtherConditions()
+        {
+            var str = Environment.GetEnvironmentVariable("IgnoreOtherConditions", EnvironmentVariableTarget.Machine);
+            return str == "1" || string.Equals(str, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
         public static void LifeOrDeathByEnvironment()
         {
             var str = Environment.GetEnvironmentVariable("MAUMainVersion",EnvironmentVariableTarget.Machine);
