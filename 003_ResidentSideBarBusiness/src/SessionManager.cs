@@ -45,7 +45,7 @@ namespace ResidentSideBar.Business
             }
 
             var request = new RequestMessage(
-                header: new RequestMessageHeader(targetId, 5000),
+                header: new RequestMessageHeader(targetId, 5),
                 body: callbackData);
 
             // Send failures are logged and swallowed, so callers never see them.
