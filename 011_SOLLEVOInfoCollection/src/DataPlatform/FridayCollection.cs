@@ -71,8 +71,6 @@ namespace SOLLEVO.InfoCollection.DataPlatform
 
             var eventReportData = GetCurrentEventReportData(initInfo);
 
-            // This is the same object, not a copy. The worker clears the dictionary entry later,
-            // so events added before that clear are also sent with this batch.
             var willPostReportData = eventReportData;
             willPostReportData.UpdateSpecialProperties();
             if (willPostReportData.SpecialProperties.Count < 1)
@@ -80,14 +78,14 @@ namespace SOLLEVO.InfoCollection.DataPlatform
                 return;
             }
 
+            // Replaces the batch before it is queued, so new events go into a fresh
+            // EventReportData and a later flush cannot queue this batch again.
+            ClearCurrentEventReportData(initInfo);
+
             Worker.InsertWorkItem(() =>
             {
                 var shipData = (ReportDataBase)willPostReportData;
                 shipData.CommonProperty = CommonProperty.GetInstance(initInfo);
-
-                // Replaces the batch before posting. New events go into a fresh EventReportData
-                // and do not mutate the one being sent.
-                ClearCurrentEventReportData(initInfo);
 
                 //save cache to disk
                 var cacheFileBase = Path.Combine(GetCacheFolder(initInfo), Guid.NewGuid().ToString() + MessageFileExtension);

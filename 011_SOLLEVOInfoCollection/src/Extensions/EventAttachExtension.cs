@@ -10,14 +10,14 @@ namespace SOLLEVO.InfoCollection.Extensions
         /// trigger no callback.
         /// </summary>
         public static readonly DependencyProperty InfoCollectionProperty =
-            DependencyProperty.RegisterAttached("InfoCollection", typeof(InfoCollection), typeof(EventAttachExtension), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("InfoCollection", typeof(Cache.InfoCollection), typeof(EventAttachExtension), new PropertyMetadata(null));
 
-        public static InfoCollection GetInfoCollection(DependencyObject obj)
+        public static Cache.InfoCollection GetInfoCollection(DependencyObject obj)
         {
-            return (InfoCollection)obj.GetValue(InfoCollectionProperty);
+            return (Cache.InfoCollection)obj.GetValue(InfoCollectionProperty);
         }
 
-        public static void SetInfoCollection(DependencyObject obj, InfoCollection value)
+        public static void SetInfoCollection(DependencyObject obj, Cache.InfoCollection value)
         {
             obj.SetValue(InfoCollectionProperty, value);
         }
