@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -10,7 +10,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             //添加全局按钮
-            return GlobalManager.AddGlobalButton(sessionId, content);
+            return Service.GlobalManager.AddGlobalButton(sessionId, content);
         }
     }
 }

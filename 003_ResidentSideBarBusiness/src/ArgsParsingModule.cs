@@ -1,5 +1,5 @@
 using Sytazo.Windows;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,8 +24,8 @@ namespace ResidentSideBar.Business
             // never handled here.
             _actions.Add(new OperateAction());   // 注册操作指令
 
-            AppLife.Ready               += AppLife_Ready;                // 应用启动后解析启动参数
-            SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;   // 监听其他实例传来的启动参数
+            Service.AppLife.Ready               += AppLife_Ready;                // 应用启动后解析启动参数
+            Service.SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;   // 监听其他实例传来的启动参数
 
         }
 

@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // Returns the scene manager's result pair as is.
-            return SceneManager.CreateSceneBar(sessionId, content);
+            return Service.SceneManager.CreateSceneBar(sessionId, content);
         }
     }
 }

@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // The content string is handed over as the scene id.
-            var flag = SceneManager.DeleteSceneBySceneId(sessionId, content, out var msg);
+            var flag = Service.SceneManager.DeleteSceneBySceneId(sessionId, content, out var msg);
 
             // The boolean outcome is sent back as its text form, "True" or "False".
             return (flag.ToString(), msg);

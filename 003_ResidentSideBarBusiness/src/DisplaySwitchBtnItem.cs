@@ -11,6 +11,11 @@ namespace ResidentSideBar.Business
         public event EventHandler<bool> CheckedStateChanged;
         private bool _isChecked = false;
 
+        public DisplaySwitchBtnItem()
+        {
+            ButtonType = ButtonType.SwitchButton;
+        }
+
         public bool IsChecked
         {
             get { return _isChecked; }

@@ -1,5 +1,4 @@
-using ResidentSideBar.Api.Model;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -55,7 +54,7 @@ namespace ResidentSideBar.Business
             data.ButtonId = bindingData.ButtonId;
 
             // 获取动作
-            if (bindingData.ButtonType == ButtonType.SingleButton)
+            if (bindingData.ButtonType == ButtonType.TriggerButton)
             {
                 data.ActionType = Action.Click;
             }
@@ -68,7 +67,7 @@ namespace ResidentSideBar.Business
                     return null;
                 }
 
-                data.ActionType = toggleButton.IsChecked.Value ? Action.TurnOn : Action.TurnOff;
+                data.ActionType = toggleButton.IsChecked.Value ? Action.Check : Action.Uncheck;
             }
 
             // 获取按钮位置

@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {

@@ -9,11 +9,10 @@ using Sytazo.IO;
 using Sytazo.Windows.Input;
 using Microsoft.Win32;
 using ResidentSideBar.Api.Interface;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Util;
 using Path = System.IO.Path;
-using ServicePath = ResidentSideBar.Api.Service.Path;
 
 namespace ResidentSideBar.Business
 {
@@ -218,10 +217,10 @@ namespace ResidentSideBar.Business
 
                 // Both images are copied into the temp folder under fresh GUID names, and the
                 // button loads the copies rather than the tool's own files.
-                string copiedNormalImagePath = Path.Combine(ServicePath.TempFolder,
-                    $"{Guid.NewGuid():d}.{Path.GetExtension(normalImagePath)}");
-                string copiedPressImagePath = Path.Combine(ServicePath.TempFolder,
-                    $"{Guid.NewGuid():d}.{Path.GetExtension(pressImagePath)}");
+                string copiedNormalImagePath = Path.Combine(Service.Path.TempFolder,
+                    $"{Guid.NewGuid():d}{Path.GetExtension(normalImagePath)}");
+                string copiedPressImagePath = Path.Combine(Service.Path.TempFolder,
+                    $"{Guid.NewGuid():d}{Path.GetExtension(pressImagePath)}");
                 // If either copy fails, the tool gets no button. A first file that was already
                 // copied stays in the temp folder.
                 try
@@ -332,8 +331,8 @@ namespace ResidentSideBar.Business
                 return (InvalidButtonId, "button resources not found");
             }
 
-            string copiedNormalImagePath = Path.Combine(ServicePath.TempFolder, $"{Guid.NewGuid():d}.{Path.GetExtension(normalPath)}");
-            string copiedPressImagePath = Path.Combine(ServicePath.TempFolder, $"{Guid.NewGuid():d}.{Path.GetExtension(pressPath)}");
+            string copiedNormalImagePath = Path.Combine(Service.Path.TempFolder, $"{Guid.NewGuid():d}{Path.GetExtension(normalPath)}");
+            string copiedPressImagePath = Path.Combine(Service.Path.TempFolder, $"{Guid.NewGuid():d}{Path.GetExtension(pressPath)}");
             try
             {
                 File.Copy(normalPath, copiedNormalImagePath);

@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // Content is ignored here, although Execute still requires it to be non-empty.
-            return GlobalManager.HideSideBarWindow(sessionId);
+            return Service.GlobalManager.HideSideBarWindow(sessionId);
         }
     }
 }

@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             //锁定场景栏
-            var reuslt = SceneManager.LockScene(sessionId, content, out var msg);
+            var reuslt = Service.SceneManager.LockScene(sessionId, content, out var msg);
 
             return (reuslt.ToString(), msg);
         }

@@ -1,5 +1,5 @@
 using Sytazo.IO;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,7 +91,7 @@ namespace ResidentSideBar.Business
             // The original command name is stored, not the group key, so it can be republished as
             // is when restored.
             _actionTypeRecordDictionary[actionType].Push(new OperateInfo { Pid = pId, Type = cmd.ActionType });
-            EventAggregator.Publish(cmd.ActionType);
+            Service.EventAggregator.Publish(cmd.ActionType);
             return true;
         }
 
@@ -131,11 +131,11 @@ namespace ResidentSideBar.Business
                             {
                                 var currentInfo = temp.Peek();
                                 Log.Info($"响应栈中进程 Id:{currentInfo.Pid} 传递的 {currentInfo.Type} 操作");
-                                EventAggregator.Publish(currentInfo.Type);
+                                Service.EventAggregator.Publish(currentInfo.Type);
                             }
                             else
                             {
-                                EventAggregator.Publish(new RecoverOperationArgs { ActionType = operate.Key });   //恢复操作
+                                Service.EventAggregator.Publish(new RecoverOperationArgs { ActionType = operate.Key });   //恢复操作
                             }
                         }
                     }

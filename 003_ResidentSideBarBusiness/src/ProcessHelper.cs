@@ -33,7 +33,7 @@ namespace ResidentSideBar.Business
         /// </summary>
         /// <param name="pid">进程Id</param>
         /// <param name="action">进程结束时执行的操作</param>
-        public static void ExecuteWhenProcessExit(int pid, Action action)
+        public static void ExecuteWhenProcessExit(int pid, System.Action action)
         {
             Process p = null;
 

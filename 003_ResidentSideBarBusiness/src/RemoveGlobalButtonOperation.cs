@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             //移除全局按钮
-            var flag = GlobalManager.DeleteByButtonId(sessionId, content, out var msg);
+            var flag = Service.GlobalManager.DeleteByButtonId(sessionId, content, out var msg);
 
             return (flag.ToString(), msg);
         }

@@ -70,7 +70,7 @@ namespace ResidentSideBar.Business
             set
             {
                 //判断是否abab切换
-                if (_currentSceneBar != null && _currentSceneBar.SessionId.Equals(value.SceneId)) return;
+                if (_currentSceneBar != null && _currentSceneBar.SceneId.Equals(value.SceneId)) return;
 
                 // The change event is raised only when a new value is assigned.
                 _currentSceneBar = value;
@@ -263,9 +263,9 @@ namespace ResidentSideBar.Business
 
                     // Mark is started with position 1 from the left sidebar and position 2 from
                     // anywhere else.
-                    string argument = (ElementHelper.GetElementLocation(element) == Location.LeftSideBar)
-                        ? "{position:1}"
-                        : "{position:2}";
+                    string argument = (ElementHelper.GetElementLocation(element) == Location.Left)
+                        ? "{\"position\":1}"
+                        : "{\"position\":2}";
                     CommonSetup.TryToOpenProcess("Mark", argument);
                 });
 

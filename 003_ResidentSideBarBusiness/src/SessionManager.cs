@@ -2,7 +2,7 @@ using Sytazo.IO;
 using SOLLEVO.WCF.Framework;
 using SOLLEVO.WCF.Network;
 using ResidentSideBar.Api.Interface;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using System;
 
 namespace ResidentSideBar.Business

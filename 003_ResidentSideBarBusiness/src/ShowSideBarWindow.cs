@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // Content is ignored; only the session decides which window is shown.
-            return GlobalManager.ShowSlideBarWindow(sessionId);
+            return Service.GlobalManager.ShowSlideBarWindow(sessionId);
         }
     }
 }

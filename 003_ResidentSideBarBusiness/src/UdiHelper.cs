@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Sytazo.IO;
 using Newtonsoft.Json;
-using Win.AppUtility;
 
 namespace ResidentSideBar.Business
 {

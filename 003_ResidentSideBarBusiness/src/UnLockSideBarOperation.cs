@@ -1,4 +1,4 @@
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
@@ -7,7 +7,7 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // Content is treated as the scene id to unlock.
-            var result = SceneManager.UnLockScene(sessionId, content, out var msg);
+            var result = Service.SceneManager.UnLockScene(sessionId, content, out var msg);
 
             return (result.ToString(), msg);
         }

@@ -2,7 +2,6 @@ using Sytazo;
 using Sytazo.Composition;
 using Sytazo.Windows;
 using ResidentSideBar.Api.Interface;
-using ResidentSideBar.Api.Interface.ResidentSideBar.Api.Interface;
 
 namespace ResidentSideBar.Api
 {
@@ -45,8 +44,7 @@ namespace ResidentSideBar.Api
         public static ISceneManager SceneManager => Sytazo.Composition.Container.Current.Get<ISceneManager>();
 
         /// <summary>
-        /// Resolved the same way as the other managers; the interface lives in the nested namespace
-        /// imported above.
+        /// Resolved the same way as the other managers.
         /// </summary>
         public static  IRegister RegisterOperation=> Sytazo.Composition.Container.Current.Get<IRegister>();
 

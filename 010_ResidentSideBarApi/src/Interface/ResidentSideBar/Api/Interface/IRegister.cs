@@ -1,6 +1,6 @@
 using ResidentSideBar.Api.Interface;
 
-namespace ResidentSideBar.Api.Interface.ResidentSideBar.Api.Interface
+namespace ResidentSideBar.Api.Interface
 {
     //创建常驻栏item，创建前可前端修改
     public interface IRegister

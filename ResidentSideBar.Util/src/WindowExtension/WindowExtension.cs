@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 
-namespace ResidentSideBar.UI
+namespace ResidentSideBar.Util.WindowExtension
 {
     public static class WindowExtension
     {
