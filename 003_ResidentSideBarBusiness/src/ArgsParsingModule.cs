@@ -20,9 +20,8 @@ namespace ResidentSideBar.Business
         /// </summary>
         public void Initialize()
         {
-            // Only the operate command is registered, so register and unregister arguments are
-            // never handled here.
             _actions.Add(new OperateAction());   // 注册操作指令
+            _actions.Add(new RegisterAction());  // 注册/注销小工具指令
 
             Service.AppLife.Ready               += AppLife_Ready;                // 应用启动后解析启动参数
             Service.SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;   // 监听其他实例传来的启动参数
@@ -66,10 +65,10 @@ namespace ResidentSideBar.Business
             }
 
             // Actions are tried in registration order and the first one that reports it handled
-            // the list stops the search.
+            // the list stops the search. Each gets its own copy, because actions trim the list.
             foreach (var action in _actions)
             {
-                if (action.Execute(args))
+                if (action.Execute(args.ToList()))
                 {
                     return;
                 }

@@ -51,8 +51,7 @@ namespace ResidentSideBar.Business
         /// <param name="args">启动参数</param>
         public bool Execute(List<string> args)
         {
-            // Removes the program path in place; callers must pass a list they own, and each
-            // action after the first sees a shorter list.
+            // Removes the program path in place; callers must pass a list they own.
             args.RemoveAt(0);
 
             if (!args.Contains(@"--operate"))

@@ -7,7 +7,7 @@ using System;
 
 namespace ResidentSideBar.Business
 {
-    class SessionManager : ISessionManager
+    public class SessionManager : ISessionManager
     {
         private ServerService _server;
 
@@ -26,7 +26,33 @@ namespace ResidentSideBar.Business
                 }
 
                 _server = value;
+                if (_server != null)
+                {
+                    // 会话Id即发请求的客户端Id
+                    _server.RegisterResponder(OnRequest);
+                    _server.ClientClosed += OnClientClosed;
+                }
             }
+        }
+
+        /// <summary>
+        /// 处理客户端发给侧边栏的请求（SideBarRequestModel 的 JSON），返回 SideBarResponseModel 的 JSON
+        /// </summary>
+        private static string OnRequest(string sessionId, string content)
+        {
+            var request = Serializer.ToObject<SideBarRequestModel>(content);
+            request.SessionId = sessionId;
+            return OperationCollection.FindOperation(request.ActionType).Execute(request);
+        }
+
+        /// <summary>
+        /// 会话结束时移除它添加的全局按钮和场景
+        /// </summary>
+        private static void OnClientClosed(object sender, string sessionId)
+        {
+            Log.Info($"会话 {sessionId} 已断开");
+            Service.GlobalManager?.DeleteBySessionId(sessionId);
+            Service.SceneManager?.DeleteSceneBySessionId(sessionId);
         }
 
         public SessionManager(ServerService server)
