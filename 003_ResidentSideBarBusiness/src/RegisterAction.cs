@@ -21,9 +21,9 @@ namespace ResidentSideBar.Business
             }
 
             var cmd = new CommandLineArgs(args, true, "ResidentSideBar 5.1");
-            if (cmd.Args == null || Service.RegisterOperation == null)
+            if (Service.RegisterOperation == null)
             {
-                Log.Info("注册指令参数不符合用法，或没有 IRegister");
+                Log.Info("没有 IRegister，不能注册小工具");
                 return true;
             }
 

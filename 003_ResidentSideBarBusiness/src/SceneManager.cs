@@ -264,8 +264,8 @@ namespace ResidentSideBar.Business
                     // Mark is started with position 1 from the left sidebar and position 2 from
                     // anywhere else.
                     string argument = (ElementHelper.GetElementLocation(element) == Location.Left)
-                        ? "{\"position\":1}"
-                        : "{\"position\":2}";
+                        ? "{position:1}"
+                        : "{position:2}";
                     CommonSetup.TryToOpenProcess("Mark", argument);
                 });
 

@@ -11,7 +11,17 @@ namespace ResidentSideBar.Api
         /// Settable by the host; this class never assigns it, so it stays null until the host sets
         /// it.
         /// </summary>
-        public static SingleInstanceApp SingleInstanceApp { get; set; }
+        public static SingleInstanceApp SingleInstanceApp
+        {
+            get => (SingleInstanceApp)_singleInstanceApp;
+            set => _singleInstanceApp = value;
+        }
+
+        /// <summary>
+        /// Kept as object so that Service loads where WPF is absent (the console jobs under Mono);
+        /// only code that reads SingleInstanceApp needs WPF.
+        /// </summary>
+        private static object _singleInstanceApp;
    
         /// <summary>
         /// 应用程序信息

@@ -13,6 +13,15 @@ namespace Program.Tests
     /// </summary>
     internal static class TestHelper
     {
+        /// <summary>
+        /// Mono keeps the registry in files: this test run gets its own, read once per process, so
+        /// every test class calls TestHelper before it touches the registry.
+        /// </summary>
+        static TestHelper()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
+        }
+
         public static string RepoRoot
         {
             get

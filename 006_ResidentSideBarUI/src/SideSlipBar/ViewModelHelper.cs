@@ -206,7 +206,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 toolName = RegistryHelper.GetAppWidgetInfo("default_lan", key);
                 if (string.IsNullOrEmpty(toolName))
                 {
-                    Lang.TryGet("widget", ref toolName);
+                    Lang.TryGet("widget", out toolName);
                 }
             }
             return toolName;

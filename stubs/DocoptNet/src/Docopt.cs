@@ -64,9 +64,9 @@ namespace DocoptNet
         /// <summary>
         /// Returns every option, argument and command of the usage text with its value; an absent
         /// option argument or argument maps to null. Help (-h/--help), the version (--version)
-        /// and a command line that fits no usage line go to PrintExit when it has handlers
-        /// (Apply then returns null), else are printed with Environment.Exit when exit is true,
-        /// else thrown as DocoptExitException.
+        /// and a command line that fits no usage line go to PrintExit when it has handlers (Apply
+        /// then returns every key at its unset value), else are printed with Environment.Exit
+        /// when exit is true, else thrown as DocoptExitException.
         /// </summary>
         public IDictionary<string, ValueObject> Apply(string doc, ICollection<string> argv, bool help = true,
             object version = null, bool optionsFirst = false, bool exit = false)
@@ -77,14 +77,21 @@ namespace DocoptNet
             var alternatives = lines.Select(l => ParsePattern(l.Split(new[] { ' ', '\t' }, 2).Skip(1).FirstOrDefault() ?? string.Empty, options)).ToList();
             var given = ParseArgv(argv.ToList(), options, optionsFirst);
 
+            var result = new Dictionary<string, ValueObject>();
+            foreach (var leaf in options.Concat(alternatives.SelectMany(p => p.Leaves())))
+            {
+                result[leaf.Name] = leaf.Repeated ? new ValueObject(new ArrayList())
+                    : leaf.Kind == Kind.Argument || leaf.ArgCount == 1 ? null : new ValueObject(false);
+            }
+
             if (help && given.Any(g => g.Kind == Kind.Option && (g.Name == "--help" || g.Name == "-h")))
             {
-                return Exit(doc.Trim('\r', '\n'), 0, exit);
+                return Exit(doc.Trim('\r', '\n'), 0, exit, result);
             }
 
             if (version != null && given.Any(g => g.Kind == Kind.Option && g.Name == "--version"))
             {
-                return Exit(version.ToString(), 0, exit);
+                return Exit(version.ToString(), 0, exit, result);
             }
 
             foreach (var pattern in alternatives)
@@ -92,13 +99,6 @@ namespace DocoptNet
                 var collected = new List<Leaf>();
                 if (pattern.Match(given, out var left, collected) && left.Count == 0)
                 {
-                    var result = new Dictionary<string, ValueObject>();
-                    foreach (var leaf in options.Concat(alternatives.SelectMany(p => p.Leaves())))
-                    {
-                        result[leaf.Name] = leaf.Repeated ? new ValueObject(new ArrayList())
-                            : leaf.Kind == Kind.Argument || leaf.ArgCount == 1 ? null : new ValueObject(false);
-                    }
-
                     foreach (var leaf in collected)
                     {
                         result[leaf.Name] = new ValueObject(leaf.Value);
@@ -108,15 +108,15 @@ namespace DocoptNet
                 }
             }
 
-            return Exit(usage.Trim(), 1, exit);
+            return Exit(usage.Trim(), 1, exit, result);
         }
 
-        private IDictionary<string, ValueObject> Exit(string message, int errorCode, bool exit)
+        private IDictionary<string, ValueObject> Exit(string message, int errorCode, bool exit, IDictionary<string, ValueObject> unset)
         {
             if (PrintExit != null)
             {
                 PrintExit(this, new PrintExitEventArgs(message, errorCode));
-                return null;
+                return unset;
             }
 
             if (!exit)
@@ -327,7 +327,7 @@ namespace DocoptNet
             if (token.StartsWith("-") && token != "-")
             {
                 var parts = token.Split(new[] { '=' }, 2);
-                var option = FindOption(options, parts[0], parts.Length);
+                var option = FindOption(options, parts[0], parts.Length - 1);
                 if (option.ArgCount == 1 && parts.Length == 1 && tokens.Count > 0 && IsArgumentName(tokens.Peek()))
                 {
                     tokens.Dequeue();
