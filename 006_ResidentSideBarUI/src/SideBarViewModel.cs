@@ -136,7 +136,7 @@ namespace ResidentSideBar.UI
 			get => _currentSceneBar;
 			set
 			{
-				if (_currentSceneBar!=null && _currentSceneBar.SessionId.Equals(value.SceneId))
+				if (_currentSceneBar!=null && _currentSceneBar.SceneId.Equals(value.SceneId))
 				{
 					return;
 				}
@@ -521,7 +521,7 @@ namespace ResidentSideBar.UI
 		    var backButton = new DisplayTriggerBtnItem
 		    {
 		        ButtonId = "__TOOLBAR_BACK_ID__",
-		        ButtonType = ButtonType.Normal,
+		        ButtonType = ButtonType.TriggerButton,
 		        NormalImage = (ImageSource) App.Current.FindResource("BackNormal"),
 		        PressImage = (ImageSource) App.Current.FindResource("BackPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
@@ -576,7 +576,7 @@ namespace ResidentSideBar.UI
 		    var homeButton = new DisplayTriggerBtnItem
 		    {
 		        ButtonId = "__TOOLBAR_HOME_ID__",
-		        ButtonType = ButtonType.Normal,
+		        ButtonType = ButtonType.TriggerButton,
 		        NormalImage = (ImageSource) App.Current.FindResource("HomeNormal"),
 		        PressImage = (ImageSource) App.Current.FindResource("HomePressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
@@ -649,7 +649,7 @@ namespace ResidentSideBar.UI
 		    var taskButton = new DisplayTriggerBtnItem
 		    {
 		        ButtonId = "__TOOLBAR_MENU_ID__",
-		        ButtonType = ButtonType.Normal,
+		        ButtonType = ButtonType.TriggerButton,
 		        NormalImage = (ImageSource) App.Current.FindResource("ProcessNormal"),
 		        PressImage = (ImageSource) App.Current.FindResource("ProcessPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
@@ -713,7 +713,7 @@ namespace ResidentSideBar.UI
 		    SidebarButton = new DisplaySwitchBtnItem
 		    {
 		        ButtonId = "__TOOLBAR_SIDE_SLIP_ID__",
-		        ButtonType = ButtonType.Normal,
+		        ButtonType = ButtonType.TriggerButton,
 		        NormalImage = (ImageSource) App.Current.FindResource("SidebarNormal"),
 		        PressImage = (ImageSource) App.Current.FindResource("SidebarPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
@@ -778,7 +778,7 @@ namespace ResidentSideBar.UI
 		    DisplayButton = new DisplaySwitchBtnItem
 			{
 				ButtonId = "__TOOLBAR_DISPLAY_ID__",
-				ButtonType = ButtonType.Normal,
+				ButtonType = ButtonType.TriggerButton,
                 NormalImage = (ImageSource)Application.Current.FindResource("ScreenNormal"),
                 PressImage = (ImageSource)Application.Current.FindResource("ScreenPressed"),
                 Executor = new DelegateCommand<FrameworkElement>(element =>
