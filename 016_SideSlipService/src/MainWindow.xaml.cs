@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using Sytazo.Windows.Native.Win32;
+using ResidentSideBar.Util;
 
 namespace SideSlipService
 {
@@ -156,7 +157,7 @@ namespace SideSlipService
         {
 			if (!string.IsNullOrEmpty(app.Shortcut))
 			{
-				if (TrySendShortCut(app.Shortcut))
+				if (CommonSetup.TrySendShortCut(app.Shortcut))
 				{
 					return;
 				}
@@ -180,48 +181,5 @@ namespace SideSlipService
 				Log.Error($"[RunApp]Error: {ex}");
 			}
         }
-
-		/// <summary>
-		/// 尝试使用快捷键启动
-		/// </summary>
-		/// <returns></returns>
-		private bool TrySendShortCut(string shortcut)
-        {
-			Log.Info($"尝试通过快捷键{shortcut}启动");
-			var keys = shortcut.Split('+');
-			var keyDowns = new List<Input>();
-			var keyUps = new List<Input>();
-			foreach (var keyStr in keys)
-			{
-				// Parts that are not VirtualKey names are skipped; if none parse, the shortcut
-				// counts as failed and the program is started instead.
-				if (Enum.TryParse<VirtualKey>(keyStr, out var key))
-				{
-					Log.Info($"获取到快捷键：{key}");
-					var keyDown = new Input();
-					var keyUp = new Input();
-					Input.InitKeyboardInput(ref keyDown, key, false);
-					Input.InitKeyboardInput(ref keyUp, key, true);
-					keyDowns.Add(keyDown);
-					keyUps.Add(keyUp);
-				}
-			}
-			// All key-down events come before any key-up, so a shortcut like "Control+Alt+X" is
-			// sent as a chord: presses in order, then releases in the same order.
-			keyDowns.AddRange(keyUps);
-			if (keyDowns.Count == 0)
-			{
-				return false;
-			}
-			var count = User32.SendInput((uint)keyDowns.Count, keyDowns.ToArray(), Marshal.SizeOf(typeof(Input)));
-			// SendInput returns the number of events inserted; zero means input was blocked.
-			if (count != 0)
-			{
-				Log.Info("快捷键发送成功");
-				return true;
-			}
-			Log.Error("快捷键发送失败");
-			return false;
-		}
 	}
 }

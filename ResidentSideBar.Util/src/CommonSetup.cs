@@ -51,8 +51,9 @@ namespace ResidentSideBar.Util
         }
 
         /// <summary>
-        /// 发送快捷键，如 "Control+Menu+X"：先依次按下，再依次抬起；没有可识别的键或发送失败时返回 false
+        /// 尝试使用快捷键启动
         /// </summary>
+        /// <returns></returns>
         public static bool TrySendShortCut(string shortcut)
         {
             if (string.IsNullOrEmpty(shortcut))
@@ -60,12 +61,17 @@ namespace ResidentSideBar.Util
                 return false;
             }
 
+            Log.Info($"尝试通过快捷键{shortcut}启动");
+            var keys = shortcut.Split('+');
             var keyDowns = new List<Input>();
             var keyUps = new List<Input>();
-            foreach (var keyStr in shortcut.Split('+'))
+            foreach (var keyStr in keys)
             {
-                if (Enum.TryParse<VirtualKey>(keyStr.Trim(), out var key))
+                // Parts that are not VirtualKey names are skipped; if none parse, the shortcut
+                // counts as failed and the program is started instead.
+                if (Enum.TryParse<VirtualKey>(keyStr, out var key))
                 {
+                    Log.Info($"获取到快捷键：{key}");
                     var keyDown = new Input();
                     var keyUp = new Input();
                     Input.InitKeyboardInput(ref keyDown, key, false);
@@ -74,9 +80,22 @@ namespace ResidentSideBar.Util
                     keyUps.Add(keyUp);
                 }
             }
-
+            // All key-down events come before any key-up, so a shortcut like "Control+Alt+X" is
+            // sent as a chord: presses in order, then releases in the same order.
             keyDowns.AddRange(keyUps);
-            return keyDowns.Count != 0 && User32.SendInput((uint)keyDowns.Count, keyDowns.ToArray(), Marshal.SizeOf(typeof(Input))) != 0;
+            if (keyDowns.Count == 0)
+            {
+                return false;
+            }
+            var count = User32.SendInput((uint)keyDowns.Count, keyDowns.ToArray(), Marshal.SizeOf(typeof(Input)));
+            // SendInput returns the number of events inserted; zero means input was blocked.
+            if (count != 0)
+            {
+                Log.Info("快捷键发送成功");
+                return true;
+            }
+            Log.Error("快捷键发送失败");
+            return false;
         }
     }
 }
