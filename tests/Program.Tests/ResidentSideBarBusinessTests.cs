@@ -14,6 +14,8 @@ using ResidentSideBar.Business.LightIot;
 using ResidentSideBar.Business.Weather;
 using ResidentSideBar.Util;
 using Sytazo.Composition;
+using SOLLEVO.WCF.Framework;
+using SOLLEVO.WCF.Network;
 using Win.AppConfig;
 using Xunit;
 
@@ -160,6 +162,41 @@ namespace Program.Tests
             }
             Assert.Equal("{position:1}", File.ReadAllText(args).Trim());
             Assert.False(CommonSetup.TryToOpenProcess("Unknown", string.Empty));
+        }
+
+        [Fact]
+        public void SessionRequests_ReachTheOperationsWithTheSenderAsSession()
+        {
+            var serviceName = "ResidentSideBar." + Guid.NewGuid().ToString("N");
+            var server = new ServerService(serviceName);
+            var sessions = new SessionManager(server);
+            var global = new GlobalManager(sessions);
+            Container.Current.Set<ISessionManager>(sessions);
+            Container.Current.Set<IGlobalManager>(global);
+            var visibility = new BlockingCollection<bool>();
+            global.ChangeWindowVisibility += (s, visible) => visibility.Add(visible);
+            server.Start();
+            var a = new ClientService("session-a");
+            var b = new ClientService("session-b");
+            a.Start(serviceName);
+            b.Start(serviceName);
+            string Send(ClientService client, int actionType, string content = "x") =>
+                client.Request(new RequestMessage(new RequestMessageHeader(serviceName, 5), $"{{\"actionType\":{actionType},\"content\":\"{content}\"}}")).Body;
+            try
+            {
+                Assert.Equal("{\"ReturnCode\":200,\"ReturnValue\":\"success\",\"Message\":\"\"}", Send(a, (int)SideBarActionType.HideSideBarWindow));
+                Assert.False(visibility.Take());
+                // Only the session that hid the window shows it again.
+                Assert.DoesNotContain("\"success\"", Send(b, (int)SideBarActionType.ShowSideBarWindow));
+                Assert.Contains("\"success\"", Send(a, (int)SideBarActionType.ShowSideBarWindow));
+                Assert.True(visibility.Take());
+                Assert.Contains("SideBarActionType is error", Send(a, 99));
+                Assert.Throws<InvalidOperationException>(() => Send(a, (int)SideBarActionType.HideSideBarWindow, string.Empty));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
