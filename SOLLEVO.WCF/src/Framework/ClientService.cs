@@ -135,7 +135,7 @@ namespace SOLLEVO.WCF.Framework
         public ResponseMessage Request(RequestMessage message)
         {
             var response = Call(FrameKind.Request, message);
-            return new ResponseMessage(response.Source, response.Body);
+            return new ResponseMessage(response.Body);
         }
 
         private Frame Call(FrameKind kind, RequestMessage message)

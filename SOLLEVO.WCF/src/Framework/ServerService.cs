@@ -10,7 +10,7 @@ namespace SOLLEVO.WCF.Framework
 {
     /// <summary>
     /// 服务端：按名字托管服务，把请求和通知转给目标客户端（AllUser 为所有客户端），
-    /// 发给服务本身（目标为服务名）的交给它的 Responder/Notifier
+    /// 发给服务本身（目标为服务名）的请求交给它的 Responder
     /// </summary>
     public class ServerService
     {
@@ -22,7 +22,6 @@ namespace SOLLEVO.WCF.Framework
         private readonly ConcurrentDictionary<string, (Connection Sender, string Target)> _forwarded =
             new ConcurrentDictionary<string, (Connection, string)>();
         private Func<string, string, string> _responder;
-        private Action<string, string> _notifier;
         private CancellationTokenSource _cancellation;
         private NamedPipeServerStream _listening;
 
@@ -33,8 +32,6 @@ namespace SOLLEVO.WCF.Framework
 
         public string ServiceName { get; }
 
-        public ServiceState State { get; private set; }
-
         /// <summary>
         /// 一个客户端断开，参数为它的Id
         /// </summary>
@@ -44,13 +41,11 @@ namespace SOLLEVO.WCF.Framework
         {
             _cancellation = new CancellationTokenSource();
             var token = _cancellation.Token;
-            State = ServiceState.Open;
             Task.Run(() => AcceptLoop(token));
         }
 
         public void Stop()
         {
-            State = ServiceState.Closed;
             _cancellation?.Cancel();
             _listening?.Dispose();
             foreach (var client in _clients.Values)
@@ -65,14 +60,6 @@ namespace SOLLEVO.WCF.Framework
         public void RegisterResponder(Func<string, string, string> responder)
         {
             _responder = responder;
-        }
-
-        /// <summary>
-        /// 处理发给服务的通知：(发送者Id, 内容)
-        /// </summary>
-        public void RegisterNotifier(Action<string, string> notifier)
-        {
-            _notifier = notifier;
         }
 
         /// <summary>
@@ -188,12 +175,6 @@ namespace SOLLEVO.WCF.Framework
         /// </summary>
         private string Deliver(Frame frame, Connection sender)
         {
-            if (frame.Target == ServiceName)
-            {
-                Task.Run(() => _notifier?.Invoke(frame.Source, frame.Body));
-                return null;
-            }
-
             if (frame.Target == BuildinTargetId.AllUser)
             {
                 foreach (var client in _clients.Values.Where(c => c != sender))

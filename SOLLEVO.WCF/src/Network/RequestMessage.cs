@@ -43,16 +43,10 @@ namespace SOLLEVO.WCF.Network
     /// </summary>
     public class ResponseMessage
     {
-        public ResponseMessage(string sourceId, string body)
+        public ResponseMessage(string body)
         {
-            SourceId = sourceId;
             Body = body;
         }
-
-        /// <summary>
-        /// 回复者Id
-        /// </summary>
-        public string SourceId { get; }
 
         public string Body { get; }
 

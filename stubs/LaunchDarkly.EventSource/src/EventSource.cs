@@ -12,14 +12,6 @@ using System.Threading.Tasks;
 
 namespace LaunchDarkly.EventSource
 {
-    public enum ReadyState
-    {
-        Connecting,
-        Open,
-        Closed,
-        Shutdown
-    }
-
     public class Configuration
     {
         internal Uri Uri;
@@ -55,15 +47,12 @@ namespace LaunchDarkly.EventSource
 
     public class MessageEvent
     {
-        public MessageEvent(string data, Uri origin)
+        public MessageEvent(string data)
         {
             Data = data;
-            Origin = origin;
         }
 
         public string Data { get; }
-
-        public Uri Origin { get; }
     }
 
     public class MessageReceivedEventArgs : EventArgs
@@ -81,12 +70,6 @@ namespace LaunchDarkly.EventSource
 
     public class StateChangedEventArgs : EventArgs
     {
-        public StateChangedEventArgs(ReadyState readyState)
-        {
-            ReadyState = readyState;
-        }
-
-        public ReadyState ReadyState { get; }
     }
 
     public class ExceptionEventArgs : EventArgs
@@ -109,11 +92,7 @@ namespace LaunchDarkly.EventSource
             _configuration = configuration;
         }
 
-        public ReadyState ReadyState { get; private set; } = ReadyState.Closed;
-
         public event EventHandler<MessageReceivedEventArgs> MessageReceived;
-
-        public event EventHandler<StateChangedEventArgs> Opened;
 
         public event EventHandler<StateChangedEventArgs> Closed;
 
@@ -126,7 +105,6 @@ namespace LaunchDarkly.EventSource
             {
                 try
                 {
-                    ReadyState = ReadyState.Connecting;
                     var request = new HttpRequestMessage(HttpMethod.Get, _configuration.Uri);
                     request.Headers.Accept.ParseAdd("text/event-stream");
                     foreach (var header in _configuration.Headers)
@@ -136,19 +114,15 @@ namespace LaunchDarkly.EventSource
                     using (var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, _close.Token))
                     {
                         response.EnsureSuccessStatusCode();
-                        ReadyState = ReadyState.Open;
-                        Opened?.Invoke(this, new StateChangedEventArgs(ReadyState));
                         using (var reader = new StreamReader(await response.Content.ReadAsStreamAsync(), Encoding.UTF8))
                         {
                             await ReadEvents(reader);
                         }
                     }
-                    ReadyState = ReadyState.Closed;
-                    Closed?.Invoke(this, new StateChangedEventArgs(ReadyState));
+                    Closed?.Invoke(this, new StateChangedEventArgs());
                 }
                 catch (Exception e) when (!_close.IsCancellationRequested)
                 {
-                    ReadyState = ReadyState.Closed;
                     Error?.Invoke(this, new ExceptionEventArgs(e));
                 }
                 catch (Exception)
@@ -165,7 +139,6 @@ namespace LaunchDarkly.EventSource
                     break;
                 }
             }
-            ReadyState = ReadyState.Shutdown;
         }
 
         /// <summary>
@@ -184,7 +157,7 @@ namespace LaunchDarkly.EventSource
                     if (data.Length > 0)
                     {
                         MessageReceived?.Invoke(this, new MessageReceivedEventArgs(
-                            new MessageEvent(data.ToString(0, data.Length - 1), _configuration.Uri), eventName));
+                            new MessageEvent(data.ToString(0, data.Length - 1)), eventName));
                     }
                     eventName = "message";
                     data.Clear();
