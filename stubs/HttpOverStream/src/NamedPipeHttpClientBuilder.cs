@@ -41,7 +41,7 @@ namespace HttpOverStream.NamedPipe
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var pipe = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-            await pipe.ConnectAsync(5000, cancellationToken);
+            await pipe.ConnectAsync(1000, cancellationToken);
             try
             {
                 var body = request.Content == null ? new byte[0] : await request.Content.ReadAsByteArrayAsync();
