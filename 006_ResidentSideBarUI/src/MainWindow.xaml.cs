@@ -1,7 +1,7 @@
 using Sytazo.Windows;
 using Sytazo.Windows.Input;
 using Sytazo.IO;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using ResidentSideBar.Business;
 using ResidentSideBar.UI.SideSlipBar;
 using ResidentSideBar.Util;
@@ -26,7 +26,7 @@ using LogHelper = Sytazo.IO.Log;
 using WinForm = System.Windows.Forms;
 using SetWindow = ResidentSideBar.Util.WindowExtension.WindowExtension;
 using System.IO;
-using ResidentSideBar.Business.Model;
+using Point = System.Windows.Point;
 
 namespace ResidentSideBar.UI
 {
@@ -156,7 +156,7 @@ namespace ResidentSideBar.UI
             LoadResources();
             this.Loaded += MainWindow_Loaded;
             this.ContentRendered += MainWindow_ContentRendered;
-            SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;
+            Service.SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;
             this.Unloaded += (s, e) =>
             {
                 _shrinkTimer?.Dispose();

@@ -12,7 +12,7 @@ using Sytazo.IO;
 using Sytazo.Windows.Input;
 using Microsoft.Win32;
 using ResidentSideBar.Api.Interface;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Util;
@@ -209,18 +209,18 @@ namespace ResidentSideBar.UI
 			GlobalSideBarButtons = new ObservableCollection<SideBarButtonBase>();
 
 			// 添加全局区按钮,订阅操作事件
-			GlobalManager.AddGlobalButtonEvent += GlobalBtnInstance_GlobalBtnAddEvent;
-			GlobalManager.DeleteGlobalButtonEvent += GlobalBtnInstance_GlobalBtnDelEvent;
-            GlobalManager.GlobalBtnClicked += BtnClicked;
-            GlobalManager.ChangeWindowVisibility += GlobalManager_ChangeWindowVisibility;
+			Service.GlobalManager.AddGlobalButtonEvent += GlobalBtnInstance_GlobalBtnAddEvent;
+			Service.GlobalManager.DeleteGlobalButtonEvent += GlobalBtnInstance_GlobalBtnDelEvent;
+            Service.GlobalManager.GlobalBtnClicked += BtnClicked;
+            Service.GlobalManager.ChangeWindowVisibility += GlobalManager_ChangeWindowVisibility;
 			// 向全局区添加APPS列表按钮
 			Api.Service.GlobalManager.AddStaticGlobalButton();
             
-            SceneManager.CurrentSceneBarChanged += Instance_CurrentSceneBarChanged; //订阅优先级改变的事件
-            SceneManager.FunctionBtnClicked += BtnClicked; //订阅场景区的点击事件
+            Service.SceneManager.CurrentSceneBarChanged += Instance_CurrentSceneBarChanged; //订阅优先级改变的事件
+            Service.SceneManager.FunctionBtnClicked += BtnClicked; //订阅场景区的点击事件
 
             // 初始化场景区 批注
-            SceneManager.CreatDefaultScene();
+            Service.SceneManager.CreatDefaultScene();
 
             // 写注册表
             RegistControl();
@@ -411,12 +411,12 @@ namespace ResidentSideBar.UI
                 // 当批注应用被安装
                 if (!string.IsNullOrEmpty(markRegName))
                 {
-                    SceneManager.CreatDefaultScene();
+                    Service.SceneManager.CreatDefaultScene();
                     Log.Info("批注被安装");
                 }
                 else if (string.IsNullOrEmpty(markRegName))
                 {
-                    SceneManager.DeleteDefaultScene();
+                    Service.SceneManager.DeleteDefaultScene();
                     Log.Info("批注被卸载");
                 }
             });
@@ -522,8 +522,8 @@ namespace ResidentSideBar.UI
 		    {
 		        ButtonId = "__TOOLBAR_BACK_ID__",
 		        ButtonType = ButtonType.TriggerButton,
-		        NormalImage = (ImageSource) App.Current.FindResource("BackNormal"),
-		        PressImage = (ImageSource) App.Current.FindResource("BackPressed"),
+		        NormalImage = (ImageSource) Application.Current.FindResource("BackNormal"),
+		        PressImage = (ImageSource) Application.Current.FindResource("BackPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
 		        {
 		            UnCheckedSidebar();
@@ -577,8 +577,8 @@ namespace ResidentSideBar.UI
 		    {
 		        ButtonId = "__TOOLBAR_HOME_ID__",
 		        ButtonType = ButtonType.TriggerButton,
-		        NormalImage = (ImageSource) App.Current.FindResource("HomeNormal"),
-		        PressImage = (ImageSource) App.Current.FindResource("HomePressed"),
+		        NormalImage = (ImageSource) Application.Current.FindResource("HomeNormal"),
+		        PressImage = (ImageSource) Application.Current.FindResource("HomePressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
 		        {
 		            ShrinkEvent?.Invoke(this, EventArgs.Empty);
@@ -650,8 +650,8 @@ namespace ResidentSideBar.UI
 		    {
 		        ButtonId = "__TOOLBAR_MENU_ID__",
 		        ButtonType = ButtonType.TriggerButton,
-		        NormalImage = (ImageSource) App.Current.FindResource("ProcessNormal"),
-		        PressImage = (ImageSource) App.Current.FindResource("ProcessPressed"),
+		        NormalImage = (ImageSource) Application.Current.FindResource("ProcessNormal"),
+		        PressImage = (ImageSource) Application.Current.FindResource("ProcessPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
 		        {
 		            ShrinkEvent?.Invoke(this, EventArgs.Empty);
@@ -714,8 +714,8 @@ namespace ResidentSideBar.UI
 		    {
 		        ButtonId = "__TOOLBAR_SIDE_SLIP_ID__",
 		        ButtonType = ButtonType.TriggerButton,
-		        NormalImage = (ImageSource) App.Current.FindResource("SidebarNormal"),
-		        PressImage = (ImageSource) App.Current.FindResource("SidebarPressed"),
+		        NormalImage = (ImageSource) Application.Current.FindResource("SidebarNormal"),
+		        PressImage = (ImageSource) Application.Current.FindResource("SidebarPressed"),
 		        Executor = new DelegateCommand<FrameworkElement>(element =>
 		        {
 		            UnCheckedDisplayBtn();
@@ -729,7 +729,7 @@ namespace ResidentSideBar.UI
 
 		            // The button's top-left corner in screen pixels and its side are passed on, so
 		            // the panel can open next to the button on the correct edge.
-		            var pointToScreen = element.PointToScreen(new Point(0, 0));
+		            var pointToScreen = element.PointToScreen(new System.Windows.Point(0, 0));
 		            var horizontalAlignment = ElementHelper.GetElementLocation(element) == Location.Left
 		                ? HorizontalAlignment.Left
 		                : HorizontalAlignment.Right;
@@ -764,8 +764,8 @@ namespace ResidentSideBar.UI
 
 		    // The system scene has no function buttons. It is made current and also pushed, so it
 		    // stays at the bottom of the scene stack.
-		    SceneManager.SetCurrentScene(sm);
-		    SceneManager.PushToStack(sm);
+		    Service.SceneManager.SetCurrentScene(sm);
+		    Service.SceneManager.PushToStack(sm);
 		}
 
 		/// <summary>
@@ -791,7 +791,7 @@ namespace ResidentSideBar.UI
 						if (!isCheckBox.IsChecked.Value)
 							return;
 
-					var pointToScreen = element.PointToScreen(new Point(0, 0));
+					var pointToScreen = element.PointToScreen(new System.Windows.Point(0, 0));
 					var horizontalAlignment = ElementHelper.GetElementLocation(element) == Location.Left
 						? HorizontalAlignment.Left
 						: HorizontalAlignment.Right;

@@ -1,5 +1,5 @@
 using Sytazo.IO;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Util;
@@ -43,14 +43,14 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             // Event handlers may run off the UI thread, so every change to IsShow is marshalled
             // onto the dispatcher before the bound property changes.
-            EventAggregator.Subscribe("ShowQuickAppTab", (sender, args) =>
+            Service.EventAggregator.Subscribe("ShowQuickAppTab", (sender, args) =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     return IsShow = true;
                 });
             });
-            EventAggregator.Subscribe("HideQuickAppTab", (sender, args) =>
+            Service.EventAggregator.Subscribe("HideQuickAppTab", (sender, args) =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -58,7 +58,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 });
             });
             // A recover request only ever shows the tab again; it never hides it.
-            EventAggregator.Subscribe<RecoverOperationArgs>((sender, args) =>
+            Service.EventAggregator.Subscribe<RecoverOperationArgs>((sender, args) =>
             {
                 Application.Current.Dispatcher?.Invoke(() =>
                 {

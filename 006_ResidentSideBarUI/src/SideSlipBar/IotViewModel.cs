@@ -8,7 +8,6 @@ using Sytazo.Windows.Input;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Business.LightIot;
-using ResidentSideBar.UI.SideSlipBar.Controls;
 using ResidentSideBar.Util;
 
 namespace ResidentSideBar.UI.SideSlipBar

@@ -164,7 +164,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             // Volume events can arrive off the UI thread, so the update is marshalled through the
             // dispatcher. The mute icon is re-read instead of being inferred from the level.
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
                 var muteState = VolumeUtil.GetMasterVolumeMute();
                 SoundImage.Source = muteState ? TryFindResource("IconVolumeMute") as ImageSource : TryFindResource("IconVolume") as ImageSource;
@@ -174,7 +174,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         private void VolumeUtil_VolumeMuteChanged(object sender, bool e)
         {
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
                 var muteState = VolumeUtil.GetMasterVolumeMute();
                 SoundImage.Source = muteState ? TryFindResource("IconVolumeMute") as ImageSource : TryFindResource("IconVolume") as ImageSource;
@@ -210,7 +210,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// <param name="e"></param>
         private void InputSourceDetect_BacklightChanged(object sender, double e)
         {
-            Dispatcher.Invoke(new Action(() => { LightSlider.Value = e; }));
+            Dispatcher.Invoke(new System.Action(() => { LightSlider.Value = e; }));
         }
 
         /// <summary>

@@ -18,7 +18,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using ResidentSideBar.Api;
 using ResidentSideBar.Api.Interface;
-using ResidentSideBar.Api.Service;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Util;

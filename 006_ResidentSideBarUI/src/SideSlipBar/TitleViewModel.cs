@@ -11,7 +11,6 @@ using Sytazo.Windows.Input;
 using Sytazo.Windows.Localization;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Weather;
-using ResidentSideBar.UI.SideSlipBar.Controls;
 using ResidentSideBar.Util;
 
 namespace ResidentSideBar.UI.SideSlipBar

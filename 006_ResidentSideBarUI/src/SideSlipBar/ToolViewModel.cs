@@ -8,8 +8,6 @@ using Sytazo.Windows.Input;
 using Microsoft.Win32;
 using ResidentSideBar.Business;
 using ResidentSideBar.Business.Config;
-using ResidentSideBar.UI.SideSlipBar.Controls;
-using ResidentSideBar.UI.SideSlipBar.Helper;
 using ResidentSideBar.Util;
 
 namespace ResidentSideBar.UI.SideSlipBar
@@ -142,7 +140,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _startCURegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged_CU;
                 await StartMonitorRegistry();
             }
-            App.Current.Dispatcher.Invoke(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 InitInfos();
             });
@@ -155,7 +153,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _startLMRegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged;
                 await StartMonitorRegistry();
             }
-            App.Current.Dispatcher.Invoke(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 InitInfos();
             });

@@ -12,7 +12,7 @@ using Sytazo.Mathematics;
 using Sytazo.Windows.Input;
 using Sytazo.Windows.Localization;
 using Microsoft.Win32;
-using ResidentSideBar.Api.Service;
+using ResidentSideBar.Api;
 using ResidentSideBar.Business.Config;
 using ResidentSideBar.Util;
 using SharpVectors.Converters;

@@ -19,7 +19,7 @@ namespace ResidentSideBar.Util.DisplayUtil
     }
 
     /// <summary>
-    /// 当前的显示拓扑（QueryDisplayConfig）
+    /// 当前的显示拓扑（读：QueryDisplayConfig，写：SetDisplayConfig）
     /// </summary>
     public static class DisplayUtil
     {
@@ -49,7 +49,14 @@ namespace ResidentSideBar.Util.DisplayUtil
                     Marshal.FreeHGlobal(modes);
                 }
             }
+            // SDC_TOPOLOGY_* 与拓扑的取值相同，SDC_APPLY 立即生效
+            set => SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, SdcApply | (uint)value);
         }
+
+        private const uint SdcApply = 0x80;
+
+        [DllImport("user32.dll")]
+        private static extern int SetDisplayConfig(uint pathCount, IntPtr paths, uint modeCount, IntPtr modes, uint flags);
 
         [DllImport("user32.dll")]
         private static extern int GetDisplayConfigBufferSizes(uint flags, out uint pathCount, out uint modeCount);

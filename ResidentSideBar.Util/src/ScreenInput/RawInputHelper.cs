@@ -5,7 +5,7 @@ using Linearstar.Windows.RawInput;
 using Linearstar.Windows.RawInput.Native;
 #pragma warning disable CS8604 // 引用类型参数可能为 null。
 
-namespace SideSlipService
+namespace ResidentSideBar.Util.ScreenInput
 {
     /// <summary>
     /// An invisible zero-sized native window whose only job is to own a handle that raw input can
