@@ -27,6 +27,7 @@ using WinForm = System.Windows.Forms;
 using SetWindow = ResidentSideBar.Util.WindowExtension.WindowExtension;
 using System.IO;
 using Point = System.Windows.Point;
+using ResidentSideBar.UI.Topmost;
 
 namespace ResidentSideBar.UI
 {
@@ -154,6 +155,8 @@ namespace ResidentSideBar.UI
             IsShrinkBtnVisible = true;
             SetWindow.HideInTaskView(this);
             LoadResources();
+            CheckModelType();
+            this.SetTopmost();
             this.Loaded += MainWindow_Loaded;
             this.ContentRendered += MainWindow_ContentRendered;
             Service.SingleInstanceApp.OtherInstanceStartedUp += SingleInstanceApp_OtherInstanceStartedUp;
@@ -874,6 +877,7 @@ namespace ResidentSideBar.UI
         {
             _shrinkTimer?.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
             SetWindow.HideInTaskView(this);
+            SideBarState = SideState.Shrink;
         }
 
         /// <summary>

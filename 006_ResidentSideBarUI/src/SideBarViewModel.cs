@@ -805,6 +805,7 @@ namespace ResidentSideBar.UI
 					SettingDisplayOpened?.Invoke(element, location);
 				})
 			};
+			SideBarButtonDictionary.Add((int) _displayInt, DisplayButton);
 		}
 
 		/// <summary>

@@ -25,6 +25,7 @@ namespace Program.Tests
     /// The side bar's business rules that run without WPF: command lines, operate actions and
     /// their recovery, the registry readers, the weather service.
     /// </summary>
+    [Collection("Container")]
     public class ResidentSideBarBusinessTests
     {
         private static readonly string Registry = TestHelper.NewFolder();

@@ -77,6 +77,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             LoadResources();
             _isEnableSetDoubleStreamVolume = Win.AppConfig.AppConfig.GetSettingValue("enable_set_doublestream_volume", false, "sidebarsetting");
             _isEnableSettings = Win.AppConfig.AppConfig.GetSettingValue("enable_show_settings", true, "sidebarsetting");
+            SettingButton.Visibility = _isEnableSettings ? Visibility.Visible : Visibility.Collapsed;
             // Scale factor against a 1080 reference. Example: a 2160-pixel screen gives 0.5, which
             // rounds up to an overlap of 1.
             _ratio = ReferenceHeight / SystemParameters.PrimaryScreenHeight;

@@ -136,6 +136,11 @@ namespace ResidentSideBar.UI.SideSlipBar
             ToolShowOrderList = new List<string>();
             IotViewModel.Instance.ProcessOpened += (sender, args) => { OpenProcessEvent?.Invoke(sender, args); };
             InitToolButtonList();
+            // 启动时已安装的小工具（之后的安装和卸载由注册表监听添加或删除）
+            foreach (var appWidgetKey in RegistryHelper.GetAllAppWidget())
+            {
+                CreateItem(appWidgetKey);
+            }
             InitToolList();
             ShowToolButton();
             ShowMainToolBtn();
@@ -586,6 +591,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             {
                 toolButtonList.Add(button.Value);
             }
+            toolButtonList.AddRange(_thirdButtonDictionary.Values);
 
             var sortToolButtons = toolButtonList.OrderByDescending(x => x.Priority).ThenByDescending(x => x.Id);
             Application.Current.Dispatcher.Invoke(() =>
@@ -852,6 +858,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
             toolBtn.Image?.Freeze();
             _thirdButtonDictionary.Add(createRegisterMode.Id, toolBtn);
+            ShowToolButton();
             Log.Info($@"id:{createRegisterMode.Id}的小工具注册成功");
         }
 
