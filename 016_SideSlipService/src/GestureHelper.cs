@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using ResidentSideBar.Util.ScreenInput;
 
 namespace SideSlipService
 {
