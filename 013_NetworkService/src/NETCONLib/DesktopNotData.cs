@@ -48,6 +48,14 @@ namespace NETCONLib
             get;
         }
 
+        [DispId(2)]
+        tagSHARINGCONNECTIONTYPE SharingConnectionType
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(2)]
+            get;
+        }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(3)]
         void DisableSharing();

@@ -252,7 +252,7 @@ namespace NetworkService
 
                 var updatedSubnetMaskList = subnetMasks.ToList();
 
-                for (var i = 0; i < updatedIpList.Count - 1; i++)
+                for (var i = 0; i < updatedIpList.Count; i++)
                 {
                     var ip = updatedIpList[i];
                     if (ip != "192.168.137.1")

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Sytazo.Linq
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// 对每一项执行操作
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+    }
+}
