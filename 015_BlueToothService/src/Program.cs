@@ -66,6 +66,7 @@ using Newtonsoft.Json;
              }
              catch (Exception ex)
              {
+                 pairResult.Status = -1;
                  pairResult.Message = "WinRT Internal Error." + " InnerExceptionMessage : "+ex?.InnerException?.Message+ " ExceptionMessage: " + ex.Message;
              }
              return JsonConvert.SerializeObject(pairResult);
