@@ -14,7 +14,6 @@ using System.Diagnostics;
 using Microsoft.Win32;
 using Sytazo.IO;
 using ResidentSideBar.Util;
-using System.ServiceModel;
 using System.Timers;
 
 namespace WinFamily
@@ -564,7 +563,7 @@ namespace WinFamily
             //产品版本为空时，使用文件版本
             if (string.IsNullOrEmpty(version))
             {
-                version = string.Format("{0}.{1}.{2}.{3}", fileV.FileMajorPart, fileV.FileMinorPart, fileV.FileBuildPart, fileV.FilePrivatePart);
+                version = string.IsNullOrEmpty(fileV.FileVersion) ? string.Empty : string.Format("{0}.{1}.{2}.{3}", fileV.FileMajorPart, fileV.FileMinorPart, fileV.FileBuildPart, fileV.FilePrivatePart);
                 if (string.IsNullOrEmpty(version))
                 {
                     Log.Error(exeModel.AppName + " 获取不到版本号");
