@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -18,6 +19,20 @@ namespace Program.Tests
 
             Assert.Equal("true", run.Output.Trim());
             Assert.Equal("MEETING-ROOM-7", File.ReadAllText(file).Trim());
+        }
+
+        [Fact]
+        public void SetComputerName_PrintsItsResultWhenTheLogCannotBeWritten()
+        {
+            // 017 logs under CommonApplicationData (/usr/share under Mono), which nobody may not write.
+            var folder = TestHelper.NewFolder();
+            Process.Start("chmod", $"777 \"{folder}\"").WaitForExit();
+            var file = Path.Combine(folder, "name.txt");
+
+            var run = TestHelper.RunMono(Exe, "SetComputerName LOBBY-2", env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file }, asNobody: true);
+
+            Assert.Equal("true", run.Output.Trim());
+            Assert.Equal("LOBBY-2", File.ReadAllText(file).Trim());
         }
 
         [Theory]

@@ -28,5 +28,16 @@ namespace Program.Tests
 
             Assert.Throws<InvalidOperationException>(() => CommandLine.Execute("exit 1"));
         }
+
+        [Fact]
+        public void CommandLine_Execute_KeepsTheRedirectionOfAnErrorStream()
+        {
+            TestHelper.UseStub("cmd");
+
+            var run = System.Threading.Tasks.Task.Run(() => CommandLine.Execute("echo x 2>&1"));
+
+            Assert.True(run.Wait(10000), "the command did not end");
+            Assert.StartsWith("x", run.Result.StandardOutput);
+        }
     }
 }

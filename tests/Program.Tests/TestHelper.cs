@@ -104,9 +104,11 @@ namespace Program.Tests
         }
 
         public static (int ExitCode, string Output) RunMono(string exePath, string args = "", string input = null,
-            IDictionary<string, string> env = null, int timeoutMs = 60000)
+            IDictionary<string, string> env = null, int timeoutMs = 60000, bool asNobody = false)
         {
-            var info = new ProcessStartInfo("mono", $"\"{exePath}\" {args}")
+            // As nobody (uid 65534), who may write only where every user may.
+            var info = new ProcessStartInfo(asNobody ? "setpriv" : "mono",
+                (asNobody ? "--reuid=65534 --regid=65534 --clear-groups mono " : string.Empty) + $"\"{exePath}\" {args}")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

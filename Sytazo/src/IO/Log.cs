@@ -62,7 +62,7 @@ namespace Sytazo.IO
                     File.AppendAllText(Path.Combine(folder, "Log.txt"), line, Encoding.UTF8);
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 // 日志写不进去时不影响程序本身
             }
