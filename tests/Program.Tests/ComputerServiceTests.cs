@@ -29,7 +29,8 @@ namespace Program.Tests
             Process.Start("chmod", $"777 \"{folder}\"").WaitForExit();
             var file = Path.Combine(folder, "name.txt");
 
-            var run = TestHelper.RunMono(Exe, "SetComputerName LOBBY-2", env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file }, asNobody: true);
+            // A copy under the temp folder, which nobody may read wherever the repository is.
+            var run = TestHelper.RunMono(TestHelper.CopyPart("017_ComputerService", "ComputerService.exe"), "SetComputerName LOBBY-2", env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file }, asNobody: true);
 
             Assert.Equal("true", run.Output.Trim());
             Assert.Equal("LOBBY-2", File.ReadAllText(file).Trim());
