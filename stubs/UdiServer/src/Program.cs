@@ -50,9 +50,6 @@ namespace UdiServer
             _values[BackLightPath] = new JObject { ["value"] = 50 };
         }
 
-        /// <summary>The last value posted to /v1/touchmenu/control.</summary>
-        public string LastControl { get; private set; }
-
         public JObject Value(string path)
         {
             lock (_lock)
@@ -144,7 +141,8 @@ namespace UdiServer
                     }
                     if (path == "/v1/touchmenu/control" && method == "POST")
                     {
-                        LastControl = (string)json["value"];
+                        // The device opens the setting the value names; here it is only logged.
+                        Console.WriteLine($"control: {json["value"]}");
                         return (200, json.ToString(Formatting.None));
                     }
                     if (path == "/v1/udi/events/add" || path == "/v1/udi/events/remove")
