@@ -41,7 +41,8 @@ namespace SOLLEVO.WCF.Framework
         {
             _cancellation = new CancellationTokenSource();
             var token = _cancellation.Token;
-            Task.Run(() => AcceptLoop(token));
+            // 第一个管道在返回前就开始监听，之后的等待在线程池上继续
+            _ = AcceptLoop(token);
         }
 
         public void Stop()
@@ -91,7 +92,7 @@ namespace SOLLEVO.WCF.Framework
                 _listening = pipe;
                 try
                 {
-                    await pipe.WaitForConnectionAsync(token);
+                    await pipe.WaitForConnectionAsync(token).ConfigureAwait(false);
                 }
                 catch (Exception)
                 {

@@ -60,7 +60,8 @@ namespace UdiServer
 
         public UdiServer Start(string pipeName = PipeName)
         {
-            Task.Run(() => AcceptLoop(pipeName));
+            // The first pipe listens before Start returns; the waits go on on the thread pool.
+            _ = AcceptLoop(pipeName);
             return this;
         }
 
@@ -73,7 +74,7 @@ namespace UdiServer
                 _listening = pipe;
                 try
                 {
-                    await pipe.WaitForConnectionAsync(_stop.Token);
+                    await pipe.WaitForConnectionAsync(_stop.Token).ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
