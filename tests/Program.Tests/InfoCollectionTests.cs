@@ -16,6 +16,7 @@ namespace Program.Tests
     /// 011's upload paths against the report server stand-in, which the settings file
     /// (InfoCollection.json beside the library) points at.
     /// </summary>
+    [Collection("InfoCollection")]
     public class InfoCollectionTests : IDisposable
     {
         private readonly string _reports = TestHelper.NewFolder();

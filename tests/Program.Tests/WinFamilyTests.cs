@@ -8,8 +8,10 @@ namespace Program.Tests
 {
     /// <summary>
     /// 009's batch install through ExeOperation, with bash installers that write their version into
-    /// this run's Mono registry.
+    /// this run's Mono registry. Its telemetry goes where InfoCollectionTests' report server
+    /// listens, so the two do not run at once.
     /// </summary>
+    [Collection("InfoCollection")]
     public class WinFamilyTests
     {
         [Fact]
