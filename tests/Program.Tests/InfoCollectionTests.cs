@@ -33,8 +33,9 @@ namespace Program.Tests
   ""DefaultCollectionInitInfo"": {{ ""CollectionInfoId"": ""x"", ""CommitThreshold"": 3, ""FridayAppId"": ""friday-app"",
     ""SundayAuthAppId"": ""sunday-app"", ""SundayAuthAppSecret"": ""s3cret"" }}
 }}");
-            // Mono has no WMI, so CommonProperty (device details) cannot be built here: the tests
-            // give it the instance it would have made once.
+            // CommonProperty (device details) names the reporting program, its entry assembly, and
+            // the test host's domain has none: the tests here give it the instance it would have
+            // made once; the first builds it for real in a program's domain (Main below).
             var field = typeof(Info).Assembly.GetType("SOLLEVO.InfoCollection.Environments.CommonProperty")
                 .GetField("_commonProperty", BindingFlags.NonPublic | BindingFlags.Static);
             if (field.GetValue(null) == null)
@@ -61,22 +62,40 @@ namespace Program.Tests
             new SOLLEVO.InfoCollection.Cache.InfoCollection().GetCacheFolder(new CollectionInitInfo { CollectionInfoId = id })
                 .First(f => f.EndsWith(platform));
 
-        [Fact]
-        public void ReportEvent_PostsEachBatchOnceWhenItReachesTheThreshold()
+        /// <summary>A program that reports seven events through Info, as the side bar does:
+        /// Program.Tests.exe &lt;address id&gt;.</summary>
+        public static void Main(string[] args)
         {
-            var id = Guid.NewGuid().ToString("N");
             for (var i = 1; i <= 7; i++)
             {
-                Info.ReportEvent($"event{i}", new Dictionary<string, string> { ["n"] = i.ToString() }, id);
+                Info.ReportEvent($"event{i}", new Dictionary<string, string> { ["n"] = i.ToString() }, args[0]);
             }
+        }
+
+        [Fact]
+        public void ReportEvent_PostsEachBatchOnceWhenItReachesTheThreshold_WithTheDeviceDetails()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            var program = AppDomain.CreateDomain("program", null, AppDomain.CurrentDomain.SetupInformation);
+            program.ExecuteAssembly(typeof(InfoCollectionTests).Assembly.Location, new[] { id });
 
             var reports = Reports(2);
+            AppDomain.Unload(program);
             Assert.Equal(2, reports.Count);
             var posted = reports.Select(r => JObject.Parse((string)r["Body"])).ToList();
             Assert.Equal(new[] { "event1", "event2", "event3", "event4", "event5", "event6" },
                 posted.SelectMany(b => b["$sp"]).Select(e => (string)e["$code"]));
             Assert.Equal("1", (string)posted[0]["$sp"][0]["n"]);
-            Assert.Equal("friday-app", (string)posted[0]["$cp"]["$appId"]);
+            var device = posted[0]["$cp"];
+            Assert.Equal("friday-app", (string)device["$appId"]);
+            Assert.Equal("Program.Tests", (string)device["app_name"]);
+            // From the display (Xvfb here) and the WMI stand-in's data (TestHelper).
+            Assert.Matches(@"^[1-9]\d*\*[1-9]\d*$", (string)device["res"]);
+            Assert.True(int.Parse((string)device["dpi"]) > 0);
+            Assert.Matches(@"^\d+inch$", (string)device["screen_size"]);
+            Assert.Equal("12GB", (string)device["PC_MEMORY"]);
+            Assert.Equal($"Intel(R) Core(TM) i5-8500 CPU @ 3.00GHz,{Environment.ProcessorCount}核", (string)device["PC_CPU"]);
+            Assert.Equal("Intel(R) UHD Graphics 630", (string)device["PC_DISPLAYCARD"]);
             Assert.Equal("/friday", (string)reports[0]["Path"]);
             Assert.Equal("friday-app", (string)reports[0]["Headers"]["X-Friday-Appid"]);
             Assert.True(long.Parse((string)reports[0]["Headers"]["X-Friday-Time"]) > 0);

@@ -15,11 +15,13 @@ namespace Program.Tests
     {
         /// <summary>
         /// Mono keeps the registry in files: this test run gets its own, read once per process, so
-        /// every test class calls TestHelper before it touches the registry.
+        /// every test class calls TestHelper before it touches the registry or WMI.
         /// </summary>
         static TestHelper()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
+            // The WMI stand-in's instances (a processor, memory modules, a display configuration).
+            Environment.SetEnvironmentVariable("WMI_DATA", Path.Combine(RepoRoot, "stubs", "System.Management", "wmi.json"));
         }
 
         public static string RepoRoot

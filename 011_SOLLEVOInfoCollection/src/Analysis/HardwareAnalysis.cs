@@ -43,11 +43,14 @@ namespace SOLLEVO.InfoCollection.Analysis
 		/// </summary>
 		static internal string GetPhysicalScreenSize()
 		{
-			IntPtr hdc = Graphics.FromHwnd(IntPtr.Zero).GetHdc();
+			var graphics = Graphics.FromHwnd(IntPtr.Zero);
+			IntPtr hdc = graphics.GetHdc();
 			// GetDeviceCaps reports millimetres, so dividing by ten gives centimetres before the
 			// inch conversion.
 			var x = GetDeviceCaps(hdc, (int)DeviceCap.HORZSIZE) / 10.0;
 			var y = GetDeviceCaps(hdc, (int)DeviceCap.VERTSIZE) / 10.0;
+			graphics.ReleaseHdc(hdc);
+			graphics.Dispose();
 			// The diagonal is truncated, not rounded: 477 by 268 mm gives about 54.7 cm, which
 			// becomes 21inch.
 			return (int)(Math.Sqrt(x * x + y * y) / 2.54) + "inch";
