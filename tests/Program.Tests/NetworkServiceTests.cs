@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 using NetworkService;
 using NetworkService.Business;
@@ -9,13 +12,51 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// 013's rules that run without WMI: the static address clean-up and the route rule check.
+    /// 013's guard as the service runs it on the stand-ins, and its rules: the static address
+    /// clean-up and the route rule check.
     /// </summary>
     public class NetworkServiceTests
     {
         static NetworkServiceTests()
         {
             TestHelper.UseStub("cmd");
+        }
+
+        [Fact]
+        public void Service_PicksTheX5Guard_EnablesTheCard_SetsItsAddress_AndAddsTheRouteAndNat()
+        {
+            // The X5 board's WMI data: its card starts disabled, with DHCP and a DNS server.
+            var folder = TestHelper.NewFolder();
+            var wmi = Path.Combine(folder, "wmi.json");
+            File.Copy(Path.Combine(TestHelper.RepoRoot, "stubs", "System.Management", "x5.json"), wmi);
+            var exe = TestHelper.PartExe("013_NetworkService", "NetworkService.exe");
+            var info = new ProcessStartInfo("mono", $"\"{exe}\"") { UseShellExecute = false };
+            info.EnvironmentVariables["WMI_DATA"] = wmi;
+            info.EnvironmentVariables["NETWORK_STATE"] = folder;
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.GetDirectoryName(exe);
+            info.EnvironmentVariables["PATH"] = string.Join(Path.PathSeparator.ToString(),
+                new[] { "cmd", "route", "netsh", "powershell" }.Select(s => Path.Combine(TestHelper.RepoRoot, "stubs", s))) +
+                Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+
+            // The first check enables the card, the next (5 s later) gives it the static address.
+            string data;
+            using (var service = Process.Start(info))
+            {
+                var started = DateTime.Now;
+                do
+                {
+                    Thread.Sleep(200);
+                    data = File.ReadAllText(wmi);
+                } while (!data.Contains("192.168.153.254") && DateTime.Now - started < TimeSpan.FromSeconds(20));
+                service.Kill();
+                service.WaitForExit();
+            }
+            data = File.ReadAllText(wmi);
+
+            Assert.Contains("\"NetEnabled\":true", data);
+            Assert.Contains("\"DHCPEnabled\":false,\"IPAddress\":[\"192.168.153.254\"],\"IPSubnet\":[\"255.255.255.0\"]", data);
+            Assert.Equal("192.168.154.0 255.255.255.0 192.168.153.253 291 persistent\n", File.ReadAllText(Path.Combine(folder, "routes")));
+            Assert.Equal("SOLLEVO_NAT 192.168.153.0/24\n", File.ReadAllText(Path.Combine(folder, "nat")));
         }
 
         [Fact]
