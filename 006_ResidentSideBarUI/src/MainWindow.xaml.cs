@@ -374,6 +374,8 @@ namespace ResidentSideBar.UI
                 += SideBarViewModelInstance_SideSlipBarOpened;
             SideBarViewModel.SideBarViewModelInstance.SettingDisplayOpened
                 += SideBarViewModelInstance_SettingDisplayOpened;
+            SideBarViewModel.SideBarViewModelInstance.ShrinkEvent
+                += (sender, e) => Dispatcher.Invoke(ShrinkSideBar);
             // Created stopped. Each expand arms it for 30 seconds, after which
             // ShrinkSideBarCallback collapses the panel.
             _shrinkTimer =

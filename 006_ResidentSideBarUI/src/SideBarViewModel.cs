@@ -213,6 +213,23 @@ namespace ResidentSideBar.UI
 			Service.GlobalManager.DeleteGlobalButtonEvent += GlobalBtnInstance_GlobalBtnDelEvent;
             Service.GlobalManager.GlobalBtnClicked += BtnClicked;
             Service.GlobalManager.ChangeWindowVisibility += GlobalManager_ChangeWindowVisibility;
+            // --operate HideSideBar/ShowSideBar; when the asking processes are gone, the window
+            // goes back to the setting it starts with.
+            Service.EventAggregator.Subscribe(Command.HideSideBar, (sender, args) =>
+            {
+                Application.Current.Dispatcher.Invoke(() => IsShowWindow = false);
+            });
+            Service.EventAggregator.Subscribe(Command.ShowSideBar, (sender, args) =>
+            {
+                Application.Current.Dispatcher.Invoke(() => IsShowWindow = true);
+            });
+            Service.EventAggregator.Subscribe<RecoverOperationArgs>((sender, args) =>
+            {
+                if (Command.HideSideBar.Equals(args.ActionType) || Command.ShowSideBar.Equals(args.ActionType))
+                {
+                    Application.Current.Dispatcher.Invoke(() => IsShowWindow = AppInteraction.IsShowWindow());
+                }
+            });
 			// 向全局区添加APPS列表按钮
 			Api.Service.GlobalManager.AddStaticGlobalButton();
             

@@ -159,6 +159,11 @@ namespace ResidentSideBar.UI.SideSlipBar
                 Canvas.SetLeft(SideSlipBarBorder, RightPackUpGrid.ActualWidth - Math.Ceiling(_ratio));
                 Canvas.SetTop(RightPackUpGrid, location.Point.Y);
             }
+            // The canvas is as wide as the border and the visible pack-up grid, less their overlap,
+            // so that the window can align the panel to the screen's edge.
+            var packUpGrid = location.HorizontalAlignment == HorizontalAlignment.Left ? LeftPackUpGrid : RightPackUpGrid;
+            packUpGrid.UpdateLayout();
+            SideSlipBarCanvas.Width = SideSlipBarBorder.ActualWidth + packUpGrid.ActualWidth - Math.Ceiling(_ratio);
         }
 
         private void VolumeUtil_VolumeChanged(object sender, float e)

@@ -1,7 +1,8 @@
 // Plain stand-in for SharpVectors (an SVG renderer, not served here and not rebuilt), with only
 // what 006's view models call: FileSvgReader.GetDrawingGroup(path) turns the file's <path d="..">
 // elements into filled geometries (WPF's path mini-language reads SVG path data). Other SVG
-// elements are not drawn.
+// elements, and a path whose fill or data it cannot read, are not drawn.
+using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
@@ -40,9 +41,17 @@ namespace SharpVectors.Converters
                     continue;
                 }
                 var fill = (string)path.Attribute("fill");
-                var brush = fill == "none" ? null
-                    : (Brush)new BrushConverter().ConvertFrom(null, _settings.CultureInfo, string.IsNullOrEmpty(fill) ? "Black" : fill);
-                shapes.Children.Add(new GeometryDrawing(brush, null, Geometry.Parse(data)));
+                try
+                {
+                    var brush = fill == "none" ? null
+                        : (Brush)new BrushConverter().ConvertFrom(null, _settings.CultureInfo, string.IsNullOrEmpty(fill) ? "Black" : fill);
+                    shapes.Children.Add(new GeometryDrawing(brush, null, Geometry.Parse(data)));
+                }
+                catch (FormatException)
+                {
+                    // A fill or path data that it cannot read (url(#..), currentColor, rgb(..),
+                    // arcs WPF rejects): that element is left out.
+                }
             }
             return shapes;
         }
