@@ -102,7 +102,7 @@ namespace System.Management
     public class ManagementClass : ManagementObject
     {
         public ManagementClass(string path)
-            : base(WmiData.Namespace(path.Contains(":") ? path.Substring(0, path.IndexOf(':')) : null), path.Substring(path.IndexOf(':') + 1), -1)
+            : base(WmiData.Namespace(null), path, -1)
         {
         }
 

@@ -104,7 +104,7 @@ namespace System.Management
         /// <summary>JSON arrays of strings become string[], as WMI hands them out.</summary>
         public static object ToValue(object value)
         {
-            if (value is string || !(value is IEnumerable items) || value is IDictionary)
+            if (value is string || !(value is IEnumerable items))
             {
                 return value;
             }
