@@ -39,7 +39,9 @@ namespace UdiServer
         private readonly Dictionary<string, HashSet<string>> _subscriptions = new Dictionary<string, HashSet<string>>();
         private readonly List<(string Uuid, StreamWriter Writer)> _streams = new List<(string, StreamWriter)>();
         private readonly CancellationTokenSource _stop = new CancellationTokenSource();
-        private NamedPipeServerStream _listening;
+        // Under Mono the pipes of one name share a listening socket that lives while any of them is
+        // open, and a pending wait ignores its token: Dispose closes them all.
+        private readonly HashSet<Stream> _pipes = new HashSet<Stream>();
 
         public UdiServer()
         {
@@ -71,14 +73,18 @@ namespace UdiServer
             {
                 var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut,
                     NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-                _listening = pipe;
+                lock (_lock)
+                {
+                    _pipes.Add(pipe);
+                }
                 try
                 {
                     await pipe.WaitForConnectionAsync(_stop.Token).ConfigureAwait(false);
+                    _stop.Token.ThrowIfCancellationRequested();
                 }
                 catch (Exception)
                 {
-                    pipe.Dispose();
+                    Close(pipe);
                     return;
                 }
                 _ = Task.Run(() => Serve(pipe));
@@ -124,7 +130,16 @@ namespace UdiServer
             {
                 Console.WriteLine($"Request failed: {e.Message}");
             }
+            Close(pipe);
+        }
+
+        private void Close(Stream pipe)
+        {
             pipe.Dispose();
+            lock (_lock)
+            {
+                _pipes.Remove(pipe);
+            }
         }
 
         private (int, string) Handle(string method, string path, string body)
@@ -220,6 +235,8 @@ namespace UdiServer
                 catch (Exception)
                 {
                     _streams.Remove(stream);
+                    stream.Writer.BaseStream.Dispose();
+                    _pipes.Remove(stream.Writer.BaseStream);
                 }
             }
         }
@@ -248,13 +265,13 @@ namespace UdiServer
         public void Dispose()
         {
             _stop.Cancel();
-            _listening?.Dispose();
             lock (_lock)
             {
-                foreach (var stream in _streams)
+                foreach (var pipe in _pipes)
                 {
-                    stream.Writer.BaseStream.Dispose();
+                    pipe.Dispose();
                 }
+                _pipes.Clear();
                 _streams.Clear();
             }
         }
