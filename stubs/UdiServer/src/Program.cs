@@ -235,8 +235,6 @@ namespace UdiServer
                 catch (Exception)
                 {
                     _streams.Remove(stream);
-                    stream.Writer.BaseStream.Dispose();
-                    _pipes.Remove(stream.Writer.BaseStream);
                 }
             }
         }
