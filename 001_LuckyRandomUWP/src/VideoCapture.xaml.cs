@@ -101,7 +101,7 @@ namespace LuckyRandom.UWP
         {
             var stopwatch = new Stopwatch();
             stopwatch.Start();
-            // Rendering must run on the UI thread, so the snapshot is taken through the preview
+            // The capture is used on the UI thread, so the snapshot is taken through the preview
             // control's dispatcher.
             var bitmap = await PreviewControl.Dispatcher.RunTaskAsync(async () =>
             {
@@ -109,16 +109,11 @@ namespace LuckyRandom.UWP
                 {
                     Log.Info($"AcquireLatestFrame, ControlWidth: {PreviewControl.ActualWidth} ControlHeight: {PreviewControl.ActualHeight}"
                              + $"TransformerWidth: {LayoutTransformer.ActualWidth} TransformerHeight: {LayoutTransformer.ActualHeight}");
-                    // The snapshot is of the LayoutTransformer as shown on screen, with its
-                    // transform applied, at the rendered pixel size rather than the camera
-                    // resolution.
-                    var renderTarget = new RenderTargetBitmap();
-                    await renderTarget.RenderAsync(LayoutTransformer);
-                    Log.Info("AcquireLatestFrame From LayoutTransformer Succeed.");
-                    var pixels = await renderTarget.GetPixelsAsync();
-                    // RenderTargetBitmap pixels are BGRA8, so the buffer is wrapped with that
-                    // format and the rendered width and height.
-                    return SoftwareBitmap.CreateCopyFromBuffer(pixels, BitmapPixelFormat.Bgra8, renderTarget.PixelWidth, renderTarget.PixelHeight);
+                    // The snapshot is the camera's current preview frame at the preview
+                    // resolution: RenderTargetBitmap does not capture a CaptureElement's video.
+                    var frame = await _mediaCapture.GetPreviewFrameAsync();
+                    Log.Info("AcquireLatestFrame From Preview Succeed.");
+                    return frame.SoftwareBitmap;
                 }
                 catch (Exception ex)
                 {
@@ -192,6 +187,7 @@ namespace LuckyRandom.UWP
                     if (_frameReader != null)
                     {
                         _frameReader.FrameArrived -= FrameReaderOnFrameArrived;
+                        _frameReader.Dispose();
                         _frameReader = null;
                     }
 
@@ -253,7 +249,7 @@ namespace LuckyRandom.UWP
                     {
                         if (selected.SourceInfo.VideoProfileMediaDescription.FirstOrDefault(profile => profile.Width == 1920) == null)
                         {
-                            var resolution = selected.SourceInfo.VideoProfileMediaDescription[0];
+                            var resolution = selected.SourceInfo.VideoProfileMediaDescription.FirstOrDefault();
                         }
                     }
 

@@ -30,8 +30,8 @@ namespace ResidentSideBar.Business
         --iconpath <iconpath>    图标的绝对路径（格式不限）.
         --title <title>   小工具名称.
         --actionType <actionType>   操作类型
-        --isNeedPosition  小工具的启动参数是否需要位置信息（默认为false）
-        --isNew           是否增加小工具新增标识(默认为false)
+        --isNeedPosition <isNeedPosition>  小工具的启动参数是否需要位置信息（默认为false）
+        --isNew <isNew>   是否增加小工具新增标识(默认为false)
         --pid <pid>             进程id
         --position <position>       位置
     ";

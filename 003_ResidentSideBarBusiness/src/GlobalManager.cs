@@ -146,6 +146,7 @@ namespace ResidentSideBar.Business
             {
                 DeleteGlobalButtonEvent?.Invoke(this, sideBarButton);
             }
+            _staticButtonIdList.Clear();
             AddStaticGlobalButton();
         }
 

@@ -3,6 +3,7 @@ using ResidentSideBar.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace ResidentSideBar.Business
 {
@@ -52,6 +53,10 @@ namespace ResidentSideBar.Business
         public bool Execute(List<string> args)
         {
             // Removes the program path in place; callers must pass a list they own.
+            if (args.Count == 0)
+            {
+                return false;
+            }
             args.RemoveAt(0);
 
             if (!args.Contains(@"--operate"))
@@ -100,8 +105,10 @@ namespace ResidentSideBar.Business
         /// <param name="processId">进程Id</param>
         private void DoSomethingWhenProcessExit(int processId)
         {
-            // Runs on a background task when the process exits, or at once if it is already gone.
-            ProcessHelper.ExecuteWhenProcessExit(processId, () =>
+            // Runs when the process exits, or at once if it is already gone, on the thread that
+            // handles the requests (the UI thread), which alone touches the records.
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
+            ProcessHelper.ExecuteWhenProcessExit(processId, () => context.Post(state =>
             {
                 Log.Info($"进程 {processId} 已退出");
                 _pidRecord.Remove(processId);   // 对进程记录进行处理
@@ -139,7 +146,7 @@ namespace ResidentSideBar.Business
                         }
                     }
                 }
-            });
+            }, null));
         }
     }
 }

@@ -18,9 +18,11 @@ namespace ResidentSideBar.Business
         {
             try
             {
-                var process = Process.GetProcessById(pid);
-                // Any failure, such as an unknown pid or denied access, counts as not existing.
-                return !process.HasExited;
+                using (var process = Process.GetProcessById(pid))
+                {
+                    // Any failure, such as an unknown pid or denied access, counts as not existing.
+                    return !process.HasExited;
+                }
             }
             catch (Exception)
             {
@@ -36,20 +38,23 @@ namespace ResidentSideBar.Business
         public static void ExecuteWhenProcessExit(int pid, System.Action action)
         {
             Process p = null;
+            var hasExited = true;
 
             try
             {
                 p = Process.GetProcessById(pid);
+                hasExited = p.HasExited;
             }
             catch (Exception)
             {
             }
 
             // 进程不存在
-            if (p == null || p.HasExited)
+            if (hasExited)
             {
-                // An already exited or unknown process runs the action at once on the calling
-                // thread.
+                // An already exited or unknown process, or one whose state may not be read (as in
+                // IsProcessExist), runs the action at once on the calling thread.
+                p?.Dispose();
                 action?.Invoke();
                 return;
             }
@@ -58,6 +63,7 @@ namespace ResidentSideBar.Business
             // thread.
             Task.Run(() => { p.WaitForExit(); }).ContinueWith(t =>
             {
+                p.Dispose();
                 action.Invoke();
             });
         }

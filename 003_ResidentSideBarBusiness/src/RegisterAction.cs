@@ -13,6 +13,10 @@ namespace ResidentSideBar.Business
         public bool Execute(List<string> args)
         {
             // Same list handling as OperateAction: the program path is removed in place.
+            if (args.Count == 0)
+            {
+                return false;
+            }
             args.RemoveAt(0);
 
             if (!args.Contains("--register") && !args.Contains("--unregister"))

@@ -213,17 +213,20 @@ namespace ResidentSideBar.Business
         /// <returns></returns>
         private static string GetCpuInfo()
         {
-            var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
-            // Returns the first processor name read; further processors are ignored.
-            foreach (var item in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
+            using (var processors = searcher.Get())
             {
-                try
+                // Returns the first processor name read; further processors are ignored.
+                foreach (var item in processors)
                 {
-                    return item.GetPropertyValue("Name").ToString();
-                }
-                catch
-                {
-                    // ignored
+                    try
+                    {
+                        return item.GetPropertyValue("Name").ToString();
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
                 }
             }
 

@@ -11,9 +11,9 @@ namespace NodeJSWrapper
         public ClientService Client { get; set; }
 
         /// <summary>
-        /// Handlers for service state changes, keyed by number; the dictionary is never created
-        /// here.
+        /// Handlers for service state changes, keyed by the host's callback; the dictionary is
+        /// never created here.
         /// </summary>
-        public Dictionary<int, System.EventHandler<ServiceState>> Events { get; set; }
+        public Dictionary<System.Func<object, System.Threading.Tasks.Task<object>>, System.EventHandler<ServiceState>> Events { get; set; }
     }
 }

@@ -81,7 +81,7 @@ namespace NodeJSWrapper
                             Client = new ClientService(clientId),
                             ClientId = clientId,
                             ServiceName = serviceName,
-                            Events = new Dictionary<int, EventHandler<ServiceState>>()
+                            Events = new Dictionary<Func<object, Task<object>>, EventHandler<ServiceState>>()
                         };
                         Clients.Add(client);
                     }
@@ -167,15 +167,15 @@ namespace NodeJSWrapper
             {
                 Func<object, Task<object>> func;
                 string clientId;
-                int key;
+                Func<object, Task<object>> key;
                 try
                 {
 
                     func = (Func<object, Task<object>>)(input.func);
                     clientId = (string)(input.clientId);
-                    // The key is the delegate's hash code, so passing the same func object again
-                    // is a no-op, and removal needs the same func object that was added.
-                    key = func.GetHashCode();
+                    // The key is the delegate itself, so passing an equal func (same method and
+                    // target) again is a no-op, and removal needs a func equal to the one added.
+                    key = func;
                 }
                 catch (Exception)
                 {
@@ -184,9 +184,12 @@ namespace NodeJSWrapper
                 var client = GetWrapperClientByClientId(clientId);
                 Log.Info($"[AddServerStateChangedEventAsync]Client id is {clientId}, key is {key}");
                 // Adding the same func twice returns "200" without attaching a second handler.
-                if (client.Events.ContainsKey(key))
+                lock (client.Events)
                 {
-                    return "200";
+                    if (client.Events.ContainsKey(key))
+                    {
+                        return "200";
+                    }
                 }
                 try
                 {
@@ -224,11 +227,14 @@ namespace NodeJSWrapper
                             Log.Error($"S的类型为{s.GetType()}");
                         }
                     };
-                    client.Events.Add(key, handler);
-                    // The handler is recorded before subscribing so that
-                    // RemoveServerStateChangedEventAsync can unsubscribe the exact delegate
-                    // instance.
-                    client.Client.ServerStateChanged += handler;
+                    lock (client.Events)
+                    {
+                        client.Events.Add(key, handler);
+                        // The handler is recorded before subscribing so that
+                        // RemoveServerStateChangedEventAsync can unsubscribe the exact delegate
+                        // instance.
+                        client.Client.ServerStateChanged += handler;
+                    }
 
                     return "200";
                 }
@@ -257,13 +263,13 @@ namespace NodeJSWrapper
             {
                 Func<object, Task<object>> func;
                 string clientId;
-                int key;
+                Func<object, Task<object>> key;
                 try
                 {
 
                     func = (Func<object, Task<object>>)(input.func);
                     clientId = (string)(input.clientId);
-                    key = func.GetHashCode();
+                    key = func;
                 }
                 catch (Exception)
                 {
@@ -275,10 +281,13 @@ namespace NodeJSWrapper
                 try
                 {
                     // Removing an unknown func is not an error and still returns "200".
-                    if (client.Events.ContainsKey(key))
+                    lock (client.Events)
                     {
-                        client.Client.ServerStateChanged -= client.Events[key];
-                        client.Events.Remove(key);
+                        if (client.Events.ContainsKey(key))
+                        {
+                            client.Client.ServerStateChanged -= client.Events[key];
+                            client.Events.Remove(key);
+                        }
                     }
                     return "200";
                 }

@@ -177,6 +177,7 @@ namespace MailService
                             {
                                 Sytazo.IO.Log.Error("尝试 SMTP 服务器认证超时……");
                                 failedReason = "Attempting SMTP server authentication timeout...";
+                                tokenSource.Cancel();
 
                                 //大量使用该方法，不能使用 LogMessage 将 Log 输出到界面
                                 continue;
@@ -215,9 +216,9 @@ namespace MailService
 
                     using (var client = new SmtpClient())
                     {
-                        //SMTP 所用的 SSL 验证过程和 HTTPS 不太一致，无法直接挪用 HTTPS 中所用到的方法，为了防止服务器证书校验导致发送失败，直接移除证书校验
+                        //只接受校验通过的服务器证书
                         client.ServerCertificateValidationCallback +=
-                            (sender, certificate, chain, errors) => true; //普通用户不带证书
+                            (sender, certificate, chain, errors) => errors == SslPolicyErrors.None; //普通用户不带证书
 
                         //使用指定的连接方式连接 SMTP 服务器
                         await client.ConnectAsync(smtpServer, smtpPort, secureSocketOptions, cancellationToken);
@@ -225,8 +226,14 @@ namespace MailService
                         Sytazo.IO.Log.Info("SMTP 服务器连接成功，开始发送认证信息……");
 
                         if (isCheckAuthentic)
+                        {
+                            //用户名和密码只在加密连接上发送
+                            if (!client.IsSecure)
+                                return (false, "SMTP 服务器连接未加密，不发送用户名和密码");
+
                             //如果配置界面校验身份验证，则发送用户名和密码进行验证
                             await client.AuthenticateAsync(username, password, cancellationToken);
+                        }
 
                         var message = new MimeMessage
                         {

@@ -18,7 +18,12 @@ namespace Program.Tests
                 var run = TestHelper.RunMono(Exe, $"--address=me@example.com --username=me --smtpserver=127.0.0.1 --port={port}");
 
                 Assert.Equal("{\"Result\":true,\"Message\":\"\"}", run.Output.Trim());
+
+                // A password goes only over an encrypted connection, which this server does not offer.
+                run = TestHelper.RunMono(Exe, $"--address=me@example.com --username=me --smtpserver=127.0.0.1 --port={port} --password=secret");
+                Assert.StartsWith("{\"Result\":false,", run.Output.Trim());
             }
+            Assert.False(File.Exists(Path.Combine(folder, "2.eml")));
 
             var mail = MimeMessage.Load(Path.Combine(folder, "1.eml"));
             Assert.Equal("me@example.com", mail.To.ToString());

@@ -43,7 +43,7 @@ namespace Program.Tests
 
             var register = new CommandLineArgs(Args("--register --id g1 --iconpath /i.png --title Tool --isNeedPosition true --exepath /t.exe a b").Skip(1).ToList());
             Assert.True(register.IsRegister);
-            Assert.Equal(new[] { "g1", "/i.png", "Tool", "/t.exe", "True" }, new[] { register.Id, register.IconPath, register.Title, register.ExePath, register.IsNeedPosition });
+            Assert.Equal(new[] { "g1", "/i.png", "Tool", "/t.exe", "true" }, new[] { register.Id, register.IconPath, register.Title, register.ExePath, register.IsNeedPosition });
             Assert.Equal(new[] { "a", "b" }, register.Params);
 
             // A line that fits no usage line leaves everything unset (its output goes to PrintExit).
@@ -67,8 +67,9 @@ namespace Program.Tests
             var register = new RecordingRegister();
             Container.Current.Set<IRegister>(register);
 
+            Assert.False(new RegisterAction().Execute(new List<string>()));
             Assert.False(new RegisterAction().Execute(Args("--operate --actionType HideMark")));
-            Assert.True(new RegisterAction().Execute(Args("--register --id g1 --iconpath /i.png --title Tool --isNew true --exepath /t.exe x")));
+            Assert.True(new RegisterAction().Execute(Args("--register --id g1 --iconpath /i.png --title Tool --isNeedPosition false --isNew true --exepath /t.exe x")));
             Assert.True(new RegisterAction().Execute(Args("--unregister --id g1")));
 
             var mode = Assert.IsType<CreateRegisterMode>(register.Calls[0]);
@@ -91,6 +92,7 @@ namespace Program.Tests
             var second = Process.Start("sleep", "30");
             try
             {
+                Assert.False(action.Execute(new List<string>()));
                 Assert.False(action.Execute(Args("--register --id x")));
                 // A sender that is not running is ignored but counts as handled.
                 Assert.True(action.Execute(Args("--operate --actionType HideQuickAppTab --pid 999999")));
