@@ -163,6 +163,7 @@ namespace ResidentSideBar.UI
             this.Unloaded += (s, e) =>
             {
                 _shrinkTimer?.Dispose();
+                _autoHideWindowTimer?.Dispose();
                 Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
                 Microsoft.Win32.SystemEvents.DisplaySettingsChanging -= SystemEventsOnDisplaySettingsChanging;
                 //未显示折叠按钮时才注册了快捷键

@@ -386,10 +386,13 @@ namespace ResidentSideBar.UI
             // When the AppManager key itself is gone the current watcher is detached and a new one
             // is started, so the handler is never subscribed twice to the same monitor; the checks
             // below still run against the registry as it is now.
-            if (Registry.LocalMachine.OpenSubKey(RegistryPath) == null)
+            using (var appManagerKey = Registry.LocalMachine.OpenSubKey(RegistryPath))
             {
-                _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
-                await RegistControl();
+                if (appManagerKey == null)
+                {
+                    _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
+                    await RegistControl();
+                }
             }
 
             var sideslipbarRegName =
@@ -646,10 +649,9 @@ namespace ResidentSideBar.UI
 		                Win32Util.keybd_event(Win32Util.VK_LWIN, 0, Win32Util.KEYEVENTF_KEYUP, 0);
 		                Win32Util.keybd_event(Win32Util.VK_D, 0, Win32Util.KEYEVENTF_KEYUP, 0);
 		            }
-
 		            // With this setting on, Win+D is also sent after the container call succeeds,
 		            // so Home always ends on the desktop.
-		            if (AppConfig.GetSettingValue("isWinD_to_home", false, "sidebarsetting"))
+		            else if (AppConfig.GetSettingValue("isWinD_to_home", false, "sidebarsetting"))
 		            {
 		                Win32Util.keybd_event(Win32Util.VK_LWIN, 0, 0, 0);
 		                Win32Util.keybd_event(Win32Util.VK_D, 0, 0, 0);

@@ -123,7 +123,7 @@ namespace LastContainer.Defender
         }
 
         /// <summary>
-        /// Force kills every process whose image name is LastContainer.exe. The one second pause
+        /// Force kills every process of this session whose image name is LastContainer.exe. The one second pause
         /// gives taskkill time before the loop checks again.
         /// </summary>
         private static void Killer()
@@ -133,7 +133,7 @@ namespace LastContainer.Defender
                              StartInfo =
                              {
                                  FileName = "taskkill",
-                                 Arguments = "/F /IM LastContainer.exe",
+                                 Arguments = $"/F /FI \"SESSION eq {Process.GetCurrentProcess().SessionId}\" /IM LastContainer.exe",
                                  CreateNoWindow = true,
                                  UseShellExecute = false
                              }

@@ -138,11 +138,11 @@ namespace ResidentSideBar.UI.SideSlipBar
 
             // 开始布局
             arrangeRect.X += columnWidthWithoutPadding * FirstColumn;
-            // When starting mid-row, one gap is added so the first item lines up with later
-            // columns.
+            // When starting mid-row, one gap per skipped column is added so the first item lines
+            // up with later columns.
             if (!Nearly.Equals(FirstColumn, 0))
             {
-                arrangeRect.X += padding;
+                arrangeRect.X += padding * FirstColumn;
             }
             arrangeRect.Width = columnWidthWithoutPadding;
 

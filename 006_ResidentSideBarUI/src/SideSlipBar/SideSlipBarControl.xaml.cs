@@ -229,6 +229,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             // If the key has disappeared, the old monitor is unhooked and monitoring is restarted
             // before the diff runs.
             var regKey = Registry.LocalMachine.OpenSubKey(RegistryPath);
+            regKey?.Dispose();
             if (regKey == null)
             {
                 _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;

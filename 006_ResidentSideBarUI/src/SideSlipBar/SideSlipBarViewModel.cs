@@ -254,7 +254,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 //获取语言配置，解决使用繁体中文对应注册表问题
                 if (currentLanguage.Equals("zh-CHT"))
                 {
-                    currentLanguage = System.Globalization.CultureInfo.CurrentCulture.Name;
+                    currentLanguage = System.Globalization.CultureInfo.CurrentUICulture.Name;
                 }
 
                 string displayName = RegistryHelper.Read(currentLanguage, widgetPath, RegistryHive.LocalMachine);

@@ -135,10 +135,13 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             // If the key was deleted, the handler is detached and monitoring is started again, so
             // the key is watched once it is recreated. The list is rebuilt either way.
-            if (Registry.CurrentUser.OpenSubKey(QuickToolInfoRegPath) == null)
+            using (var quickToolKey = Registry.CurrentUser.OpenSubKey(QuickToolInfoRegPath))
             {
-                _startCURegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged_CU;
-                await StartMonitorRegistry();
+                if (quickToolKey == null)
+                {
+                    _startCURegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged_CU;
+                    await StartMonitorRegistry();
+                }
             }
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
@@ -148,10 +151,13 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         private async void RegistryMonitor_RegChanged(object sender, EventArgs e)
         {
-            if (Registry.LocalMachine.OpenSubKey(QuickToolInfoRegPath) == null)
+            using (var quickToolKey = Registry.LocalMachine.OpenSubKey(QuickToolInfoRegPath))
             {
-                _startLMRegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged;
-                await StartMonitorRegistry();
+                if (quickToolKey == null)
+                {
+                    _startLMRegistryMonitor.registryMonitor.RegChanged -= RegistryMonitor_RegChanged;
+                    await StartMonitorRegistry();
+                }
             }
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
@@ -242,6 +248,11 @@ namespace ResidentSideBar.UI.SideSlipBar
                 if (Infos[i].Id.Equals(info.Id))
                 {
                     Infos[i] = info;
+                    // The compact bar holds the first buttons of Infos, in the same order.
+                    if (i < SmallAmountInfos.Count)
+                    {
+                        SmallAmountInfos[i] = info;
+                    }
                 }
             }
         }

@@ -166,7 +166,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             var culture = CultureInfo.CurrentUICulture.Parent.Name;
             if (culture.Equals("zh-CHT"))
             {
-                culture = CultureInfo.CurrentCulture.Name;
+                culture = CultureInfo.CurrentUICulture.Name;
             }
             var displayName = RegistryHelper.Read(culture, specificRegPath, registryHive);
             // Falls back to the "default_lan" value when no localized name is present.

@@ -300,17 +300,20 @@ namespace ResidentSideBar.UI.Topmost
                         usbDetectInfo.Vid = matchCollection.Value.Substring(4, 4);
                         usbDetectInfo.Pid = matchCollection.Value.Substring(13, 4);
                         // Returns true only on a state change: a tracked device removed, or an
-                        // untracked one inserted.
-                        if (usbDetectInfo.State == 0 && _pidvidList.Contains(matchCollection.Value))
+                        // untracked one inserted. Insert and remove events come on two threads.
+                        lock (_pidvidList)
                         {
-                            _pidvidList.Remove(matchCollection.Value);
-                            return true;
-                        }
+                            if (usbDetectInfo.State == 0 && _pidvidList.Contains(matchCollection.Value))
+                            {
+                                _pidvidList.Remove(matchCollection.Value);
+                                return true;
+                            }
 
-                        if (usbDetectInfo.State == 1 && !_pidvidList.Contains(matchCollection.Value))
-                        {
-                            _pidvidList.Add(matchCollection.Value);
-                            return true;
+                            if (usbDetectInfo.State == 1 && !_pidvidList.Contains(matchCollection.Value))
+                            {
+                                _pidvidList.Add(matchCollection.Value);
+                                return true;
+                            }
                         }
                     }
                 }
