@@ -31,6 +31,9 @@ namespace Sytazo.CommandLine
             var process = GetProcess(exePath, argument);
 
             process.Start();
+            // Nothing is written to the program: its input ends at once, so a program that reads
+            // it to the end does not wait forever.
+            process.StandardInput.Close();
 
             try
             {
@@ -76,6 +79,7 @@ namespace Sytazo.CommandLine
             var process = GetProcess(exePath, argument);
 
             process.Start();
+            process.StandardInput.Close();
             try
             {
                 var standardOutPutTask = CreateOutputStreamReadTask(

@@ -15,6 +15,10 @@ namespace Program.Tests
             Assert.False(output.IsExitNormally);
             Assert.Equal("out\n", output.StandardOutput);
             Assert.True(output.HasErrorOutput);
+
+            // A program that reads its input to the end gets an ended input.
+            var cat = System.Threading.Tasks.Task.Run(() => ProgramExecutor.Execute("/bin/cat"));
+            Assert.True(cat.Wait(10000), "cat did not end");
         }
 
         [Fact]

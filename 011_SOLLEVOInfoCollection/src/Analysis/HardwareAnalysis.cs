@@ -124,16 +124,19 @@ namespace SOLLEVO.InfoCollection.Analysis
 		/// </summary>
 		static internal string GetCpuInfo()
 		{
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor");
-			foreach (ManagementObject info in searcher.Get())
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor"))
+			using (var processors = searcher.Get())
 			{
-				try
+				foreach (ManagementObject info in processors)
 				{
-					// Only the first processor instance that succeeds is reported, and
-					// ProcessorCount gives logical processors.
-					return info.GetPropertyValue("Name").ToString() + "," + Environment.ProcessorCount + "核";
+					try
+					{
+						// Only the first processor instance that succeeds is reported, and
+						// ProcessorCount gives logical processors.
+						return info.GetPropertyValue("Name").ToString() + "," + Environment.ProcessorCount + "核";
+					}
+					catch { continue; }
 				}
-				catch { continue; }
 			}
 			return "未知";
 		}
@@ -143,16 +146,19 @@ namespace SOLLEVO.InfoCollection.Analysis
 		/// </summary>
 		static internal string GetGraphicsCardInfo()
 		{
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DisplayConfiguration");
-			foreach (ManagementObject info in searcher.Get())
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DisplayConfiguration"))
+			using (var configurations = searcher.Get())
 			{
-				try
+				foreach (ManagementObject info in configurations)
 				{
-					// Returns the first readable adapter description; a null property throws and
-					// moves on to the next instance.
-					return info.GetPropertyValue("Description").ToString();
+					try
+					{
+						// Returns the first readable adapter description; a null property throws and
+						// moves on to the next instance.
+						return info.GetPropertyValue("Description").ToString();
+					}
+					catch { continue; }
 				}
-				catch { continue; }
 			}
 			return "未知";
 		}

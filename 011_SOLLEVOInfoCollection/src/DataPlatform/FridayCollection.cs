@@ -10,8 +10,7 @@ namespace SOLLEVO.InfoCollection.DataPlatform
 {
     /// <summary>
     /// Batches events per CollectionInfoId in memory and posts a batch once it reaches
-    /// CommitThreshold. The dictionary is not locked, so the UI thread and the worker both touching
-    /// it can race.
+    /// CommitThreshold. The dictionary is locked, as events may be reported from several threads.
     /// </summary>
     internal class FridayCollection : DataPlatformBase
     {
@@ -110,8 +109,8 @@ namespace SOLLEVO.InfoCollection.DataPlatform
                 }
             });
 
-            // This can queue a second post of the file just written, because the directory scan
-            // may see it before the first work item deletes it.
+            // The directory scan may see the file just written before the first work item deletes
+            // it; the second work item then finds it gone.
             if (initInfo.IsRefreshCacheWhenReport)
             {
                 FlushCacheData(initInfo);
@@ -181,6 +180,11 @@ namespace SOLLEVO.InfoCollection.DataPlatform
             {
                 Worker.InsertWorkItem(() =>
                 {
+                    // Already posted and deleted by an earlier work item.
+                    if (!File.Exists(cacheFile))
+                    {
+                        return;
+                    }
                     var cacheData = JsonConvert.DeserializeObject<EventReportData>(File.ReadAllText(cacheFile));
                     if (PostCommit(cacheData, initInfo))
                     {
@@ -226,20 +230,26 @@ namespace SOLLEVO.InfoCollection.DataPlatform
         private EventReportData GetCurrentEventReportData(CollectionInitInfo collectionInitInfo)
         {
             // A null CollectionInfoId throws here even though GetCacheFolder tolerates null.
-            if (!_reportDataDictionary.ContainsKey(collectionInitInfo.CollectionInfoId))
+            lock (_reportDataDictionary)
             {
-                _reportDataDictionary.Add(collectionInitInfo.CollectionInfoId, new EventReportData());
+                if (!_reportDataDictionary.ContainsKey(collectionInitInfo.CollectionInfoId))
+                {
+                    _reportDataDictionary.Add(collectionInitInfo.CollectionInfoId, new EventReportData());
+                }
+                return _reportDataDictionary[collectionInitInfo.CollectionInfoId];
             }
-            return _reportDataDictionary[collectionInitInfo.CollectionInfoId];
         }
 
         private void ClearCurrentEventReportData(CollectionInitInfo collectionInitInfo)
         {
-            if (!_reportDataDictionary.ContainsKey(collectionInitInfo.CollectionInfoId))
+            lock (_reportDataDictionary)
             {
-                return;
+                if (!_reportDataDictionary.ContainsKey(collectionInitInfo.CollectionInfoId))
+                {
+                    return;
+                }
+                _reportDataDictionary[collectionInitInfo.CollectionInfoId] = new EventReportData();
             }
-            _reportDataDictionary[collectionInitInfo.CollectionInfoId] = new EventReportData();
         }
     }
 }

@@ -71,8 +71,8 @@ namespace SOLLEVO.InfoCollection.DataPlatform
                 }
             });
 
-            // This may post the just-written file a second time, because the scan can run before
-            // the first work item deletes it.
+            // The scan may see the just-written file before the first work item deletes it; the
+            // second work item then finds it gone.
             if (initInfo.IsRefreshCacheWhenReport)
             {
                 FlushCacheData(initInfo);
@@ -110,6 +110,11 @@ namespace SOLLEVO.InfoCollection.DataPlatform
             {
                 Worker.InsertWorkItem(() =>
                 {
+                    // Already posted and deleted by an earlier work item.
+                    if (!File.Exists(cacheFile))
+                    {
+                        return;
+                    }
                     // Deserializing brings "extra" back as a JSON object, not an Exception, and it
                     // is re-sent as is.
                     var cacheData = JsonConvert.DeserializeObject<ExceptionReportData>(File.ReadAllText(cacheFile));

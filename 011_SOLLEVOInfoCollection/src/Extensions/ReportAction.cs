@@ -111,9 +111,13 @@ namespace SOLLEVO.InfoCollection.Extensions
                 // added, so that their Value bindings resolve against the control.
                 parameterCollection.CollectionChanged += (ss, arg) =>
                 {
-                    var parentDataContext = Parameter.GetDataContext(dp);
-                    // NewItems is null for Reset and Remove notifications, so clearing or removing
-                    // parameters throws here.
+                    // Without an attached Parameter.DataContext, the control's own DataContext.
+                    var parentDataContext = Parameter.GetDataContext(dp) ?? ((FrameworkElement)dp).DataContext;
+                    // NewItems is null for Reset and Remove notifications: nothing was added.
+                    if (arg.NewItems == null)
+                    {
+                        return;
+                    }
                     foreach (var item in arg.NewItems)
                     {
                         if (item is Parameter p)

@@ -93,7 +93,7 @@ namespace SOLLEVO.InfoCollection.Utils
                 {
                     // Opened on the process's default registry view, while GetSubKeyNames above
                     // uses the 32-bit view.
-                    var categoryRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey($"SYSTEM\\CurrentControlSet\\Control\\Class\\{{4D36E972-E325-11CE-BFC1-08002BE10318}}\\{categorykey}", false);
+                    using var categoryRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey($"SYSTEM\\CurrentControlSet\\Control\\Class\\{{4D36E972-E325-11CE-BFC1-08002BE10318}}\\{categorykey}", false);
                     object value = categoryRoot?.GetValue("NetCfgInstanceId");
                     if (value != null && value.ToString().Equals(nicKey))
                     {
@@ -124,7 +124,7 @@ namespace SOLLEVO.InfoCollection.Utils
             try
             {
                 string cntPath = regPath + @"\Connection";
-                RegistryKey cntRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(cntPath, false);
+                using RegistryKey cntRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(cntPath, false);
                 if (cntRoot != null)
                 {
                     // A missing value reads as "", which gives cmp "" and falls through to null.

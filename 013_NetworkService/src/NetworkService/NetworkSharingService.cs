@@ -213,6 +213,7 @@ namespace NetworkService
             _ethAdapter.Dispose();
             _ethAdapter = null;
             _ethAdapter = NetworkUtil.GetNetworkAdapterByName(name);
+            _networkAdapterGuard.EthAdapter = _ethAdapter;
             return _ethAdapter;
         }
 
@@ -226,7 +227,7 @@ namespace NetworkService
 
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey($@"SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\{_ethAdapter.Id}", true);
+                using var key = Registry.LocalMachine.OpenSubKey($@"SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\{_ethAdapter.Id}", true);
 
                 if (key == null)
                 {
@@ -264,6 +265,8 @@ namespace NetworkService
                     // removed together with the address.
                     updatedSubnetMaskList.RemoveAt(updatedIpList.IndexOf(ip));
                     updatedIpList.Remove(ip);
+                    // The next entry has moved to this index.
+                    i--;
                 }
 
                 key.SetValue("IPAddress", updatedIpList.ToArray());

@@ -55,9 +55,16 @@ namespace NetworkService
             {
                 foreach (var networkAdapterManagementObject in GetAllNetworkAdapterManagementObject())
                 {
-                    var networkAdapter = GetNetworkAdapter(networkAdapterManagementObject);
-                    networkAdapter.HardwareIDs = GetHardwareId(networkAdapterManagementObject);
-                    networkAdapters.Add(networkAdapter);
+                    try
+                    {
+                        var networkAdapter = GetNetworkAdapter(networkAdapterManagementObject);
+                        networkAdapter.HardwareIDs = GetHardwareId(networkAdapterManagementObject);
+                        networkAdapters.Add(networkAdapter);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error("GetAllNetworkAdapter : " + e.Message);
+                    }
                 }
             }
             catch (Exception e)
@@ -82,9 +89,16 @@ namespace NetworkService
                     // revision suffixes.
                     if (hardwareIds.Any() && hardwareIds[0].StartsWith(hardwareId))
                     {
-                        var networkAdapter = GetNetworkAdapter(networkAdapterManagementObject);
-                        networkAdapter.HardwareIDs = hardwareIds;
-                        networkAdapters.Add(networkAdapter);
+                        try
+                        {
+                            var networkAdapter = GetNetworkAdapter(networkAdapterManagementObject);
+                            networkAdapter.HardwareIDs = hardwareIds;
+                            networkAdapters.Add(networkAdapter);
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Error("GetNetworkAdapterByHardwareId : " + e.Message);
+                        }
                     }
                 }
             }
@@ -694,7 +708,7 @@ namespace NetworkService
         public static bool PingHost(string hostNameOrAddress)
         {
             var pingResult = false;
-            var ping = new Ping();
+            using var ping = new Ping();
             try
             {
                 // Send uses the default timeout. A failed lookup or a timeout gives false instead
@@ -711,7 +725,7 @@ namespace NetworkService
         public static bool PingHost(string[] hostNameOrAddresses)
         {
             var pingResult = false;
-            var ping = new Ping();
+            using var ping = new Ping();
             // Hosts are tried in order and the loop stops at the first reply. An empty array gives
             // false.
             foreach (var hostNameOrAddress in hostNameOrAddresses)

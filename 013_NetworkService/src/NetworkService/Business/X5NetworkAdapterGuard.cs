@@ -285,6 +285,8 @@ namespace NetworkService.Business
                     // may not show at once; if every step fails this call can block for about 25
                     // s.
                     Thread.Sleep(5000);
+                    // The card itself is read again; only its configuration object is new each time.
+                    networkAdapter.NetworkAdapterConfigurationManagementObject?.Dispose();
                     networkAdapter = NetworkUtil.GetNetworkAdapter(innerNetworkCard);
                     if (networkAdapter.NetworkAddress == "192.168.153.254")
                     {
@@ -297,6 +299,7 @@ namespace NetworkService.Business
 
 
                         Thread.Sleep(5000);
+                        networkAdapter.NetworkAdapterConfigurationManagementObject?.Dispose();
                         networkAdapter = NetworkUtil.GetNetworkAdapter(innerNetworkCard);
                         if (networkAdapter.NetworkAddress == "192.168.153.254")
                         {
@@ -311,6 +314,7 @@ namespace NetworkService.Business
                             FixTheCurrentBadSituationForUnknownIp254(networkAdapter);
 
                             Thread.Sleep(5000);
+                            networkAdapter.NetworkAdapterConfigurationManagementObject?.Dispose();
                             networkAdapter = NetworkUtil.GetNetworkAdapter(innerNetworkCard);
                             if (networkAdapter.NetworkAddress == "192.168.153.254")
                             {
@@ -560,7 +564,7 @@ namespace NetworkService.Business
                         $"{networkInterface.Id}\\Connection";
                     // Each interface's PnpInstanceID is read under the network class key, and only
                     // IDs starting "PCI" are kept, so USB and virtual adapters are skipped.
-                    var registryKey = Registry.LocalMachine.OpenSubKey(registKeyString, false);
+                    using var registryKey = Registry.LocalMachine.OpenSubKey(registKeyString, false);
                     if (registryKey != null)
                     {
                         var pnpInstanceId = registryKey.GetValue("PnpInstanceID", "").ToString();
