@@ -113,7 +113,10 @@ namespace ResidentSideBar.Defender
             if (File.Exists(SideBarPath))
             {
                 // 开启主程序
-                Process.Start(SideBarPath)?.WaitForExit();
+                using (var sideBar = Process.Start(SideBarPath))
+                {
+                    sideBar?.WaitForExit();
+                }
                 Log.Info($"[SideBar.Defender]被守护启动的侧边栏进程退出");
             }
             else

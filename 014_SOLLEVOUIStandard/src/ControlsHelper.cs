@@ -292,26 +292,22 @@ namespace SOLLEVO.UIStandard
         public static readonly DependencyProperty RadiusXProperty =
             DependencyProperty.RegisterAttached("RadiusX", typeof(double), typeof(ControlsHelper), new PropertyMetadata(0.0));
 
-        /// <summary>
-        /// The accessors carry a "Property" suffix, so their names differ from the registered name
-        /// "RadiusX".
-        /// </summary>
-        public static void SetRadiusXProperty(DependencyObject element, double value)
+        public static void SetRadiusX(DependencyObject element, double value)
         {
             element.SetValue(RadiusXProperty, value);
         }
-        public static double GetRadiusXProperty(DependencyObject element)
+        public static double GetRadiusX(DependencyObject element)
         {
             return (double)element.GetValue(RadiusXProperty);
         }
 
         public static readonly DependencyProperty RadiusYProperty =
             DependencyProperty.RegisterAttached("RadiusY", typeof(double), typeof(ControlsHelper), new PropertyMetadata(0.0));
-        public static void SetRadiusYProperty(DependencyObject element, double value)
+        public static void SetRadiusY(DependencyObject element, double value)
         {
             element.SetValue(RadiusYProperty, value);
         }
-        public static double GetRadiusYProperty(DependencyObject element)
+        public static double GetRadiusY(DependencyObject element)
         {
             return (double)element.GetValue(RadiusYProperty);
         }
@@ -383,7 +379,7 @@ namespace SOLLEVO.UIStandard
         /// 标识 <see cref="OrientationProperty"/> 依赖属性。
         /// </summary>
         public static readonly DependencyProperty OrientationProperty =
-            DependencyProperty.RegisterAttached("Orientation", typeof(Orientation), typeof(ControlsHelper), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("Orientation", typeof(Orientation), typeof(ControlsHelper), new PropertyMetadata(Orientation.Horizontal));
 
         /// <summary>
         /// 获取 Orientation 附加属性值。

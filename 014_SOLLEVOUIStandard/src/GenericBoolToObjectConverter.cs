@@ -35,7 +35,7 @@ namespace SOLLEVO.UIStandard
             }
 
             // Only a boxed true selects Positive; false, null and other types select Negative.
-            if ((bool?)value == true)
+            if ((value as bool?) == true)
             {
                 return inverse ? Negative : Positive;
             }

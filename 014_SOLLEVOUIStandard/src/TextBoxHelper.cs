@@ -89,6 +89,7 @@ namespace SOLLEVO.UIStandard
             {
                 return;
             }
+            tb.TextChanged -= ValidateChanged;
             tb.TextChanged += ValidateChanged;
         }
 

@@ -48,6 +48,7 @@ namespace SOLLEVO.UIStandard
         {
             this._hideStoryboard?.Stop();
             this.TextBlock.Text = message;
+            this.Show();
         }
 
         public void HideToast()

@@ -78,11 +78,16 @@ namespace SOLLEVO.UIStandard
         {
             // The timer callback runs on a thread-pool thread, so Begin must be marshalled to the
             // UI thread. Invoke blocks until the storyboard has started.
-            Dispatcher?.Invoke(new Action(() => { _loadingStoryboard.Begin(); }));
-            // The next start is scheduled only after this one has run, so starts never overlap.
+            var isVisible = false;
+            Dispatcher?.Invoke(new Action(() => { _loadingStoryboard.Begin(); isVisible = IsVisible; }));
+            // The next start is scheduled only after this one has run, so starts never overlap,
+            // and only while the control is still visible, so a hide during this run ends the loop.
             // The last frame's key time is at 29 * 38 = 1102 ms, so the final frame shows for
             // about 98 ms before the 1200 ms restart.
-            _storyboardTimer?.Change(TimeSpan.FromMilliseconds(1200), Timeout.InfiniteTimeSpan);
+            if (isVisible)
+            {
+                _storyboardTimer?.Change(TimeSpan.FromMilliseconds(1200), Timeout.InfiniteTimeSpan);
+            }
         }
 
         /// <summary>

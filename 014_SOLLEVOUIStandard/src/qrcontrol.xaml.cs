@@ -20,7 +20,7 @@ namespace SOLLEVO.UIStandard
                 new PropertyMetadata(JobState.Loading));
 
         public static readonly DependencyProperty UrlProperty =
-            DependencyProperty.Register("Url", typeof(string), typeof(QrControl), new PropertyMetadata(""));
+            DependencyProperty.Register("Url", typeof(string), typeof(QrControl), new PropertyMetadata("", OnUrlChanged));
 
         public static readonly DependencyProperty QrTipsProperty =
             DependencyProperty.Register("QrTips", typeof(string), typeof(QrControl), new PropertyMetadata(""));
@@ -61,10 +61,14 @@ namespace SOLLEVO.UIStandard
             set
             {
                 SetValue(UrlProperty, value);
-                // Only this setter regenerates the image; setting UrlProperty through a binding or
-                // SetValue skips it and leaves the old code showing.
-                LoginQrImage.Source = GenerateQrImageSource(value);
             }
+        }
+
+        private static void OnUrlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // Every way of setting Url (this setter, a binding, a style) regenerates the image.
+            var control = (QrControl)d;
+            control.LoginQrImage.Source = control.GenerateQrImageSource((string)e.NewValue);
         }
 
         public string QrTips
@@ -133,7 +137,8 @@ namespace SOLLEVO.UIStandard
             using (var qrCode = qrGenerator.CreateQrCode(url, SytazoQrCode.QrCodeGenerator.ECCLevel.M))
             using (var qrGraphic = new SytazoQrCode.QrCode(qrCode))
                 b = qrGraphic.GetGraphic(20, System.Drawing.Color.Black, System.Drawing.Color.White);
-            return ChangeBitmapToImageSource(b);
+            using (b)
+                return ChangeBitmapToImageSource(b);
         }
 
         private ImageSource ChangeBitmapToImageSource(System.Drawing.Bitmap bitmap)

@@ -7,7 +7,7 @@ namespace SOLLEVO.UIStandard
     public class TrimmingTextBlock : TextBlock
     {
         public static readonly DependencyProperty EllipsisProperty =
-            DependencyProperty.Register("EllipsisProperty", typeof(string), typeof(TrimmingTextBlock), new PropertyMetadata("..."));
+            DependencyProperty.Register(nameof(Ellipsis), typeof(string), typeof(TrimmingTextBlock), new PropertyMetadata("..."));
 
         public string Ellipsis
         {
@@ -17,14 +17,15 @@ namespace SOLLEVO.UIStandard
 
         public TrimmingTextBlock()
         {
-            // The text is trimmed only on size change, and the trimmed result replaces Text, so
-            // widening the block later cannot bring back the removed characters.
+            // The text is trimmed only on size change, and the trimmed result becomes the current
+            // value of Text (a binding on Text stays and shows later source updates), so widening
+            // the block later cannot bring back the removed characters.
             this.SizeChanged += TrimmingTextBlock_SizeChanged;
         }
 
         private void TrimmingTextBlock_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.Text = TextBlockCenterTrimming(this.Text, this.MaxWidth, this, this.Ellipsis);
+            this.SetCurrentValue(TextProperty, TextBlockCenterTrimming(this.Text, this.MaxWidth, this, this.Ellipsis));
         }
 
         // UI函数

@@ -175,30 +175,22 @@ namespace SideSlipService
             return (double)element.GetValue(ContentHeightProperty);
         }
 
-        /// <summary>
-        /// The accessors are named SetRadiusXProperty and GetRadiusXProperty, not SetRadiusX and
-        /// GetRadiusX, so XAML cannot find them under the attached name "RadiusX". Renaming them
-        /// changes that lookup.
-        /// </summary>
         public static readonly DependencyProperty RadiusXProperty = DependencyProperty.RegisterAttached("RadiusX", typeof(double), typeof(ControlsHelper), new PropertyMetadata(0.0));
-        public static void SetRadiusXProperty(DependencyObject element, double value)
+        public static void SetRadiusX(DependencyObject element, double value)
         {
             element.SetValue(RadiusXProperty, value);
         }
-        public static double GetRadiusXProperty(DependencyObject element)
+        public static double GetRadiusX(DependencyObject element)
         {
             return (double)element.GetValue(RadiusXProperty);
         }
 
-        /// <summary>
-        /// The accessor names end in "Property", the same as for RadiusX.
-        /// </summary>
         public static readonly DependencyProperty RadiusYProperty = DependencyProperty.RegisterAttached("RadiusY", typeof(double), typeof(ControlsHelper), new PropertyMetadata(0.0));
-        public static void SetRadiusYProperty(DependencyObject element, double value)
+        public static void SetRadiusY(DependencyObject element, double value)
         {
             element.SetValue(RadiusYProperty, value);
         }
-        public static double GetRadiusYProperty(DependencyObject element)
+        public static double GetRadiusY(DependencyObject element)
         {
             return (double)element.GetValue(RadiusYProperty);
         }

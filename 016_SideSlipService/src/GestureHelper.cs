@@ -16,6 +16,7 @@ namespace SideSlipService
 
         int _touchId = -1;
         bool _isCapture;
+        Task _events = Task.CompletedTask;
 
         public event EventHandler<GestureEventArgs> Starting;
         public event EventHandler<GestureEventArgs> Moving;
@@ -46,9 +47,9 @@ namespace SideSlipService
         {
             _isCapture = false;
 
-            // Events are raised on thread-pool tasks, so subscribers run off the input thread, may
-            // run in any order, and must marshal to the UI themselves.
-            Task.Run(() =>
+            // Events are raised on thread-pool tasks, one after another in the order they came in,
+            // so subscribers run off the input thread and must marshal to the UI themselves.
+            _events = _events.ContinueWith(t =>
             {
                 if (e.DeviceId == _touchId)
                 {
@@ -61,7 +62,7 @@ namespace SideSlipService
         {
             _isCapture = true;
 
-            Task.Run(() =>
+            _events = _events.ContinueWith(t =>
             {
                 if (e.DeviceId == _touchId)
                 {
@@ -76,10 +77,10 @@ namespace SideSlipService
             // take over the gesture.
             if (_isCapture) return;
 
-            Task.Run(() =>
+            _events = _events.ContinueWith(t =>
             {
-                // The tracked id is set inside the task, so a move or up event queued right after
-                // can still see the old id and be dropped.
+                // The tracked id is set inside the task, before the tasks of the events that
+                // follow run.
                 _touchId = e.DeviceId;
                 Starting?.Invoke(sender, GenerateGestureEventArgs(e));
             });

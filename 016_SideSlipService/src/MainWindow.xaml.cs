@@ -124,9 +124,9 @@ namespace SideSlipService
 			var list = new List<AppModel>();
 			// The 32-bit view is opened explicitly so the same key is read whether the process
 			// runs as 32 or 64 bit.
-			var regeditKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+			using var regeditKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
 				Microsoft.Win32.RegistryView.Registry32);
-			var subKey = regeditKey.OpenSubKey(RunsAppRegisterPath);
+			using var subKey = regeditKey.OpenSubKey(RunsAppRegisterPath);
 			// A missing key means no configured apps, so nothing is launched.
 			if (subKey == null)
 			{
@@ -135,7 +135,7 @@ namespace SideSlipService
 			var names = subKey.GetSubKeyNames();
 			foreach (var name in names)
 			{
-				var appKey = subKey.OpenSubKey(name);
+				using var appKey = subKey.OpenSubKey(name);
 				var exePath = (string)appKey.GetValue("exePath");
 				var paramsValue = (string)appKey.GetValue("params");
 				var shortCutValue = appKey.GetValue("shortcut");

@@ -140,10 +140,10 @@ namespace SideSlipService
         /// <returns></returns>
         public static bool IsPrimaryMonitor(string instanceId)
         {
-            // Only the first monitor on the primary adapter is compared, even when more than one
-            // is attached.
-            var primaryInstanceId = GetPrimaryMonitorDeviceId().FirstOrDefault();
-            if (string.IsNullOrEmpty(primaryInstanceId))
+            // Every monitor on the primary adapter is compared: in duplicate mode more than one
+            // shows the primary desktop.
+            var primaryInstanceIds = GetPrimaryMonitorDeviceId();
+            if (string.IsNullOrEmpty(primaryInstanceIds.FirstOrDefault()))
             {
                 return false;
             }
@@ -155,7 +155,7 @@ namespace SideSlipService
             }
             // A match requires the monitor device ID to end with the driver value read from the
             // registry.
-            return primaryInstanceId.EndsWith(driverId);
+            return primaryInstanceIds.Any(primaryInstanceId => primaryInstanceId.EndsWith(driverId));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Sytazo.IO;
 using System;
+using System.Runtime.InteropServices;
 
 namespace ComputerService
 {
@@ -26,7 +27,8 @@ namespace ComputerService
                 //这个逻辑我们认为是正常的，所以需要判外
                 if (!result)
                 {
-                    var error = Win32Util.GetLastError();
+                    // The error the call itself set, saved by the runtime (SetLastError).
+                    var error = Marshal.GetLastWin32Error();
                     // A false result with error code 0 is counted as success. This case is seen
                     // after sysprep, when the rename does take effect.
                     if (error == 0)

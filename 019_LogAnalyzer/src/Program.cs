@@ -47,6 +47,12 @@ namespace LogAnalyzer
                         break;
                     }
                 }
+                if (LogFile == null)
+                {
+                    Console.WriteLine("There is no Log.txt in the folder of this date");
+                    Console.ReadKey();
+                    return;
+                }
 
                 // FileShare.ReadWrite lets the log be read while the sidebar still has it open for
                 // writing.
@@ -130,12 +136,14 @@ namespace LogAnalyzer
                     }
                 }
                 
-                // The first two accepted records are taken as the new scene and its parent. Fewer
-                // than two throws InvalidOperationException, and a scene id seen twice makes Add
-                // throw ArgumentException, both ending the read.
-                string currentScene = queue.Dequeue();
-                string parentScene = queue.Dequeue();
-                _newSceneDictionary.Add(currentScene, parentScene);
+                // The first two accepted records are taken as the new scene and its parent. A line
+                // with fewer is skipped, and a scene id seen twice keeps its last parent.
+                if (queue.Count >= 2)
+                {
+                    string currentScene = queue.Dequeue();
+                    string parentScene = queue.Dequeue();
+                    _newSceneDictionary[currentScene] = parentScene;
+                }
             }
 
             if (content.StartsWith("[delete]"))

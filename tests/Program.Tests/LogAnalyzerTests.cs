@@ -49,5 +49,17 @@ namespace Program.Tests
             Assert.Contains("Current Scene：S2", output);
             Assert.Contains("Subordinate to the session:sess2", output);
         }
+
+        [Fact]
+        public void ADateWithoutLogTxt_IsReportedWithoutACrash()
+        {
+            var folder = TestHelper.NewFolder();
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "2026-01-01")).FullName, "Other.txt"), "x");
+
+            var output = Analyze(folder, "1");
+
+            Assert.Contains("There is no Log.txt in the folder of this date", output);
+            Assert.DoesNotContain("Exception", output);
+        }
     }
 }
