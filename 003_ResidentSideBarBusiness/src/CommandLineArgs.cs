@@ -62,15 +62,15 @@ namespace ResidentSideBar.Business
 
         public string Id => Args[@"--id"].ToString();
 
-        public string IsNeedPosition => Args[@"--isNeedPosition"].ToString();
+        public string IsNeedPosition => Args[@"--isNeedPosition"]?.ToString();
 
-        public string IsNew => Args[@"--isNew"].ToString();
+        public string IsNew => Args[@"--isNew"]?.ToString();
 
         public string ActionType => Args[@"--actionType"].ToString();
 
         /// <summary>
-        /// Null-conditional here because --pid is optional; the non-optional accessors above would
-        /// throw if their key's value were null.
+        /// Null-conditional here because --pid is optional, as are --isNeedPosition and --isNew;
+        /// the non-optional accessors above would throw if their key's value were null.
         /// </summary>
         public string PId => Args[@"--pid"]?.ToString();
 

@@ -45,6 +45,7 @@ namespace Program.Tests
             Assert.True(register.IsRegister);
             Assert.Equal(new[] { "g1", "/i.png", "Tool", "/t.exe", "true" }, new[] { register.Id, register.IconPath, register.Title, register.ExePath, register.IsNeedPosition });
             Assert.Equal(new[] { "a", "b" }, register.Params);
+            Assert.Null(register.IsNew);
 
             // A line that fits no usage line leaves everything unset (its output goes to PrintExit).
             var wrong = new CommandLineArgs(Args("--operate --pid 42").Skip(1).ToList());
