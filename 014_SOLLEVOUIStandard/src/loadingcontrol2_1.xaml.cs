@@ -64,7 +64,11 @@ namespace SOLLEVO.UIStandard
             IsVisibleChanged += delegate (object sender, DependencyPropertyChangedEventArgs e)
             {
                 if ((bool)e.NewValue)
-                    _storyboardTimer = new Timer(StoryboardTimerCallback, null, TimeSpan.FromMilliseconds(0), Timeout.InfiniteTimeSpan);
+                {
+                    // One timer serves every show.
+                    _storyboardTimer ??= new Timer(StoryboardTimerCallback, null, Timeout.Infinite, Timeout.Infinite);
+                    _storyboardTimer.Change(TimeSpan.FromMilliseconds(0), Timeout.InfiniteTimeSpan);
+                }
                 else
                     _storyboardTimer?.Change(-1, -1);
             };
