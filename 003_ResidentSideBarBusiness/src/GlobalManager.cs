@@ -72,6 +72,8 @@ namespace ResidentSideBar.Business
         /// </summary>
         private (bool, RegistryMonitor) _appToolsMonitorResult;
 
+        private (bool, RegistryMonitor) _showSettingsMonitorResult;
+
         private ISessionManager _sessionManager;
 
         /// <summary>
@@ -104,16 +106,18 @@ namespace ResidentSideBar.Business
         private async Task RegistControl()
         {
             // Both keys are watched in the LocalMachine hive with the same options; a monitor's
-            // handler is attached only when it started.
+            // handler is attached only when it started. Monitors of an earlier call are stopped.
+            _appToolsMonitorResult.Item2?.Dispose();
+            _showSettingsMonitorResult.Item2?.Dispose();
             _appToolsMonitorResult = await RegistryMonitorStarter.StartMonitorRegistry(RegistryPath, RegistryHive.LocalMachine, true);
             if (_appToolsMonitorResult.Item1)
             {
                 _appToolsMonitorResult.Item2.RegChanged += RegistryMonitor_RegChanged;
             }
-            var showSettingsResult = await RegistryMonitorStarter.StartMonitorRegistry(SettingsRegistryPath, RegistryHive.LocalMachine, true);
-            if (showSettingsResult.Item1)
+            _showSettingsMonitorResult = await RegistryMonitorStarter.StartMonitorRegistry(SettingsRegistryPath, RegistryHive.LocalMachine, true);
+            if (_showSettingsMonitorResult.Item1)
             {
-                showSettingsResult.Item2.RegChanged += ShowSidebar_RegChanged;
+                _showSettingsMonitorResult.Item2.RegChanged += ShowSidebar_RegChanged;
             }
         }
 

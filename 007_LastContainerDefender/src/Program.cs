@@ -109,9 +109,11 @@ namespace LastContainer.Defender
             // the loop from spinning.
             if (File.Exists(LastContainerPath))
             {
-                var lastcontainer = Process.Start(LastContainerPath);
-                // Process.Start can return null, and then there is nothing to wait on.
-                lastcontainer?.WaitForExit();
+                using (var lastcontainer = Process.Start(LastContainerPath))
+                {
+                    // Process.Start can return null, and then there is nothing to wait on.
+                    lastcontainer?.WaitForExit();
+                }
                 Log.Info("被守护启动的LastContainer进程退出");
                 Killer();
             }
@@ -128,7 +130,7 @@ namespace LastContainer.Defender
         /// </summary>
         private static void Killer()
         {
-            var killer = new Process
+            using (var killer = new Process
                          {
                              StartInfo =
                              {
@@ -137,8 +139,10 @@ namespace LastContainer.Defender
                                  CreateNoWindow = true,
                                  UseShellExecute = false
                              }
-                         };
-            killer.Start();
+                         })
+            {
+                killer.Start();
+            }
             Thread.Sleep(1000);
         }
     }

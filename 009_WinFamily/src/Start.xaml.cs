@@ -354,10 +354,16 @@ namespace WinFamily
                 }
                 // The UI receives the raw ratio (0.75 → "0.75"), not the 30-100 value written to
                 // the registry, and the ratio is not capped.
-                Process.Start(installProgressWindow, string.Format("-schedule {0:f2}", percent));
+                Process.Start(installProgressWindow, string.Format("-schedule {0:f2}", percent))?.Dispose();
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error($"[{exeModel.AppName}] 安装过程出现异常", e);
+                // 安装未得出结果就出现异常时按安装失败处理，以便第二轮重试
+                if (exeModel.IsInstallSuccess == null)
+                {
+                    exeModel.IsInstallSuccess = false;
+                }
             }
             finally
             {
@@ -464,6 +470,7 @@ namespace WinFamily
                             Log.Info($"[{exeModel.AppName}] 第 [{i}] 次安装成功");
                             //正常安装结束，退出安装逻辑，当前安装状态正常
                             exeModel.IsInstallSuccess = true;
+                            process.Dispose();
                             break;
                         }
 
@@ -473,6 +480,7 @@ namespace WinFamily
                     // Gives the installer's registry writes and child processes time to settle
                     // before the next attempt.
                     Thread.Sleep(2000);
+                    process.Dispose();
                 }
             }
 

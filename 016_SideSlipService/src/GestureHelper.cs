@@ -15,6 +15,7 @@ namespace SideSlipService
         public static GestureHelper Instance = new GestureHelper();
 
         int _touchId = -1;
+        int _captureId = -1;
         bool _isCapture;
         Task _events = Task.CompletedTask;
 
@@ -40,12 +41,12 @@ namespace SideSlipService
         }
 
         /// <summary>
-        /// Capture is cleared on the raw input thread right away, so the next touch down can start
-        /// a new gesture even before the queued event runs.
+        /// Capture is cleared on the raw input thread right away when the captured touch goes up, so
+        /// the next touch down can start a new gesture even before the queued event runs.
         /// </summary>
         void RawInputWrapper_TouchUp(object sender, RawInputTouchEventArgs e)
         {
-            _isCapture = false;
+            if (e.DeviceId == _captureId) _isCapture = false;
 
             // Events are raised on thread-pool tasks, one after another in the order they came in,
             // so subscribers run off the input thread and must marshal to the UI themselves.
@@ -60,7 +61,7 @@ namespace SideSlipService
 
         void RawInputWrapper_TouchMoving(object sender, RawInputTouchEventArgs e)
         {
-            _isCapture = true;
+            if (e.DeviceId == _captureId) _isCapture = true;
 
             _events = _events.ContinueWith(t =>
             {
@@ -76,6 +77,7 @@ namespace SideSlipService
             // While a move is in progress, a new touch down is ignored, so a second device cannot
             // take over the gesture.
             if (_isCapture) return;
+            _captureId = e.DeviceId;
 
             _events = _events.ContinueWith(t =>
             {

@@ -114,10 +114,12 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         /// <summary>
         /// CurrentUser is started first, then LocalMachine. A handler is attached only when its
-        /// monitor actually started.
+        /// monitor actually started. Monitors of an earlier start are stopped first.
         /// </summary>
         public async Task StartMonitorRegistry()
         {
+            _startCURegistryMonitor.registryMonitor?.Dispose();
+            _startLMRegistryMonitor.registryMonitor?.Dispose();
             _startCURegistryMonitor = await RegistryMonitorStarter.StartMonitorRegistry(QuickToolInfoRegPath, RegistryHive.CurrentUser, true);
             if (_startCURegistryMonitor.isSucceed)
             {

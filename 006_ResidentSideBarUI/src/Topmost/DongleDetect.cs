@@ -60,14 +60,10 @@ namespace ResidentSideBar.UI.Topmost
             var providers = GetUSBDevices();
             foreach (var provider in providers)
             {
-                // The product ids and the vendor id are all searched in the same DeviceID text. A
-                // hit needs the vendor id plus one product id anywhere in it. The SL01 constant is
-                // shorter than the others, so it matches any longer id that begins with it.
-                if (provider.Pid.Contains(DongleSm01Pid) ||
-                    provider.Pid.Contains(DongleWT02Pid) ||
-                    provider.Pid.Contains(DongleSL01Pid))
-                    if (provider.Pid.Contains(DongleVid))
-                        return true;
+                // The vendor and product ids are read from the DeviceID's "VID_…&PID_…" token, with
+                // the same product ids as the USB watcher below.
+                if (Regex.IsMatch(provider.Pid, $"VID_{DongleVid}&PID_({DongleSm01Pid}|0F06|{DongleWT02Pid}|{DongleSL01Pid}[1-4])"))
+                    return true;
             }
 
             return false;

@@ -56,10 +56,12 @@ namespace Sytazo.IO
             _thread.Start();
         }
 
+        /// <summary>
+        /// 通知监视线程结束（线程在下一次等待时退出），不等待它，因此 RegChanged 的处理程序也可以停止自己的监视器
+        /// </summary>
         public void Stop()
         {
             _stopEvent.Set();
-            _thread?.Join();
             _thread = null;
         }
 
@@ -74,12 +76,12 @@ namespace Sytazo.IO
             {
                 using (var changed = new AutoResetEvent(false))
                 {
-                    var handles = new WaitHandle[] { changed, _stopEvent };
+                    var handles = new WaitHandle[] { _stopEvent, changed };
                     while (true)
                     {
                         var result = RegNotifyChangeKeyValue(key, IsWatchSubtree, NotifyChangeName | NotifyChangeLastSet,
                             changed.SafeWaitHandle.DangerousGetHandle(), true);
-                        if (result != 0 || WaitHandle.WaitAny(handles) == 1)
+                        if (result != 0 || WaitHandle.WaitAny(handles) == 0)
                         {
                             return;
                         }
