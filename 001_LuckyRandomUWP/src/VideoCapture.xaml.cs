@@ -81,7 +81,6 @@ namespace LuckyRandom.UWP
         /// <param name="args"></param>
         private void MediaCaptureOnCameraStreamStateChanged(MediaCapture sender, object args)
         {
-            ;
         }
         #region public method
         /// <summary>
@@ -120,7 +119,7 @@ namespace LuckyRandom.UWP
                     Log.Error("AcquireLatestFrame Failed.", ex);
                 }
 
-                // A failed render returns null, and the method then returns a null Mat instead of
+                // A failed snapshot returns null, and the method then returns a null Mat instead of
                 // throwing.
                 return null;
             }, CoreDispatcherPriority.Normal);
@@ -246,14 +245,6 @@ namespace LuckyRandom.UWP
                     }
                     Log.Info("选择摄像头：" + selected.SourceInfo.DeviceInformation.Name);
 
-                    {
-                        if (selected.SourceInfo.VideoProfileMediaDescription.FirstOrDefault(profile => profile.Width == 1920) == null)
-                        {
-                            var resolution = selected.SourceInfo.VideoProfileMediaDescription.FirstOrDefault();
-                        }
-                    }
-
-
                     var settings = new MediaCaptureInitializationSettings
                     {
                         SharingMode = MediaCaptureSharingMode.ExclusiveControl,
@@ -278,7 +269,7 @@ namespace LuckyRandom.UWP
                     if (frameSource != null)
                     {
                         // The frame reader only drives the first-frame notification; snapshots
-                        // come from rendering the on-screen visual, not from these frames.
+                        // come from the preview frame, not from these frames.
                         _frameReader = await _mediaCapture.CreateFrameReaderAsync(frameSource, MediaEncodingSubtypes.Bgra8);
                         _frameReader.FrameArrived += FrameReaderOnFrameArrived;
                         await _frameReader.StartAsync();
@@ -289,16 +280,16 @@ namespace LuckyRandom.UWP
 
                     Log.Info("准备开启摄像头预览！");
                 }
-                catch (UnauthorizedAccessException ex1)     // 不具有摄像头相关权限
+                catch (UnauthorizedAccessException ex)     // 不具有摄像头相关权限
                 {
-                    Log.Error("MediaCapture Failed", ex1);
+                    Log.Error("MediaCapture Failed", ex);
                     // Missing camera permission ends the attempt without raising
                     // StartPreviewFailed and without trying the preview.
                     return;
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Log.Error("MediaCapture Failed", ex2);
+                    Log.Error("MediaCapture Failed", ex);
                 }
 
                 try
@@ -313,16 +304,16 @@ namespace LuckyRandom.UWP
                     var reset = _mediaCapture.VideoDeviceController.Brightness.TrySetValue(_mediaCapture.VideoDeviceController.Brightness.Capabilities.Default);
                     Log.Info($"Reset Camera Brightness {reset}");
                 }
-                catch (FileLoadException ex1)
+                catch (FileLoadException ex)
                 {
                     _isPreviewing = false;
                     _mediaCapture.CaptureDeviceExclusiveControlStatusChanged += MediaCapture_CaptureDeviceExclusiveControlStatusChanged;
-                    Log.Error("StartPreviewAsync Failed.", ex1);
+                    Log.Error("StartPreviewAsync Failed.", ex);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    StartPreviewFailed?.Invoke(this, System.EventArgs.Empty);
-                    Log.Error("StartPreviewAsync Failed.", ex2);
+                    StartPreviewFailed?.Invoke(this, EventArgs.Empty);
+                    Log.Error("StartPreviewAsync Failed.", ex);
                 }
             });
         }
@@ -334,7 +325,7 @@ namespace LuckyRandom.UWP
             if (_needNotifyFirstFrame)
             {
                 _needNotifyFirstFrame = false;
-                FirstVideoFrameCame?.Invoke(this, System.EventArgs.Empty);
+                FirstVideoFrameCame?.Invoke(this, EventArgs.Empty);
             }
         }
 
