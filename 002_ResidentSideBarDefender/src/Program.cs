@@ -69,8 +69,8 @@ namespace ResidentSideBar.Defender
                 Log.Info($"[SideBar.Defender]守护进程启动Id：{Process.GetCurrentProcess().Id}");
                 while (true)
                 {
-                    var p = Process.GetProcessesByName(SideBarName);
-                    if (!p.Any())
+                    var sideBars = Process.GetProcessesByName(SideBarName);
+                    if (!sideBars.Any())
                     {
                         Log.Info($"[SideBar.Defender]未找到任何用户下的ResidentSideBar进程，开始重启ResidentSideBar");
                         Restart();
@@ -80,7 +80,7 @@ namespace ResidentSideBar.Defender
                         var currentSessionId = Process.GetCurrentProcess().SessionId;
                         // Sidebars in other user sessions do not count; a restart happens unless
                         // one runs in this process's own session.
-                        if (p.All(t => t.SessionId != currentSessionId))
+                        if (sideBars.All(t => t.SessionId != currentSessionId))
                         {
                             Log.Info($"未找到{currentSessionId}用户下的侧边栏");
                             Restart();
@@ -90,7 +90,7 @@ namespace ResidentSideBar.Defender
                             Log.Info($"找到{currentSessionId}用户下的侧边栏，等待其退出");
                             // WaitForExit blocks the loop until this session's sidebar exits, so
                             // the next process scan only happens after that exit.
-                            p.FirstOrDefault(t => t.SessionId == currentSessionId)?.WaitForExit();
+                            sideBars.FirstOrDefault(t => t.SessionId == currentSessionId)?.WaitForExit();
                             Log.Info($"被找到已经存在的侧边栏退出");
                         }
                     }
@@ -98,7 +98,7 @@ namespace ResidentSideBar.Defender
             }
             finally
             {
-                mutex?.Dispose();
+                mutex.Dispose();
             }
         }
 
