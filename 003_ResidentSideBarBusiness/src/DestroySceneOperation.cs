@@ -7,10 +7,10 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             // The content string is handed over as the scene id.
-            var flag = Service.SceneManager.DeleteSceneBySceneId(sessionId, content, out var msg);
+            var isDeleted = Service.SceneManager.DeleteSceneBySceneId(sessionId, content, out var msg);
 
             // The boolean outcome is sent back as its text form, "True" or "False".
-            return (flag.ToString(), msg);
+            return (isDeleted.ToString(), msg);
         }
     }
 }

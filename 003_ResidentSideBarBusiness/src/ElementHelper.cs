@@ -114,7 +114,7 @@ namespace ResidentSideBar.Business
             {
                 // Checks the markup for an explicitly set property, so a Grid using only the
                 // default value is passed over.
-                if (obj is T && EnumerateAttachedProperties(obj, BtnPositionProperty))
+                if (obj is T && IsAttachedPropertySet(obj, BtnPositionProperty))
                 {
                     return obj as T;
                 }
@@ -131,7 +131,7 @@ namespace ResidentSideBar.Business
         /// <param name="element"></param>
         /// <param name="property">需要判断是否存在的附加属性</param>
         /// <returns></returns>
-        private static bool EnumerateAttachedProperties(object element, DependencyProperty property)
+        private static bool IsAttachedPropertySet(object element, DependencyProperty property)
         {
             var attachedProperties = new System.Collections.Generic.List<DependencyProperty>();
             if (null != element)

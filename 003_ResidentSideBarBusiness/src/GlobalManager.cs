@@ -387,25 +387,25 @@ namespace ResidentSideBar.Business
         /// <returns></returns>
         public bool DeleteByButtonId(string sessionId, string content, out string message)
         {
-            var obj = Serializer.ToObject<RemoveButton>(content);
+            var removeButton = Serializer.ToObject<RemoveButton>(content);
             // content is JSON for a RemoveButton.
-            if (string.IsNullOrEmpty(obj.ButtonId) || obj.ButtonId.Equals(InvalidButtonId))
+            if (string.IsNullOrEmpty(removeButton.ButtonId) || removeButton.ButtonId.Equals(InvalidButtonId))
             {
                 message = "buttonId is NullOrEmpty or invalid";
                 return false;
             }
             //从存放已经添加的全局按钮的字典里面根据buttontid获取sessionId
-            _globalDictionary.TryGetValue(obj.ButtonId, out var id);
+            _globalDictionary.TryGetValue(removeButton.ButtonId, out var id);
             //判断根据buttonid获取到的SessionId与传入的SessionId是否匹配
             if (string.IsNullOrEmpty(id) || !id.Equals(sessionId))
             {
                 message = "buttonId not found";
                 return false;
             }
-            Log.Info($"删除Id为{obj.ButtonId},会话为id为{sessionId}的全局按钮");
+            Log.Info($"删除Id为{removeButton.ButtonId},会话为id为{sessionId}的全局按钮");
             // Listeners are notified before the entry is dropped from the dictionary.
-            DeleteGlobalButtonEvent?.Invoke(this, obj.ButtonId);
-            _globalDictionary.Remove(obj.ButtonId);
+            DeleteGlobalButtonEvent?.Invoke(this, removeButton.ButtonId);
+            _globalDictionary.Remove(removeButton.ButtonId);
             message = string.Empty;
             return true;
         }

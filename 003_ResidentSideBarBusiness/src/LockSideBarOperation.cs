@@ -7,9 +7,9 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             //锁定场景栏
-            var reuslt = Service.SceneManager.LockScene(sessionId, content, out var msg);
+            var result = Service.SceneManager.LockScene(sessionId, content, out var msg);
 
-            return (reuslt.ToString(), msg);
+            return (result.ToString(), msg);
         }
     }
 }

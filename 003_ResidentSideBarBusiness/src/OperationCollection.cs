@@ -17,38 +17,30 @@ namespace ResidentSideBar.Business
         static OperationCollection()
         {
             //添加全局按钮
-            OperationBase addGlobalButtonOperation = new AddGlobalButtonOperation();
             // Dictionary.Add throws on a duplicate key, so registering one action type twice fails
             // the type initializer.
-            OperationDictionary.Add(SideBarActionType.AddGlobalButton, addGlobalButtonOperation);
+            OperationDictionary.Add(SideBarActionType.AddGlobalButton, new AddGlobalButtonOperation());
 
             //移除全局按钮
-            OperationBase removeGlobalButtonOperation = new RemoveGlobalButtonOperation();
-            OperationDictionary.Add(SideBarActionType.RemoveGlobalButton, removeGlobalButtonOperation);
+            OperationDictionary.Add(SideBarActionType.RemoveGlobalButton, new RemoveGlobalButtonOperation());
 
             //创建场景
-            OperationBase creatSceneOperation = new CreatSceneOperation();
-            OperationDictionary.Add(SideBarActionType.CreatScene, creatSceneOperation);
+            OperationDictionary.Add(SideBarActionType.CreatScene, new CreatSceneOperation());
 
             //销毁场景
-            OperationBase destroySceneOperation = new DestroySceneOperation();
-            OperationDictionary.Add(SideBarActionType.DestroyScene, destroySceneOperation);
+            OperationDictionary.Add(SideBarActionType.DestroyScene, new DestroySceneOperation());
 
             //锁定场景
-            OperationBase lockSideBarOperation = new LockSideBarOperation();
-            OperationDictionary.Add(SideBarActionType.LockSideBar, lockSideBarOperation);
+            OperationDictionary.Add(SideBarActionType.LockSideBar, new LockSideBarOperation());
 
             //解锁场景
-            OperationBase unLockSideBarOperation = new UnLockSideBarOperation();
-            OperationDictionary.Add(SideBarActionType.UnLockSideBar, unLockSideBarOperation);
+            OperationDictionary.Add(SideBarActionType.UnLockSideBar, new UnLockSideBarOperation());
 
             //隐藏侧边栏窗体
-            OperationBase hideSideBarWindow = new HideSideBarWindow();
-            OperationDictionary.Add(SideBarActionType.HideSideBarWindow, hideSideBarWindow);
+            OperationDictionary.Add(SideBarActionType.HideSideBarWindow, new HideSideBarWindow());
 
             //显示侧边栏窗体
-            OperationBase showSideBarWindow = new ShowSideBarWindow();
-            OperationDictionary.Add(SideBarActionType.ShowSideBarWindow, showSideBarWindow);
+            OperationDictionary.Add(SideBarActionType.ShowSideBarWindow, new ShowSideBarWindow());
         }
 
         /// <summary>

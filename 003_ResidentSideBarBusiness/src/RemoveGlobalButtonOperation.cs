@@ -7,9 +7,9 @@ namespace ResidentSideBar.Business
         public override (string, string) InterExecute(string sessionId, string content)
         {
             //移除全局按钮
-            var flag = Service.GlobalManager.DeleteByButtonId(sessionId, content, out var msg);
+            var isDeleted = Service.GlobalManager.DeleteByButtonId(sessionId, content, out var msg);
 
-            return (flag.ToString(), msg);
+            return (isDeleted.ToString(), msg);
         }
     }
 }

@@ -134,12 +134,12 @@ namespace ResidentSideBar.Business
                 { ButtonState.Normal , normalKey},
                 { ButtonState.Highlight , pressKey},
             };
-            ButtonInfo sceneBarInfo = new ButtonInfo
+            ButtonInfo buttonInfo = new ButtonInfo
             {
                 ButtonType = ButtonType.TriggerButton,
                 Resources = resources
             };
-            string btnId = AddBtnToSideBar(scene, sceneBarInfo);
+            string btnId = AddBtnToSideBar(scene, buttonInfo);
             // If the button cannot be created, the scene is abandoned and never reaches the stack.
             if (btnId == InvalidBtnId)
             {
@@ -168,10 +168,10 @@ namespace ResidentSideBar.Business
                 // bottom, A, B, System becomes A, B, Default, System.
                 List<SceneBarMode> list = _sceneStack.ToList();
                 _sceneStack.Clear();
-                SceneBarMode defaultSceneInStack = list.FirstOrDefault(x => x.SceneId.Equals(SystemSceneId));
-                _sceneStack.Push(defaultSceneInStack);
+                SceneBarMode systemSceneInStack = list.FirstOrDefault(x => x.SceneId.Equals(SystemSceneId));
+                _sceneStack.Push(systemSceneInStack);
                 _sceneStack.Push(scene);
-                list.Remove(defaultSceneInStack);
+                list.Remove(systemSceneInStack);
                 list.Reverse();
                 foreach (SceneBarMode sceneBarMode in list)
                 {
@@ -225,16 +225,16 @@ namespace ResidentSideBar.Business
         /// 在全屏侧边栏指定场景内增加按钮
         /// </summary>
         /// <param name="ownerScene">宿主场景</param>
-        /// <param name="sceneBar">按钮Builder</param>
+        /// <param name="buttonInfo">按钮Builder</param>
         /// <returns>btnid(成功) InvalidBtnId(失败)</returns>
-        private string AddBtnToSideBar(SceneBarMode ownerScene, ButtonInfo sceneBar)
+        private string AddBtnToSideBar(SceneBarMode ownerScene, ButtonInfo buttonInfo)
         {
             // Any failure returns InvalidBtnId, and the scene gets no button.
-            if (ownerScene == null || sceneBar == null || sceneBar.Resources == null)
+            if (ownerScene == null || buttonInfo == null || buttonInfo.Resources == null)
                 return InvalidBtnId;
 
-            sceneBar.Resources.TryGetValue(ButtonState.Normal, out string normalKey);
-            sceneBar.Resources.TryGetValue(ButtonState.Highlight, out string pressedKey);
+            buttonInfo.Resources.TryGetValue(ButtonState.Normal, out string normalKey);
+            buttonInfo.Resources.TryGetValue(ButtonState.Highlight, out string pressedKey);
 
             //检验资源
             if (string.IsNullOrEmpty(normalKey) || string.IsNullOrEmpty(pressedKey))
@@ -245,7 +245,7 @@ namespace ResidentSideBar.Business
 
             SideBarButtonBase btn;
             //判断按钮类型，创建对应的按钮
-            if (sceneBar.ButtonType == ButtonType.TriggerButton)
+            if (buttonInfo.ButtonType == ButtonType.TriggerButton)
                 btn = new DisplayTriggerBtnItem();
             else
                 btn = new DisplaySwitchBtnItem();
@@ -330,17 +330,16 @@ namespace ResidentSideBar.Business
             // copy, not the new scene.
             CreateSceneByTemplate create = Serializer.ToObject<CreateSceneByTemplate>(content);
             Log.Info($"新场景会话Id：{sessionId}；被复制场景Id：{create.SceneId}");
-            string tempSceneId = create.SceneId;
-            if (IsInvalidScene(tempSceneId))
+            string templateSceneId = create.SceneId;
+            if (IsInvalidScene(templateSceneId))
             {
                 return (InvalidSceneId, "sceneId is invalid");
             }
 
-            string resultSceneId = InvalidSceneId; ;
             // The template must be on the stack. The current scene is found only if it was also
             // pushed. The current scene is pushed before it is replaced unless it is the default
             // or system scene.
-            SceneBarMode scene = FindSceneBar(tempSceneId);
+            SceneBarMode scene = FindSceneBar(templateSceneId);
             if (scene != null)
             {
                 //如果是默认/系统场景则直接设置(不要放入场景栈中)
@@ -368,10 +367,9 @@ namespace ResidentSideBar.Business
                 {
                     Log.Info("场景栈中存在：" + sceneBarMode.SceneId);
                 }
-                resultSceneId = sceneId;
-                return (resultSceneId, string.Empty);
+                return (sceneId, string.Empty);
             }
-            return (resultSceneId, "target scene not found");
+            return (InvalidSceneId, "target scene not found");
         }
 
         /// <summary>
@@ -383,8 +381,7 @@ namespace ResidentSideBar.Business
         /// <returns></returns>
         public bool DeleteSceneBySceneId(string sessionId, string content, out string message)
         {
-            var obj = Serializer.ToObject<DestroyScene>(content);
-            string sceneId = obj.SceneId;
+            string sceneId = Serializer.ToObject<DestroyScene>(content).SceneId;
             Log.Info($"从栈中删除场景：{sceneId};所属会话：{sessionId}");
             // The default and system scenes can never be deleted through this method.
             if (IsInvalidScene(sceneId) || sceneId.Equals(DefaultSceneId) || sceneId.Equals(SystemSceneId))
@@ -478,8 +475,7 @@ namespace ResidentSideBar.Business
         /// <returns></returns>
         public bool LockScene(string sessionId, string content, out string message)
         {
-            var obj = Serializer.ToObject<Lock>(content);
-            string sceneId = obj.SceneId;
+            string sceneId = Serializer.ToObject<Lock>(content).SceneId;
             if (IsInvalidScene(sceneId))
             {
                 message = "sceneId is invalid";
@@ -522,8 +518,7 @@ namespace ResidentSideBar.Business
         /// <returns></returns>
         public bool UnLockScene(string sessionId, string content, out string message)
         {
-            var obj = Serializer.ToObject<Unlock>(content);
-            string sceneId = obj.SceneId;
+            string sceneId = Serializer.ToObject<Unlock>(content).SceneId;
             if (IsInvalidScene(sceneId))
             {
                 message = "sceneId is invalid";

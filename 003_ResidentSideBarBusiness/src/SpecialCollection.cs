@@ -81,9 +81,9 @@ namespace ResidentSideBar.Business
 
         private static string GetDeviceVersion()
         {
-            var isGetMainVersionByRegistrySuccess = int.TryParse(Environment.GetEnvironmentVariable("MAUMainVersion", EnvironmentVariableTarget.Machine), out var envVersion);
+            var hasMainVersion = int.TryParse(Environment.GetEnvironmentVariable("MAUMainVersion", EnvironmentVariableTarget.Machine), out var envVersion);
 
-            if (isGetMainVersionByRegistrySuccess)
+            if (hasMainVersion)
             {
                 // Any machine-level number other than 6 maps to "five".
                 return envVersion == 6 ? "six" : "five";
