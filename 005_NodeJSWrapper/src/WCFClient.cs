@@ -39,7 +39,7 @@ namespace NodeJSWrapper
         /// <summary>
         /// ServerStateChanged所用的线程锁
         /// </summary>
-        private static readonly object Obj = new object();
+        private static readonly object ClientsLock = new object();
 
         /// <summary>
         /// 连接服务端
@@ -68,7 +68,7 @@ namespace NodeJSWrapper
                 }
                 // The whole connect runs under the shared lock, so concurrent connects,
                 // disconnects and lookups wait for Start to finish.
-                lock (Obj)
+                lock (ClientsLock)
                 {
 
                     // Connections are keyed by the serviceName and clientId pair; the same pair
@@ -142,7 +142,7 @@ namespace NodeJSWrapper
                     // Stop runs before removal; if Stop throws, the wrapper stays registered and
                     // "500" is returned.
                     client.Client.Stop();
-                    lock (Obj)
+                    lock (ClientsLock)
                     {
                         Clients.Remove(client);
                     }
@@ -167,7 +167,6 @@ namespace NodeJSWrapper
             {
                 Func<object, Task<object>> func;
                 string clientId;
-                Func<object, Task<object>> key;
                 try
                 {
 
@@ -175,18 +174,17 @@ namespace NodeJSWrapper
                     clientId = (string)(input.clientId);
                     // The key is the delegate itself, so passing an equal func (same method and
                     // target) again is a no-op, and removal needs a func equal to the one added.
-                    key = func;
                 }
                 catch (Exception)
                 {
                     throw new Exception("406");
                 }
                 var client = GetWrapperClientByClientId(clientId);
-                Log.Info($"[AddServerStateChangedEventAsync]Client id is {clientId}, key is {key}");
+                Log.Info($"[AddServerStateChangedEventAsync]Client id is {clientId}, key is {func}");
                 // Adding the same func twice returns "200" without attaching a second handler.
                 lock (client.Events)
                 {
-                    if (client.Events.ContainsKey(key))
+                    if (client.Events.ContainsKey(func))
                     {
                         return "200";
                     }
@@ -203,7 +201,7 @@ namespace NodeJSWrapper
                         if (cli != null)
                         {
                             NodeJSWrapperClient wrapperClient;
-                            lock (Obj)
+                            lock (ClientsLock)
                             {
                                 wrapperClient = Clients.FirstOrDefault(c => c.Client == cli);
                             }
@@ -213,14 +211,14 @@ namespace NodeJSWrapper
                                 return;
                             }
                             Log.Info($"[ServerStateChanged]state is [{e}], clientid is [{wrapperClient.ClientId}], serverName is [{wrapperClient.ServiceName}]");
-                            var input2 = new
+                            var stateInput = new
                             {
                                 clientId = wrapperClient.ClientId,
                                 state = e
                             };
                             // This blocks the thread raising the state event until the host
                             // callback finishes.
-                            func(input2).Wait();
+                            func(stateInput).Wait();
                         }
                         else
                         {
@@ -229,7 +227,7 @@ namespace NodeJSWrapper
                     };
                     lock (client.Events)
                     {
-                        client.Events.Add(key, handler);
+                        client.Events.Add(func, handler);
                         // The handler is recorded before subscribing so that
                         // RemoveServerStateChangedEventAsync can unsubscribe the exact delegate
                         // instance.
@@ -263,13 +261,11 @@ namespace NodeJSWrapper
             {
                 Func<object, Task<object>> func;
                 string clientId;
-                Func<object, Task<object>> key;
                 try
                 {
 
                     func = (Func<object, Task<object>>)(input.func);
                     clientId = (string)(input.clientId);
-                    key = func;
                 }
                 catch (Exception)
                 {
@@ -277,16 +273,16 @@ namespace NodeJSWrapper
                 }
 
                 var client = GetWrapperClientByClientId(clientId);
-                Log.Info($"[RemoveServerStateChangedEventAsync]Client id is {clientId}, key is {key}");
+                Log.Info($"[RemoveServerStateChangedEventAsync]Client id is {clientId}, key is {func}");
                 try
                 {
                     // Removing an unknown func is not an error and still returns "200".
                     lock (client.Events)
                     {
-                        if (client.Events.ContainsKey(key))
+                        if (client.Events.ContainsKey(func))
                         {
-                            client.Client.ServerStateChanged -= client.Events[key];
-                            client.Events.Remove(key);
+                            client.Client.ServerStateChanged -= client.Events[func];
+                            client.Events.Remove(func);
                         }
                     }
                     return "200";
@@ -315,18 +311,18 @@ namespace NodeJSWrapper
 
                     Func<object, Task<object>> innerfunc = (Func<object, Task<object>>)(input.func);
                     clientId = (string)(input.clientId);
-                    func = (s1, s2) =>
+                    func = (sourceName, content) =>
                     {
-                        Log.Info($"[ResponseFunc]sourceName is " + s1 + ", content is " + s2);
-                        dynamic input2 = new
+                        Log.Info($"[ResponseFunc]sourceName is " + sourceName + ", content is " + content);
+                        dynamic callbackInput = new
                         {
-                            sourceName = s1,
-                            content = s2
+                            sourceName = sourceName,
+                            content = content
                         };
                         // The responder must return a string synchronously, so this blocks on the
                         // host callback; a non-string result fails the cast at this point, not at
                         // registration.
-                        string result = innerfunc(input2).Result;
+                        string result = innerfunc(callbackInput).Result;
                         Log.Info($"[InvokeResponder]Result:[{result}]");
                         return result;
                     };
@@ -367,17 +363,17 @@ namespace NodeJSWrapper
                 {
                     Func<object, Task<object>> innerfunc = (Func<object, Task<object>>)(input.func);
                     clientId = (string)(input.clientId);
-                    act = (s1, s2) =>
+                    act = (sourceName, content) =>
                     {
-                        Log.Info($"[NotifyAction]sourceName is " + s1 + ", content is " + s2);
-                        dynamic input2 = new
+                        Log.Info($"[NotifyAction]sourceName is " + sourceName + ", content is " + content);
+                        dynamic callbackInput = new
                         {
-                            sourceName = s1,
-                            content = s2
+                            sourceName = sourceName,
+                            content = content
                         };
                         // The notifier waits for the host callback, so notifications from this
                         // client are handled one at a time on the raising thread.
-                        innerfunc(input2).Wait();
+                        innerfunc(callbackInput).Wait();
                     };
                 }
                 catch (Exception ex)
@@ -570,8 +566,7 @@ namespace NodeJSWrapper
                     RequestMessage reqmsg = new RequestMessage(new RequestMessageHeader(targetid, timeout, null), content);
                     // The response object is turned into a string, and that string is the whole
                     // result passed back to the host.
-                    string response = client.Client.Request(reqmsg).ToString();
-                    return response;
+                    return client.Client.Request(reqmsg).ToString();
                 }
                 catch (Exception ex)
                 {
@@ -604,7 +599,7 @@ namespace NodeJSWrapper
         private NodeJSWrapperClient GetWrapperClientByClientId(string clientId)
         {
             NodeJSWrapperClient[] wrapperClients;
-            lock (Obj)
+            lock (ClientsLock)
             {
                 // Lookup is by clientId only, so connections made with the same clientId to
                 // different services all match; with several matches, an Opened or Open one is
@@ -624,12 +619,12 @@ namespace NodeJSWrapper
                 throw new Exception("412");
             }
             if (wrapperClients.Length == 1) return wrapperClients[0];
-            var ws = wrapperClients.FirstOrDefault(c => c.Client.State == ServiceState.Opened || c.Client.State == ServiceState.Open);
-            if (ws == null)
+            var openClient = wrapperClients.FirstOrDefault(c => c.Client.State == ServiceState.Opened || c.Client.State == ServiceState.Open);
+            if (openClient == null)
             {
                 Log.Info("[GetWrapperClientByClientId]并未获取到状态为Open的client，将返回第一特定id的client");
             }
-            return ws ?? wrapperClients[0];
+            return openClient ?? wrapperClients[0];
         }
     }
 }
