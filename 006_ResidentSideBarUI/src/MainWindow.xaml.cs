@@ -79,7 +79,7 @@ namespace ResidentSideBar.UI
         /// 匹配当前设备机型 pidVid，返回 true，否则返回 false
         /// </summary>
         /// <param name="pidVidList">需要匹配的 pidVid</param>
-        /// <returns>temp 待匹配信息</returns>
+        /// <returns>是否匹配</returns>
         private bool IsPidVidMatch(List<string> pidVidList)
         {
             ManagementObjectCollection collection;
@@ -99,26 +99,26 @@ namespace ResidentSideBar.UI
                 ManagementObject usbDevice = device as ManagementObject;
                 if (usbDevice != null)
                 {
-                    var device_para = usbDevice?["Dependent"] as string;
-                    if (device_para != null)
+                    var dependent = usbDevice?["Dependent"] as string;
+                    if (dependent != null)
                     {
                         // Takes the text after the first '='. A value with no '=' would throw
                         // IndexOutOfRangeException here. That throw is outside the try block,
                         // which only covers the query.
-                        string matchParameter = device_para.Split('=')[1];
+                        string matchParameter = dependent.Split('=')[1];
                         if (!string.IsNullOrEmpty(matchParameter))
                         {
                             // Matches the first VID_xxxx&PID_xxxx pair in the device id. The match
                             // is case-sensitive: the letters are uppercase, and the '|' inside the
                             // class is also allowed as a character.
                             Regex regex = new Regex(@"VID_[0-9|A-F]{4}&PID_[0-9|A-F]{4}");
-                            Match m = regex.Match(matchParameter);
-                            var temp = m.Value;
+                            Match match = regex.Match(matchParameter);
+                            var pidVid = match.Value;
                             // Returns true for the first USB device whose VID/PID pair is in the
                             // list, so one match is enough.
-                            if (m.Success && pidVidList.Contains(temp))
+                            if (match.Success && pidVidList.Contains(pidVid))
                             {
-                                LogHelper.Info("机型到需要的机型，pidvid为" + temp);
+                                LogHelper.Info("机型到需要的机型，pidvid为" + pidVid);
                                 return true;
                             }
                         }
@@ -322,8 +322,7 @@ namespace ResidentSideBar.UI
             {
                 try
                 {
-                    var listBox = Serializer.ToObject<string[]>(appShowArea);
-                    var ss = listBox.ToList();
+                    var showAreas = Serializer.ToObject<string[]>(appShowArea);
                 }
                 catch (Exception ex)
                 {
@@ -612,11 +611,11 @@ namespace ResidentSideBar.UI
 
 
             //增加去箭头的位置计算
-            var LeftGridtop = Canvas.GetTop(LeftGrid);
+            var leftGridTop = Canvas.GetTop(LeftGrid);
             Point pArrow = location.Point;
             // The arrow's Y position is measured relative to the panel's top. It is the distance
             // between the buttons' top and the panel's top.
-            pArrow.Y = Math.Abs(LeftGridtop - marginTop);
+            pArrow.Y = Math.Abs(leftGridTop - marginTop);
             _sideSlipBar.SetElementPosition(new ButtonLocation() { HorizontalAlignment = location.HorizontalAlignment, Point = pArrow });
         }
 
@@ -940,14 +939,14 @@ namespace ResidentSideBar.UI
                 count += SideBarViewModel.SideBarViewModelInstance.GlobalSideBarButtons.Count;
             }
 
-            int count1 = 0;
+            int specialCount = 0;
             if (SideBarViewModel.SideBarViewModelInstance.SpecialSideBarButtons != null)
             {
-                count1 = SideBarViewModel.SideBarViewModelInstance.SpecialSideBarButtons.Count;
+                specialCount = SideBarViewModel.SideBarViewModelInstance.SpecialSideBarButtons.Count;
             }
-            count += count1;
+            count += specialCount;
             // 每个按钮高 44，有特殊按钮时再加上分隔的间距
-            double btnHeight = 44 * count + (count1 > 0 ? ShortestDistance : 0);
+            double btnHeight = 44 * count + (specialCount > 0 ? ShortestDistance : 0);
             // 54 是拖拽按钮的高度
             return 54 + btnHeight;
         }

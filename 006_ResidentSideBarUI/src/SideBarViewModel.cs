@@ -354,16 +354,16 @@ namespace ResidentSideBar.UI
             // messages are allowed through, so processes at a lower integrity level can still post
             // Home, Back, Task, Mark, Toolbar and Display clicks to this window.
             var hwnd = Win32Util.FindWindow(null, "ResidentSideBar");
-            var struc = new Win32Util.ChangeFilterStruct
+            var filterStruct = new Win32Util.ChangeFilterStruct
             {
                 CbSize = (uint) Marshal.SizeOf(typeof(Win32Util.ChangeFilterStruct))
             };
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _homeInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _backInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _taskInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _markInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _toolbarInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
-            Win32Util.ChangeWindowMessageFilterEx(hwnd, _displayInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref struc);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _homeInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _backInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _taskInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _markInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _toolbarInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
+            Win32Util.ChangeWindowMessageFilterEx(hwnd, _displayInt, Win32Util.ChangeFilterAction.MsgfltAllow, ref filterStruct);
             // One shared error code is logged for all six calls, so it only reflects the last
             // Win32 error, not each call.
             Log.Info($"ChangeWindowMessageFilterEx返回值：{Marshal.GetLastWin32Error()}");
@@ -589,8 +589,7 @@ namespace ResidentSideBar.UI
 		        })
 		    };
 
-		    var backButtonModal = backButton;
-		    SideBarButtonDictionary.Add((int) _backInt, backButtonModal);
+		    SideBarButtonDictionary.Add((int) _backInt, backButton);
 
 
 		    var homeButton = new DisplayTriggerBtnItem
@@ -609,9 +608,9 @@ namespace ResidentSideBar.UI
 		            CommonSetup.TryToOpenProcess("WritingBoard", "-reload");
 
 		            var openResult = false;
-		            var homeInfoss = RegistryHelper.GetHomeActionInfos();
+		            var homeInfos = RegistryHelper.GetHomeActionInfos();
 
-		            foreach (var info in homeInfoss)
+		            foreach (var info in homeInfos)
 		            {
 		                var param = info.ParamsStr;
 		                if (info.IsNeedPosition)
@@ -661,8 +660,7 @@ namespace ResidentSideBar.UI
 		        })
 		    };
 
-		    var homeButtonModel = homeButton;
-		    SideBarButtonDictionary.Add((int) _homeInt, homeButtonModel);
+		    SideBarButtonDictionary.Add((int) _homeInt, homeButton);
 
 
 		    var taskButton = new DisplayTriggerBtnItem
@@ -716,16 +714,15 @@ namespace ResidentSideBar.UI
 		        })
 		    };
 
-		    var taskButtonModel = taskButton;
-		    SideBarButtonDictionary.Add((int) _taskInt, taskButtonModel);
+		    SideBarButtonDictionary.Add((int) _taskInt, taskButton);
 
 		    // Back, Home and Task are always in the dictionary so their messages work, but they
 		    // are only shown when listed in the configuration.
-		    if (_systemBtnList.Contains(backButtonModal.ButtonId)) SystemSideBarButtons.Add(backButtonModal);
+		    if (_systemBtnList.Contains(backButton.ButtonId)) SystemSideBarButtons.Add(backButton);
 
-		    if (_systemBtnList.Contains(homeButtonModel.ButtonId)) SystemSideBarButtons.Add(homeButtonModel);
+		    if (_systemBtnList.Contains(homeButton.ButtonId)) SystemSideBarButtons.Add(homeButton);
 
-		    if (_systemBtnList.Contains(taskButtonModel.ButtonId)) SystemSideBarButtons.Add(taskButtonModel);
+		    if (_systemBtnList.Contains(taskButton.ButtonId)) SystemSideBarButtons.Add(taskButton);
 
 		    // -----------侧拉栏---------------
 
@@ -774,7 +771,7 @@ namespace ResidentSideBar.UI
 		    // ------------------------------场景栏------------------------------------------
 
 		    // 创建系统场景栏的场景
-		    var sm = new SceneBarMode
+		    var systemScene = new SceneBarMode
 		    {
 		        SessionId = SystemSessionId,
 		        SceneId = SystemSceneId,
@@ -783,8 +780,8 @@ namespace ResidentSideBar.UI
 
 		    // The system scene has no function buttons. It is made current and also pushed, so it
 		    // stays at the bottom of the scene stack.
-		    Service.SceneManager.SetCurrentScene(sm);
-		    Service.SceneManager.PushToStack(sm);
+		    Service.SceneManager.SetCurrentScene(systemScene);
+		    Service.SceneManager.PushToStack(systemScene);
 		}
 
 		/// <summary>

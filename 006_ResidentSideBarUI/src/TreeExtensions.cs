@@ -85,7 +85,7 @@ namespace ResidentSideBar.UI
             }
 
             (element as FrameworkElement)?.ApplyTemplate();
-            var foundElement = (T)null;
+            T foundElement = null;
             // ApplyTemplate above creates templated children before they are counted. The search
             // is depth-first and returns the first match in child order.
             var childNumber = VisualTreeHelper.GetChildrenCount(element);

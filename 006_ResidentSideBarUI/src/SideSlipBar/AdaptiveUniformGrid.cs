@@ -119,11 +119,11 @@ namespace ResidentSideBar.UI.SideSlipBar
 
             // 获取对应的最大尺寸
             var maxChildWidth = double.MinValue;
-            var maxChildHeitht = double.MinValue;
+            var maxChildHeight = double.MinValue;
             foreach (UIElement element in InternalChildren)
             {
                 maxChildWidth = Math.Max(maxChildWidth, element.DesiredSize.Width);
-                maxChildHeitht = Math.Max(maxChildHeitht, element.DesiredSize.Height);
+                maxChildHeight = Math.Max(maxChildHeight, element.DesiredSize.Height);
             }
 
             // 计算每列的左右内边距
@@ -159,7 +159,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 arrangeRect.X += padding + columnWidthWithoutPadding;
                 if (arrangeRect.X >= spacerForRow)
                 {
-                    arrangeRect.Y += maxChildHeitht;
+                    arrangeRect.Y += maxChildHeight;
                     // Wrapped rows start at column 0, not FirstColumn.
                     arrangeRect.X = 0;
                 }

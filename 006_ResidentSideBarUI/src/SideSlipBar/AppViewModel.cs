@@ -213,30 +213,30 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _residentAppRegMonitorIsReady = true;
                 await MonitorResidentReg();
             }
-            (bool, RegistryMonitor) obj = registryHive == Microsoft.Win32.RegistryHive.CurrentUser ? _startCURegistryMonitor : _startLMRegistryMonitor;
-            if (obj.Item2 != null)
+            (bool, RegistryMonitor) monitorResult = registryHive == Microsoft.Win32.RegistryHive.CurrentUser ? _startCURegistryMonitor : _startLMRegistryMonitor;
+            if (monitorResult.Item2 != null)
             {
                 // The old handler is detached before disposal so a stale monitor cannot trigger
                 // another reload.
-                obj.Item2.RegChanged -= RegistryMonitor_RegChanged;
+                monitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
             }
-            obj.Item2?.Dispose();
+            monitorResult.Item2?.Dispose();
             // The QuickApp key is watched recursively, so edits to any app entry beneath it
             // refresh the list.
-            obj = await RegistryMonitorStarter.StartMonitorRegistry(QuickAppInfoRegPath, registryHive, true);
-            if (obj.Item1)
+            monitorResult = await RegistryMonitorStarter.StartMonitorRegistry(QuickAppInfoRegPath, registryHive, true);
+            if (monitorResult.Item1)
             {
-                obj.Item2.RegChanged += RegistryMonitor_RegChanged;
+                monitorResult.Item2.RegChanged += RegistryMonitor_RegChanged;
             }
             // The tuple is a copy, so the new monitor must be stored back into the matching field
             // or it would be lost.
             if (registryHive == Microsoft.Win32.RegistryHive.CurrentUser)
             {
-                _startCURegistryMonitor = obj;
+                _startCURegistryMonitor = monitorResult;
             }
             else
             {
-                _startLMRegistryMonitor = obj;
+                _startLMRegistryMonitor = monitorResult;
             }
 
             // Forces a collection and runs finalizers so resources held by the replaced monitor
@@ -318,8 +318,8 @@ namespace ResidentSideBar.UI.SideSlipBar
                             // "-x" become "-x Right".
                             if (itemInfo.IsNeedPosition)
                             {
-                                string pso = IsRight ? "Right" : "Left";
-                                orgParams += " " + pso;
+                                string position = IsRight ? "Right" : "Left";
+                                orgParams += " " + position;
                             }
 
                             CommonSetup.TryOpenProcessByPath(itemInfo.ExePath, orgParams);

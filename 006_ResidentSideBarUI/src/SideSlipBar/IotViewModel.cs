@@ -132,7 +132,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             // 如果设备数量大于 3，显示 其它设备() 按钮
             if (displayDevices.Count > 3)
             {
-                var o = new IotToolInfo
+                var moreInfo = new IotToolInfo
                 {
                     Image = Application.Current.TryFindResource("IotMore") as System.Windows.Media.ImageSource,
                     IsEnabled = true,
@@ -154,7 +154,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                                     }
                                 })
                 };
-                DisplayIotToolInfos.Add(o);
+                DisplayIotToolInfos.Add(moreInfo);
             }
         }
 

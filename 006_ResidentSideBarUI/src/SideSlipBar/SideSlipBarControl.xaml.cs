@@ -235,13 +235,13 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
                 await RegistControl();
             }
-            using (var rk = Registry.LocalMachine.OpenSubKey(RegistryPath))
+            using (var registryKey = Registry.LocalMachine.OpenSubKey(RegistryPath))
             {
                 try
                 {
-                    if (rk != null)
+                    if (registryKey != null)
                     {
-                        var registryIds = rk.GetSubKeyNames();
+                        var registryIds = registryKey.GetSubKeyNames();
                         // 先检查注册表中小工具数量是否越多，如果增多，那么新加入的小工具刷新到侧边栏
                         if (registryIds.Length > _registryIds.Length)
                         {
@@ -294,9 +294,9 @@ namespace ResidentSideBar.UI.SideSlipBar
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            double dTmpCenter = SideSlipBarBorder.ActualHeight / 2;
-            double dFormCenter = SystemParameters.PrimaryScreenHeight / 2;
-            Top = (dFormCenter - dTmpCenter);
+            double borderCenter = SideSlipBarBorder.ActualHeight / 2;
+            double screenCenter = SystemParameters.PrimaryScreenHeight / 2;
+            Top = screenCenter - borderCenter;
         }
 
         #region sound

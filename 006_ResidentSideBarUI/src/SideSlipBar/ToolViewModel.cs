@@ -187,7 +187,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             // top-ranked buttons.
             foreach (ItemInfo itemInfo in order.ToList())
             {
-                DisplayButtonInfo o = new DisplayButtonInfo
+                DisplayButtonInfo buttonInfo = new DisplayButtonInfo
                 {
                     Id = itemInfo.AppId,
                     Image = itemInfo.Image,
@@ -222,7 +222,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                                })
                 };
                
-                Infos.Add(o);
+                Infos.Add(buttonInfo);
             }
             
             //取前 4 个按钮作为精简列表

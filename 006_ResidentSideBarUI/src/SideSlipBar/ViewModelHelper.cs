@@ -321,12 +321,12 @@ namespace ResidentSideBar.UI.SideSlipBar
                 // at a child that is not a DrawingGroup.
                 while (drawingGroup.Children.Count == 1)
                 {
-                    var temp = drawingGroup.Children[0] as DrawingGroup;
-                    if (temp == null)
+                    var childGroup = drawingGroup.Children[0] as DrawingGroup;
+                    if (childGroup == null)
                     {
                         break;
                     }
-                    drawingGroup = temp;
+                    drawingGroup = childGroup;
                 }
                 return new DrawingImage(drawingGroup);
             }

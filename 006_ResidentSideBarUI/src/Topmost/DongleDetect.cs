@@ -130,8 +130,8 @@ namespace ResidentSideBar.UI.Topmost
             public void Init()
             {
                 var query = new ObjectQuery("SELECT * FROM Win32_USBControllerDevice");
-                var p = new ManagementObjectSearcher(query);
-                foreach (ManagementObject mo in p.Get())
+                var searcher = new ManagementObjectSearcher(query);
+                foreach (ManagementObject mo in searcher.Get())
                 {
                     // The text after the first '=' of the Dependent object path holds the PnP
                     // device id. A null Dependent gives null, which is skipped below.
@@ -162,7 +162,7 @@ namespace ResidentSideBar.UI.Topmost
             {
                 const string scopeRoot = @"root\CIMV2";
                 const string insertEventClassName = "__InstanceCreationEvent";
-                const string removwEventClassName = "__InstanceDeletionEvent";
+                const string removeEventClassName = "__InstanceDeletionEvent";
                 const string wqlCondition = "TargetInstance isa 'Win32_USBControllerDevice'";
                 // If either watcher fails to start, both are stopped and cleared. The class then
                 // runs with no change events rather than with only one kind.
@@ -191,7 +191,7 @@ namespace ResidentSideBar.UI.Topmost
                     {
                         var removeQuery = new WqlEventQuery
                         {
-                            EventClassName = removwEventClassName,
+                            EventClassName = removeEventClassName,
                             WithinInterval = withinInterval,
                             Condition = wqlCondition
                         };
@@ -215,7 +215,7 @@ namespace ResidentSideBar.UI.Topmost
             private void USBEventHandler(object sender, EventArrivedEventArgs e)
             {
                 const string insertEventClassName = "__InstanceCreationEvent";
-                const string removwEventClassName = "__InstanceDeletionEvent";
+                const string removeEventClassName = "__InstanceDeletionEvent";
                 var usbDetectInfo = new USBDetectInfo();
                 // One handler serves both watchers, and the event class name tells insertion from
                 // removal. Any other class leaves State at 0 and is treated as a removal.
@@ -223,7 +223,7 @@ namespace ResidentSideBar.UI.Topmost
                 {
                     usbDetectInfo.State = 1;
                 }
-                else if (e.NewEvent.ClassPath.ClassName == removwEventClassName)
+                else if (e.NewEvent.ClassPath.ClassName == removeEventClassName)
                 {
                     usbDetectInfo.State = 0;
                 }
