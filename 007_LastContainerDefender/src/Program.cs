@@ -8,7 +8,6 @@ namespace LastContainer.Defender
 
     using Sytazo.IO;
 
-    using Log = Sytazo.IO.Log;
 
     /// <summary>
     /// Watches one LastContainer per user session and starts it again whenever it is missing or has
@@ -47,12 +46,12 @@ namespace LastContainer.Defender
                 new LogInitInfo { LogFolder = LogFolder, AppVersion = "1.0.0.1" });
             // Appending the user name gives each user a separate mutex, so one watchdog can run
             // per user.
-            var lockKey = MutexFlag + Environment.UserName;
-            using (new Mutex(true, lockKey, out var keyGet))
+            var mutexName = MutexFlag + Environment.UserName;
+            using (new Mutex(true, mutexName, out var isCreated))
             {
                 // The mutex is already held, so another watchdog for this user is running and this
                 // copy exits with code 1.
-                if (!keyGet)
+                if (!isCreated)
                 {
                     Log.Error(
                         $"已经有一个守护实例在运行了,{Process.GetCurrentProcess().Id} 退出");

@@ -21,18 +21,18 @@ namespace LastContainer.Defender
                                 .GetManifestResourceNames();
                         var assemblyName = new AssemblyName(args.Name).Name
                                            + ".dll";
-                        var res = names.FirstOrDefault(
+                        var resourceName = names.FirstOrDefault(
                             x => x.EndsWith(assemblyName));
 
                         // Returning null lets the runtime report the load as failed instead of
                         // throwing here.
-                        if (string.IsNullOrEmpty(res))
+                        if (string.IsNullOrEmpty(resourceName))
                         {
                             return null;
                         }
 
                         using (var stream = Assembly.GetExecutingAssembly()
-                            .GetManifestResourceStream(res))
+                            .GetManifestResourceStream(resourceName))
                         {
                             if (stream == null)
                             {

@@ -47,12 +47,12 @@ namespace LastContainer.Defender
         /// <summary>
         /// The argument is an uninstall key name, and the value read is ActualExePath.
         /// </summary>
-        public static string GetActualExePath(string processId)
+        public static string GetActualExePath(string productCode)
         {
             return Read(
                 "ActualExePath",
-                "SOFTWARE\\\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" +
-                processId);
+                "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" +
+                productCode);
         }
     }
 }
