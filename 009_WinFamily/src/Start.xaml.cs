@@ -271,11 +271,11 @@ namespace WinFamily
                 foreach (var item in sortedExesCollection)
                 {
                     // Only explicit false is retried; a model whose flag is still null is skipped.
-                    var re_install = item.Value.Where(t => t.IsInstallSuccess != null && t.IsInstallSuccess.Value == false).ToList();
-                    if (re_install.Any())
+                    var failedModels = item.Value.Where(t => t.IsInstallSuccess != null && t.IsInstallSuccess.Value == false).ToList();
+                    if (failedModels.Any())
                     {
                         Log.Info($"串行安装--目前进入优先级为 {item.Key} 应用的安装");
-                        this.DealSamePriorityTask(re_install);
+                        this.DealSamePriorityTask(failedModels);
                         Log.Info($"串行安装--优先级为 {item.Key} 的应用已全部安装完成");
                     }
                 }
@@ -418,7 +418,7 @@ namespace WinFamily
                 {
                     // Throws on a missing file or a bad path; the attempt is logged and skipped
                     // without the 2 s pause.
-                    process = System.Diagnostics.Process.Start(exeModel.Path, exeModel.Param);
+                    process = Process.Start(exeModel.Path, exeModel.Param);
                 }
                 catch (Exception e)
                 {
@@ -497,7 +497,7 @@ namespace WinFamily
                 Log.Info(exeModel.AppName + "-" + exeModel.ProductCode + " 从注册表中获取到的版本号为：" + appVersionAfter);
 
                 //其他异常情况，版本为空 不报安装失败
-                var stateCode = isTimeOut ? StateCode.InstallTimeout : this.IsInstallSuccess(exeModel, appExeVersion, appVersionAfter);
+                var stateCode = isTimeOut ? StateCode.InstallTimeout : this.GetInstallStateCode(exeModel, appExeVersion, appVersionAfter);
 
                 Log.Info($"[LogAnalyzer] {exeModel.AppName} {(int)stateCode}, 耗时 {exeModel.ElapsedTime},返回码:{exitCode}");
 
@@ -564,14 +564,14 @@ namespace WinFamily
                 return string.Empty;
             }
 
-            var fileV = FileVersionInfo.GetVersionInfo(exeModel.Path);
+            var fileVersionInfo = FileVersionInfo.GetVersionInfo(exeModel.Path);
 
             //先取产品版本
-            var version = (fileV.ProductVersion ?? string.Empty).Trim();
+            var version = (fileVersionInfo.ProductVersion ?? string.Empty).Trim();
             //产品版本为空时，使用文件版本
             if (string.IsNullOrEmpty(version))
             {
-                version = string.IsNullOrEmpty(fileV.FileVersion) ? string.Empty : string.Format("{0}.{1}.{2}.{3}", fileV.FileMajorPart, fileV.FileMinorPart, fileV.FileBuildPart, fileV.FilePrivatePart);
+                version = string.IsNullOrEmpty(fileVersionInfo.FileVersion) ? string.Empty : string.Format("{0}.{1}.{2}.{3}", fileVersionInfo.FileMajorPart, fileVersionInfo.FileMinorPart, fileVersionInfo.FileBuildPart, fileVersionInfo.FilePrivatePart);
                 if (string.IsNullOrEmpty(version))
                 {
                     Log.Error(exeModel.AppName + " 获取不到版本号");
@@ -629,7 +629,7 @@ namespace WinFamily
         ///<param name="appExeVersion">从exe得到的版本</param>
         ///<param name="appVersionAfter">当前Windows端注册文件中，此应用的版本信息</param>
         ///<returns> 安装结果 </returns>
-        private StateCode IsInstallSuccess(ExeModel exeModel, string appExeVersion, string appVersionAfter)
+        private StateCode GetInstallStateCode(ExeModel exeModel, string appExeVersion, string appVersionAfter)
         {
             if (string.IsNullOrEmpty(appExeVersion))
             {
@@ -646,7 +646,7 @@ namespace WinFamily
 
             if (!File.Exists(exeModel.Path))
             {
-                Log.Error((exeModel.AppName) + " 找不到路径");
+                Log.Error(exeModel.AppName + " 找不到路径");
                 return StateCode.MissExe;
             }
 
