@@ -26,37 +26,37 @@ namespace ResidentSideBar.Api
         /// <summary>
         /// 应用程序信息
         /// </summary>
-        public static IAppInfo Info => Sytazo.Composition.Container.Current.Get<IAppInfo>();
+        public static IAppInfo Info => Container.Current.Get<IAppInfo>();
 
         /// <summary>
         /// 应用程序路径信息
         /// </summary>
-        public static IAppPath Path => Sytazo.Composition.Container.Current.Get<IAppPath>();
+        public static IAppPath Path => Container.Current.Get<IAppPath>();
 
         /// <summary>
         /// 应用生命周期管理接口
         /// </summary>
-        public static IAppLife AppLife => Sytazo.Composition.Container.Current.Get<IAppLife>();
+        public static IAppLife AppLife => Container.Current.Get<IAppLife>();
 
         /// <summary>
         /// 局部效果
         /// </summary>
-        public static ISessionManager SessionManager => Sytazo.Composition.Container.Current.Get<ISessionManager>();
+        public static ISessionManager SessionManager => Container.Current.Get<ISessionManager>();
 
         /// <summary>
         /// 全局效果
         /// </summary>
-        public static IGlobalManager GlobalManager => Sytazo.Composition.Container.Current.Get<IGlobalManager>();
+        public static IGlobalManager GlobalManager => Container.Current.Get<IGlobalManager>();
 
         /// <summary>
         /// 场景效果
         /// </summary>
-        public static ISceneManager SceneManager => Sytazo.Composition.Container.Current.Get<ISceneManager>();
+        public static ISceneManager SceneManager => Container.Current.Get<ISceneManager>();
 
         /// <summary>
         /// Resolved the same way as the other managers.
         /// </summary>
-        public static  IRegister RegisterOperation=> Sytazo.Composition.Container.Current.Get<IRegister>();
+        public static  IRegister RegisterOperation=> Container.Current.Get<IRegister>();
 
         /// <summary>
         /// Created once with the static class and never replaced, so every subscriber shares this

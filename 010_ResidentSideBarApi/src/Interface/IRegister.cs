@@ -1,5 +1,3 @@
-using ResidentSideBar.Api.Interface;
-
 namespace ResidentSideBar.Api.Interface
 {
     //创建常驻栏item，创建前可前端修改
