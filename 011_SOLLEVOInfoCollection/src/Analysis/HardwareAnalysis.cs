@@ -105,18 +105,18 @@ namespace SOLLEVO.InfoCollection.Analysis
 		/// </summary>
 		static internal string GetRamSize()
 		{
-			double TotalMemory = 0;
+			double totalMemory = 0;
 			ManagementClass cimobject = new ManagementClass("Win32_PhysicalMemory");
 			ManagementObjectCollection moc = cimobject.GetInstances();
 			foreach (ManagementObject mo in moc)
 			{
 				// Each module is rounded to one decimal place before summing, so the total can
 				// differ slightly from rounding the overall sum.
-				TotalMemory += Math.Round(Int64.Parse(mo.Properties["Capacity"].Value.ToString()) / 1024 / 1024 / 1024.0, 1);
+				totalMemory += Math.Round(Int64.Parse(mo.Properties["Capacity"].Value.ToString()) / 1024 / 1024 / 1024.0, 1);
 			}
 			moc.Dispose();
 			cimobject.Dispose();
-			return TotalMemory + "GB";
+			return totalMemory + "GB";
 		}
 
 		/// <summary>

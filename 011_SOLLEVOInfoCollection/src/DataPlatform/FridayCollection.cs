@@ -70,9 +70,8 @@ namespace SOLLEVO.InfoCollection.DataPlatform
 
             var eventReportData = GetCurrentEventReportData(initInfo);
 
-            var willPostReportData = eventReportData;
-            willPostReportData.UpdateSpecialProperties();
-            if (willPostReportData.SpecialProperties.Count < 1)
+            eventReportData.UpdateSpecialProperties();
+            if (eventReportData.SpecialProperties.Count < 1)
             {
                 return;
             }
@@ -83,8 +82,7 @@ namespace SOLLEVO.InfoCollection.DataPlatform
 
             Worker.InsertWorkItem(() =>
             {
-                var shipData = (ReportDataBase)willPostReportData;
-                shipData.CommonProperty = CommonProperty.GetInstance(initInfo);
+                eventReportData.CommonProperty = CommonProperty.GetInstance(initInfo);
 
                 //save cache to disk
                 var cacheFileBase = Path.Combine(GetCacheFolder(initInfo), Guid.NewGuid().ToString() + MessageFileExtension);
@@ -92,7 +90,7 @@ namespace SOLLEVO.InfoCollection.DataPlatform
                 // a .message file for FlushCacheData to retry.
                 Safety.TryExecute(() =>
                 {
-                    var json = JsonConvert.SerializeObject(shipData);
+                    var json = JsonConvert.SerializeObject(eventReportData);
                     File.WriteAllText(cacheFileBase, json);
                 });
 
@@ -101,7 +99,7 @@ namespace SOLLEVO.InfoCollection.DataPlatform
                     return;
                 }
 
-                if (PostCommit(shipData, initInfo))
+                if (PostCommit(eventReportData, initInfo))
                 {
                     // Deleted only after a successful post. If the post fails, the file stays for
                     // the next flush.
@@ -134,24 +132,21 @@ namespace SOLLEVO.InfoCollection.DataPlatform
 
             var eventReportData = GetCurrentEventReportData(initInfo);
 
-            var willCacheData = eventReportData;
-            willCacheData.UpdateSpecialProperties();
-            if (willCacheData.SpecialProperties == null || willCacheData.SpecialProperties.Count == 0)
+            eventReportData.UpdateSpecialProperties();
+            if (eventReportData.SpecialProperties == null || eventReportData.SpecialProperties.Count == 0)
             {
                 return;
             }
-
-            var shipData = (ReportDataBase)willCacheData;
 
             ClearCurrentEventReportData(initInfo);
 
             //save cache to disk
             var cacheFileBase = Path.Combine(GetCacheFolder(initInfo), Guid.NewGuid().ToString() + MessageFileExtension);
-            shipData.CommonProperty = CommonProperty.GetInstance(initInfo);
+            eventReportData.CommonProperty = CommonProperty.GetInstance(initInfo);
 
             Safety.TryExecute(() =>
             {
-                File.WriteAllText(cacheFileBase, JsonConvert.SerializeObject(shipData));
+                File.WriteAllText(cacheFileBase, JsonConvert.SerializeObject(eventReportData));
             });
         }
 

@@ -34,7 +34,7 @@ namespace SOLLEVO.InfoCollection.Environments
 
         public void CacheReportEvent(EventReport report)
         {
-            var specialRed = new Dictionary<string, object>
+            var specialRecord = new Dictionary<string, object>
             {
                 {"$code", report.EventCode},
                 {"$ts", report.ReportTimestamp}
@@ -44,9 +44,9 @@ namespace SOLLEVO.InfoCollection.Environments
             {
                 // Add throws if an event property is named "$code" or "$ts", because those keys
                 // are already present.
-                specialRed.Add(kv.Key, kv.Value);
+                specialRecord.Add(kv.Key, kv.Value);
             }
-            _specialProperties.Enqueue(specialRed);
+            _specialProperties.Enqueue(specialRecord);
         }
     }
 }

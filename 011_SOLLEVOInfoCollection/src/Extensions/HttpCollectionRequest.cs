@@ -12,13 +12,13 @@ namespace SOLLEVO.InfoCollection.Extensions
     /// </summary>
     class HttpCollectionRequest
     {
-        public HttpCollectionRequest(string reportUrl, string contextType)
+        public HttpCollectionRequest(string reportUrl, string contentType)
         {
             ReportURL = reportUrl;
-            ContextType = contextType;
+            ContentType = contentType;
         }
 
-        public string ContextType { get; private set; }
+        public string ContentType { get; private set; }
 
         public string ReportURL { get; private set; }
 
@@ -26,7 +26,7 @@ namespace SOLLEVO.InfoCollection.Extensions
         {
             var webRequest = (HttpWebRequest)WebRequest.Create(ReportURL);
             webRequest.Method = "POST";
-            webRequest.ContentType = ContextType;
+            webRequest.ContentType = ContentType;
 
             // headers must not be null. Headers that HttpWebRequest restricts, such as
             // Content-Length, throw ArgumentException here, outside the try.
@@ -35,8 +35,7 @@ namespace SOLLEVO.InfoCollection.Extensions
                 webRequest.Headers.Add(pair.Key, pair.Value);
             }
 
-            var postedString = postedStrings;
-            var byteArray = Encoding.UTF8.GetBytes(postedString);
+            var byteArray = Encoding.UTF8.GetBytes(postedStrings);
             // Must be the UTF-8 byte count, not the string length, because non-ASCII characters
             // take more than one byte.
             webRequest.ContentLength = byteArray.Length;
@@ -69,7 +68,7 @@ namespace SOLLEVO.InfoCollection.Extensions
         public HttpResult GetCommit()
         {
             var request = (HttpWebRequest)WebRequest.Create(ReportURL);
-            request.ContentType = ContextType;
+            request.ContentType = ContentType;
             request.Method = "GET";
 
             try

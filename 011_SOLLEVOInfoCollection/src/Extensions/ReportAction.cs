@@ -131,17 +131,17 @@ namespace SOLLEVO.InfoCollection.Extensions
                 // XAML after EventName are added into this collection.
                 SetParameters(dp, parameterCollection);
 
-                var er = new EventTrigger(eventName)
+                var trigger = new EventTrigger(eventName)
                 {
                     SourceObject = dp
                 };
-                ((TriggerBase)er).PreviewInvoke += (sender, arg) =>
+                trigger.PreviewInvoke += (sender, arg) =>
                 {
                     // Parameters and EventID are read at fire time, not attach time, so later
                     // changes to either are picked up.
                     Invoke(GetParameters(dp), GetEventID(dp));
                 };
-                ((TriggerBase)er).Attach(dp);
+                trigger.Attach(dp);
             }
         }
 

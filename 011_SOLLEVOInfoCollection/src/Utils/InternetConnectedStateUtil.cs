@@ -100,10 +100,10 @@ namespace SOLLEVO.InfoCollection.Utils
                         object characteristicsValue = categoryRoot.GetValue("Characteristics");
                         // A value that does not parse as int does not end the search; the loop
                         // moves on to the next entry.
-                        if (characteristicsValue != null && int.TryParse(characteristicsValue.ToString(), out var chara))
+                        if (characteristicsValue != null && int.TryParse(characteristicsValue.ToString(), out var characteristics))
                         {
                             // Only the 4 bit decides. Example: 0x84 gives true, 0x81 gives false.
-                            if ((chara & 4) == 4)
+                            if ((characteristics & 4) == 4)
                             { return true; }
                             else
                             {
@@ -123,17 +123,17 @@ namespace SOLLEVO.InfoCollection.Utils
 
             try
             {
-                string cntPath = regPath + @"\Connection";
-                using RegistryKey cntRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(cntPath, false);
-                if (cntRoot != null)
+                string connectionPath = regPath + @"\Connection";
+                using RegistryKey connectionKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(connectionPath, false);
+                if (connectionKey != null)
                 {
-                    // A missing value reads as "", which gives cmp "" and falls through to null.
-                    string pnpInstanceId = cntRoot.GetValue("PnpInstanceID", "").ToString();
+                    // A missing value reads as "", which gives bus "" and falls through to null.
+                    string pnpInstanceId = connectionKey.GetValue("PnpInstanceID", "").ToString();
                     int separatorIndex = pnpInstanceId.IndexOf('\\');
                     // Keeps the bus name before the first backslash, so an id starting "PCI\"
                     // gives "PCI". An id without a backslash is compared whole.
-                    string cmp = separatorIndex >= 0 ? pnpInstanceId.Remove(separatorIndex).ToUpper() : pnpInstanceId.ToUpper();
-                    if (cmp == "PCI" || cmp == "USB")
+                    string bus = separatorIndex >= 0 ? pnpInstanceId.Remove(separatorIndex).ToUpper() : pnpInstanceId.ToUpper();
+                    if (bus == "PCI" || bus == "USB")
                     {
                         return true;
                     }
