@@ -82,19 +82,19 @@ namespace Sytazo.CommandLine
             process.StandardInput.Close();
             try
             {
-                var standardOutPutTask = CreateOutputStreamReadTask(
+                var standardOutputTask = CreateOutputStreamReadTask(
                     process.StandardOutput,
                     getStandardOutputAction,
                     cancellationToken);
 
-                var errorOutPutTask = CreateOutputStreamReadTask(
+                var errorOutputTask = CreateOutputStreamReadTask(
                     process.StandardError,
                     getErrorOutputAction,
                     cancellationToken);
 
                 // Both readers must finish before the exit code is read; a fault or cancellation
                 // in either one ends up here.
-                await Task.WhenAll(standardOutPutTask, errorOutPutTask);
+                await Task.WhenAll(standardOutputTask, errorOutputTask);
 
                 process.WaitForExit();
 
