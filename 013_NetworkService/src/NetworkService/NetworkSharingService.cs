@@ -211,7 +211,6 @@ namespace NetworkService
             // The old WMI objects are disposed first.
             var name = _ethAdapter.Name;
             _ethAdapter.Dispose();
-            _ethAdapter = null;
             _ethAdapter = NetworkUtil.GetNetworkAdapterByName(name);
             _networkAdapterGuard.EthAdapter = _ethAdapter;
             return _ethAdapter;

@@ -43,9 +43,9 @@ namespace NetworkService
 
         public static IEnumerable<ManagementObject> GetAllNetworkAdapterConfigurationManagementObject()
         {
-            const string wmiHardDiskClassName = "Win32_NetworkAdapterConfiguration";
-            var hardDiskWmiClass = new ManagementClass(wmiHardDiskClassName);
-            return hardDiskWmiClass.GetInstances().Cast<ManagementObject>();
+            const string wmiClassName = "Win32_NetworkAdapterConfiguration";
+            var configurationWmiClass = new ManagementClass(wmiClassName);
+            return configurationWmiClass.GetInstances().Cast<ManagementObject>();
         }
 
         public static IEnumerable<NetworkAdapter> GetAllNetworkAdapter()
@@ -118,8 +118,7 @@ namespace NetworkService
                 {
                     if ((string)networkAdapterManagementObject["NetConnectionID"] == name)
                     {
-                        var networkAdapter = GetNetworkAdapter(networkAdapterManagementObject);
-                        return networkAdapter;
+                        return GetNetworkAdapter(networkAdapterManagementObject);
                     }
                 }
             }
@@ -473,17 +472,17 @@ namespace NetworkService
         {
             try
             {
-                foreach (var moNetdAdapterConfig in GetAllNetworkAdapterConfigurationManagementObject())
+                foreach (var adapterConfiguration in GetAllNetworkAdapterConfigurationManagementObject())
                 {
-                    if (moNetdAdapterConfig["SettingID"].ToString() != deviceId)
+                    if (adapterConfiguration["SettingID"].ToString() != deviceId)
                     {
                         continue;
                     }
 
                     // 设置DNS
-                    moNetdAdapterConfig.InvokeMethod("SetDNSServerSearchOrder", null);
+                    adapterConfiguration.InvokeMethod("SetDNSServerSearchOrder", null);
 
-                    moNetdAdapterConfig.InvokeMethod("EnableDHCP", null);  // 使用DHCP动态获取IP
+                    adapterConfiguration.InvokeMethod("EnableDHCP", null);  // 使用DHCP动态获取IP
                     break;
                 }
             }
@@ -561,12 +560,12 @@ namespace NetworkService
 
                 // check sharing is enable
                 var enableSharingCount = 0;
-                var managementClassType2 = Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B"));
-                var netSharingManager2 = (NETCONLib.NetSharingManager)Activator.CreateInstance(managementClassType2);
+                var checkManagerType = Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B"));
+                var checkSharingManager = (NETCONLib.NetSharingManager)Activator.CreateInstance(checkManagerType);
 
-                foreach (NETCONLib.INetConnection connection in netSharingManager2.EnumEveryConnection)
+                foreach (NETCONLib.INetConnection connection in checkSharingManager.EnumEveryConnection)
                 {
-                    var netSharingConfig = netSharingManager2[connection];
+                    var netSharingConfig = checkSharingManager[connection];
                     if (netSharingConfig.SharingEnabled)
                     {
                         enableSharingCount++;
@@ -612,11 +611,11 @@ namespace NetworkService
         {
             try
             {
-                var wia = new ManagementScope(@"\\.\ROOT\Microsoft\HomeNet");
-                var oq = new ObjectQuery("SELECT * FROM HNet_ConnectionProperties");
-                var mos = new ManagementObjectSearcher(wia, oq);
+                var scope = new ManagementScope(@"\\.\ROOT\Microsoft\HomeNet");
+                var query = new ObjectQuery("SELECT * FROM HNet_ConnectionProperties");
+                var searcher = new ManagementObjectSearcher(scope, query);
 
-                foreach (ManagementObject mo in mos.Get())
+                foreach (ManagementObject mo in searcher.Get())
                 {
                     try
                     {

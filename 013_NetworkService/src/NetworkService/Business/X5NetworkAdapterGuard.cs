@@ -159,8 +159,8 @@ namespace NetworkService.Business
                     {
                         if (t.Properties["PNPDeviceID"].Value != null)
                         {
-                            var temp = t.Properties["PNPDeviceID"].Value.ToString();
-                            if (temp.Contains("PID_0F53") && temp.Contains("VID_1FF7"))
+                            var pnpDeviceId = t.Properties["PNPDeviceID"].Value.ToString();
+                            if (pnpDeviceId.Contains("PID_0F53") && pnpDeviceId.Contains("VID_1FF7"))
                             {
                                 _pingable = false;
                                 break;
@@ -186,9 +186,9 @@ namespace NetworkService.Business
 
         private void SetNetNatWhenItMiss()
         {
-            var sendSocketCommand = @"New-NetNat -Name SOLLEVO_NAT -InternalIPInterfaceAddressPrefix 192.168.153.0/24";
-            var getSocketCommand = @"Get-NetNat SOLLEVO_NAT";
-            NetNatUtil.SetNetNatConfig(sendSocketCommand, getSocketCommand);
+            var createNatCommand = @"New-NetNat -Name SOLLEVO_NAT -InternalIPInterfaceAddressPrefix 192.168.153.0/24";
+            var queryNatCommand = @"Get-NetNat SOLLEVO_NAT";
+            NetNatUtil.SetNetNatConfig(createNatCommand, queryNatCommand);
         }
 
         private bool PingHost(string nameOrAddress)
@@ -559,12 +559,12 @@ namespace NetworkService.Business
             {
                 foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    var registKeyString =
+                    var connectionKeyPath =
                         "SYSTEM\\CurrentControlSet\\Control\\Network\\{4D36E972-E325-11CE-BFC1-08002BE10318}\\" +
                         $"{networkInterface.Id}\\Connection";
                     // Each interface's PnpInstanceID is read under the network class key, and only
                     // IDs starting "PCI" are kept, so USB and virtual adapters are skipped.
-                    using var registryKey = Registry.LocalMachine.OpenSubKey(registKeyString, false);
+                    using var registryKey = Registry.LocalMachine.OpenSubKey(connectionKeyPath, false);
                     if (registryKey != null)
                     {
                         var pnpInstanceId = registryKey.GetValue("PnpInstanceID", "").ToString();
@@ -643,15 +643,15 @@ namespace NetworkService.Business
             }
             using (var search = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter"))
             {
-                foreach (var Wmi_DeviceObj in search.Get())
+                foreach (var deviceObject in search.Get())
                 {
                     // The parent is found by substring, so the first adapter whose parent ID
                     // contains _deviceId is used.
-                    if (Wmi_DeviceObj.Properties["PNPDeviceID"].Value != null && NetworkUtil.TryGetDriverIdParent(Wmi_DeviceObj.Properties["PNPDeviceID"].Value.ToString(), out var driverIdParent) && !string.IsNullOrEmpty(driverIdParent))
+                    if (deviceObject.Properties["PNPDeviceID"].Value != null && NetworkUtil.TryGetDriverIdParent(deviceObject.Properties["PNPDeviceID"].Value.ToString(), out var driverIdParent) && !string.IsNullOrEmpty(driverIdParent))
                     {
                         if (driverIdParent.Contains(networkAdapterParentDeviceId))
                         {
-                            var nic = Wmi_DeviceObj as ManagementObject;
+                            var nic = deviceObject as ManagementObject;
                             if (nic != null)
                             {
                                 management = nic;
@@ -758,26 +758,26 @@ namespace NetworkService.Business
         {
             // CreateSubKey opens the key if it exists and creates it if not, so the values are
             // rewritten on every call.
-            using (var regAdapterId =
+            using (var adapterKey =
                 Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
                     "HARDWARE\\SYTAZO\\NetworkAdapters\\WANAdapter", RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
 
-                if (regAdapterId == null)
+                if (adapterKey == null)
                 {
                     return;
                 }
-                var temp = string.Empty;
+                var outerParentIds = string.Empty;
                 for (var i = 0; i < OuterNetworkAdapterParentIdHeaderList.Count; i++)
                 {
-                    temp += (i == 0 ? string.Empty : ";") + OuterNetworkAdapterParentIdHeaderList[i];
+                    outerParentIds += (i == 0 ? string.Empty : ";") + OuterNetworkAdapterParentIdHeaderList[i];
                 }
-                regAdapterId.SetValue("OuterNetworkAdapterParentId", temp, RegistryValueKind.String);
-                regAdapterId.SetValue("InnerNetworkAdapterId", _regInnerNetworkAdapterId, RegistryValueKind.String);
-                regAdapterId.SetValue("InnerNetworkAdapterParentId",
+                adapterKey.SetValue("OuterNetworkAdapterParentId", outerParentIds, RegistryValueKind.String);
+                adapterKey.SetValue("InnerNetworkAdapterId", _regInnerNetworkAdapterId, RegistryValueKind.String);
+                adapterKey.SetValue("InnerNetworkAdapterParentId",
                     _regInnerNetworkAdapterParentId,
                     RegistryValueKind.String);
-                regAdapterId.Close();
+                adapterKey.Close();
             }
         }
 
