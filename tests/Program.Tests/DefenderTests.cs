@@ -10,7 +10,7 @@ namespace Program.Tests
         [Fact]
         public void SideBarDefender_OfThisGeneration_RestartsTheSideBarEachTimeItExits()
         {
-            var defender = TestHelper.CopyPart("002_ResidentSideBarDefender", "ResidentSideBar.Defender.exe");
+            var defender = TestHelper.CopyPart("ResidentSideBar.Defender", "ResidentSideBar.Defender.exe");
             var sideBar = TestHelper.WriteScript(Path.Combine(Path.GetDirectoryName(defender), "ResidentSideBar.exe"), "sleep 0.5");
 
             TestHelper.RunMono(defender, env: new Dictionary<string, string> { ["MCU_PID"] = "3891" }, timeoutMs: 4000);
@@ -21,7 +21,7 @@ namespace Program.Tests
         [Fact]
         public void SideBarDefender_OfAnotherGeneration_EndsWithoutStartingTheSideBar()
         {
-            var defender = TestHelper.CopyPart("002_ResidentSideBarDefender", "ResidentSideBar.Defender.exe");
+            var defender = TestHelper.CopyPart("ResidentSideBar.Defender", "ResidentSideBar.Defender.exe");
             var sideBar = TestHelper.WriteScript(Path.Combine(Path.GetDirectoryName(defender), "ResidentSideBar.exe"), "sleep 0.5");
 
             // The gate waits up to 100 s for this generation's MCU before it gives up.
