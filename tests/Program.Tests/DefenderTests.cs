@@ -43,7 +43,7 @@ namespace Program.Tests
                 @"LocalMachine\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{8e110f0c-33dd-4c56-b035-e182dbf62885}",
                 "ActualExePath", container);
 
-            TestHelper.RunMono(TestHelper.PartExe("007_LastContainerDefender", "LastContainer.Defender.exe"),
+            TestHelper.RunMono(TestHelper.PartExe("LastContainer.Defender", "LastContainer.Defender.exe"),
                 env: new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = registry }, timeoutMs: 5000);
 
             Assert.True(TestHelper.Starts(container) >= 2);
