@@ -29,7 +29,7 @@ namespace Program.Tests
             var folder = TestHelper.NewFolder();
             var wmi = Path.Combine(folder, "wmi.json");
             File.Copy(Path.Combine(TestHelper.RepoRoot, "stubs", "System.Management", "x5.json"), wmi);
-            var exe = TestHelper.PartExe("013_NetworkService", "NetworkService.exe");
+            var exe = TestHelper.PartExe("NetworkService", "NetworkService.exe");
             var info = new ProcessStartInfo("mono", $"\"{exe}\"") { UseShellExecute = false };
             info.EnvironmentVariables["WMI_DATA"] = wmi;
             info.EnvironmentVariables["NETWORK_STATE"] = folder;
