@@ -487,7 +487,7 @@ namespace SOLLEVO.UIStandard
         private static void ClipCornerRadiusPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var element = (UIElement)d;
-            var vValue = (double)e.NewValue;
+            var radius = (double)e.NewValue;
 
             var rg = element.Clip as RectangleGeometry;
             // An existing Clip that is not a RectangleGeometry cannot carry rounded corners.
@@ -503,7 +503,7 @@ namespace SOLLEVO.UIStandard
             rg = rg ?? new RectangleGeometry();
             // Both radii take the same value, so corners are always circular. A value of 0 still
             // leaves a rectangular clip in place rather than removing Clip.
-            rg.RadiusX = rg.RadiusY = vValue;
+            rg.RadiusX = rg.RadiusY = radius;
             element.Clip = rg;
 
             // RectangleGeometry 不存在 ActualWidth与ActualHeight属性，使用多绑定为 Rect 赋值

@@ -119,19 +119,19 @@ namespace SOLLEVO.UIStandard
                         .ToString(CultureInfo.InvariantCulture);    //四舍五入到整数
                     return;
                 }
-                var ecopy = new TextChange[e.Changes.Count];
-                e.Changes.CopyTo(ecopy, 0);
+                var changes = new TextChange[e.Changes.Count];
+                e.Changes.CopyTo(changes, 0);
                 // Only the first change is undone; this assumes a single insertion per event.
-                int offset = ecopy[0].Offset;
+                int offset = changes[0].Offset;
                 // Deletions that leave invalid text, such as removing the digits from "-5", are
                 // kept as they are.
-                if (ecopy[0].AddedLength <= 0)
+                if (changes[0].AddedLength <= 0)
                 {
                     return;
                 }
                 // Removes just the inserted characters, so "12a" typed after "12" goes back to
                 // "12".
-                tb.Text = tb.Text.Remove(offset, ecopy[0].AddedLength);
+                tb.Text = tb.Text.Remove(offset, changes[0].AddedLength);
                 // An empty result is replaced by "0", so the box is never left blank after an
                 // invalid entry.
                 if (string.IsNullOrWhiteSpace(tb.Text))

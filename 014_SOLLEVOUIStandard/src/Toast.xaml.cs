@@ -24,7 +24,7 @@ namespace SOLLEVO.UIStandard
         {
             this.InitializeComponent();
             SourceInitialized += this.Toast_SourceInitialized;
-            this.SizeChanged += MainWindow_SizeChanged;
+            this.SizeChanged += Toast_SizeChanged;
             this._hideStoryboard = this.Resources["UnloadedStoryboard"] as Storyboard;
             if (this._hideStoryboard != null)
             {
@@ -56,7 +56,7 @@ namespace SOLLEVO.UIStandard
             this._hideStoryboard?.Begin();
         }
 
-        private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void Toast_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             this.Left = (SystemParameters.PrimaryScreenWidth - e.NewSize.Width) / 2;
             this.Top = SystemParameters.PrimaryScreenHeight - 200;

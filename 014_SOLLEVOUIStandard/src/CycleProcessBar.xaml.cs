@@ -61,7 +61,7 @@ namespace SOLLEVO.UIStandard
         /// 循环进度条大小属性
         /// </summary>
         public static readonly DependencyProperty BarSizeProperty =
-            DependencyProperty.RegisterAttached("BarSize", typeof(double), typeof(CycleProcessBar), new PropertyMetadata((double)36));
+            DependencyProperty.RegisterAttached("BarSize", typeof(double), typeof(CycleProcessBar), new PropertyMetadata(36d));
 
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace SOLLEVO.UIStandard
         /// 标识 ProgressValue 依赖属性。
         /// </summary>
         public static readonly DependencyProperty ProgressValueProperty =
-            DependencyProperty.Register("ProgressValue", typeof(double), typeof(CycleProcessBar), new PropertyMetadata((double)0));
+            DependencyProperty.Register("ProgressValue", typeof(double), typeof(CycleProcessBar), new PropertyMetadata(0d));
         #endregion
         #region ProgressValue
         /// <summary>

@@ -21,11 +21,11 @@ namespace SOLLEVO.UIStandard
         {
             // IsChecked is read before base.OnClick because the base click always checks a radio
             // button, so afterwards a checked and an unchecked button look the same.
-            var checkResult = IsChecked;
+            var wasChecked = IsChecked;
             base.OnClick();
             // Only a click on a button that was already checked clears it; with IsOptional false
             // it keeps normal radio behaviour.
-            if (IsOptional && checkResult == true)
+            if (IsOptional && wasChecked == true)
             {
                 IsChecked = false;
             }

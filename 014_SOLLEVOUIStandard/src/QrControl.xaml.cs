@@ -132,13 +132,13 @@ namespace SOLLEVO.UIStandard
         /// </summary>
         public ImageSource GenerateQrImageSource(string url)
         {
-            System.Drawing.Bitmap b;
+            System.Drawing.Bitmap bitmap;
             using (var qrGenerator = new SytazoQrCode.QrCodeGenerator())
             using (var qrCode = qrGenerator.CreateQrCode(url, SytazoQrCode.QrCodeGenerator.ECCLevel.M))
             using (var qrGraphic = new SytazoQrCode.QrCode(qrCode))
-                b = qrGraphic.GetGraphic(20, System.Drawing.Color.Black, System.Drawing.Color.White);
-            using (b)
-                return ChangeBitmapToImageSource(b);
+                bitmap = qrGraphic.GetGraphic(20, System.Drawing.Color.Black, System.Drawing.Color.White);
+            using (bitmap)
+                return ChangeBitmapToImageSource(bitmap);
         }
 
         private ImageSource ChangeBitmapToImageSource(System.Drawing.Bitmap bitmap)

@@ -18,8 +18,8 @@ namespace SOLLEVO.UIStandard
         /// </summary>
         public static readonly double Thickness = 4;
 
-        private SolidColorBrush BarBrush;
-        private SolidColorBrush BackBrush;
+        private SolidColorBrush _barBrush;
+        private SolidColorBrush _backBrush;
         private Point _centerPoint;
         private double _eps = 1e-9;
         private double _radius;
@@ -43,18 +43,18 @@ namespace SOLLEVO.UIStandard
             var backBrush = value[2] as SolidColorBrush;
             if (backBrush == null) throw new ArgumentException();
 
-            BarBrush = brush;
-            BackBrush = backBrush;
+            _barBrush = brush;
+            _backBrush = backBrush;
 
             // Progress is a percentage capped at 100; values below 0 are not clamped.
-            var value1 = d > 100 ? 100 : d;
+            var progress = d > 100 ? 100 : d;
 
             var width = (double)value[3];
 
             // The ring's radius is half the width, centred in a square of that width.
             _radius = width / 2;
             _centerPoint = new Point(_radius, _radius);
-            return DrawBrush(value1, 100, _radius, _radius,Thickness);
+            return DrawBrush(progress, 100, _radius, _radius,Thickness);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
@@ -69,14 +69,14 @@ namespace SOLLEVO.UIStandard
         /// <param name="r">半径</param>
         /// <param name="angel">角度</param>
         /// <returns>坐标</returns>
-        private Point GetPointByAngel(Point centerPoint, double r, double angel)
+        private Point GetPointByAngle(Point centerPoint, double r, double angle)
         {
             // Angle 0 is at the top and angles increase clockwise in screen coordinates, so 90
             // degrees gives the point to the right of the centre.
             return new Point
             {
-                X = Sin(angel * PI / 180) * r + centerPoint.X,
-                Y = centerPoint.Y - Cos(angel * PI / 180) * r
+                X = Sin(angle * PI / 180) * r + centerPoint.X,
+                Y = centerPoint.Y - Cos(angle * PI / 180) * r
             };
         }
 
@@ -88,37 +88,37 @@ namespace SOLLEVO.UIStandard
             Point smallSecondPoint, double bigRadius, double smallRadius,
             bool isLargeArc)
         {
-            var pahtFigure = new PathFigure { IsClosed = true };
-            pahtFigure.StartPoint = bigFirstPoint;
-            pahtFigure.Segments.Add(new ArcSegment
+            var pathFigure = new PathFigure { IsClosed = true };
+            pathFigure.StartPoint = bigFirstPoint;
+            pathFigure.Segments.Add(new ArcSegment
             {
                 Point = bigSecondPoint,
                 IsLargeArc = isLargeArc,
                 Size = new Size(bigRadius, bigRadius),
                 SweepDirection = SweepDirection.Clockwise
             });
-            pahtFigure.Segments.Add(new ArcSegment
+            pathFigure.Segments.Add(new ArcSegment
             {
                 Point = smallSecondPoint,
                 IsLargeArc = false,
                 Size = new Size(2.0, 2.0),
                 SweepDirection = SweepDirection.Clockwise
             });
-            pahtFigure.Segments.Add(new ArcSegment
+            pathFigure.Segments.Add(new ArcSegment
             {
                 Point = smallFirstPoint,
                 IsLargeArc = isLargeArc,
                 Size = new Size(smallRadius, smallRadius),
                 SweepDirection = SweepDirection.Counterclockwise
             });
-            pahtFigure.Segments.Add(new ArcSegment
+            pathFigure.Segments.Add(new ArcSegment
             {
                 Point = bigFirstPoint,
                 IsLargeArc = false,
                 Size = new Size(2.0, 2.0),
                 SweepDirection = SweepDirection.Clockwise
             });
-            return new PathGeometry { Figures = { pahtFigure } };
+            return new PathGeometry { Figures = { pathFigure } };
         }
 
 
@@ -137,10 +137,10 @@ namespace SOLLEVO.UIStandard
             // the band covers the same area as the background circle's stroke.
             var bigRadius = radiusX + thickness / 2; //大的radius，通过改变radius来进行调节画出的弧线是在Circle的内圈，还是外圈
             var smallRadius = radiusX - thickness / 2; // 小的radius
-            var bigFirstPoint = GetPointByAngel(_centerPoint, bigRadius, 0);
-            var bigSecondPoint = GetPointByAngel(_centerPoint, bigRadius, angle);
-            var smallFirstPoint = GetPointByAngel(_centerPoint, smallRadius, 0);
-            var smallSecondPoint = GetPointByAngel(_centerPoint, smallRadius, angle);
+            var bigFirstPoint = GetPointByAngle(_centerPoint, bigRadius, 0);
+            var bigSecondPoint = GetPointByAngle(_centerPoint, bigRadius, angle);
+            var smallFirstPoint = GetPointByAngle(_centerPoint, smallRadius, 0);
+            var smallSecondPoint = GetPointByAngle(_centerPoint, smallRadius, angle);
 
             return DrawingArcGeometry(bigFirstPoint, bigSecondPoint, smallFirstPoint, smallSecondPoint, bigRadius,
                 smallRadius, arcFlag);
@@ -152,12 +152,12 @@ namespace SOLLEVO.UIStandard
             // nothing, so a full circle is stroked in the bar colour instead.
             if (Abs(value - maxValue) > _eps)
             {
-                drawingContext.DrawEllipse(null, new Pen(BackBrush, thickness), _centerPoint, radiusX, radiusY);
-                drawingContext.DrawGeometry(BarBrush, new Pen(), GetGeometry(value, maxValue, radiusX, thickness));
+                drawingContext.DrawEllipse(null, new Pen(_backBrush, thickness), _centerPoint, radiusX, radiusY);
+                drawingContext.DrawGeometry(_barBrush, new Pen(), GetGeometry(value, maxValue, radiusX, thickness));
             }
             else
             {
-                drawingContext.DrawEllipse(null, new Pen(BarBrush, thickness), _centerPoint, radiusX, radiusY);
+                drawingContext.DrawEllipse(null, new Pen(_barBrush, thickness), _centerPoint, radiusX, radiusY);
             }
 
             // Closing the context is what commits the drawing to the group or visual; the callers

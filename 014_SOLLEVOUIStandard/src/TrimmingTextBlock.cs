@@ -61,7 +61,7 @@ namespace SOLLEVO.UIStandard
 
         private static double GetDrawingWidth(string str, TextBlock textBlock)
         {
-            var bak = new FormattedText(
+            var formattedText = new FormattedText(
                 str,
                 System.Globalization.CultureInfo.CurrentCulture,
                 textBlock.FlowDirection,
@@ -69,7 +69,7 @@ namespace SOLLEVO.UIStandard
                 textBlock.FontSize,
                 textBlock.Foreground
                 );
-            return bak.Width;
+            return formattedText.Width;
         }
     }
 }
