@@ -16,25 +16,22 @@ using Newtonsoft.Json;
          /// </summary>
          public static string GetArgument(string[] args, string arg)
          {
-             var flag = false;
-             foreach (var text in args)
+             var isValueNext = false;
+             foreach (var argument in args)
              {
-                 if (flag)
+                 if (isValueNext)
                  {
                      // Only the separate-value form strips double quotes; the joined form only
                      // trims whitespace.
-                     return text.Trim(new char[]
-                     {
-                     '"'
-                     });
+                     return argument.Trim('"');
                  }
-                 if (text.Equals(arg, StringComparison.InvariantCultureIgnoreCase))
+                 if (argument.Equals(arg, StringComparison.InvariantCultureIgnoreCase))
                  {
-                     flag = true;
+                     isValueNext = true;
                  }
-                 else if (text.StartsWith(arg, StringComparison.InvariantCultureIgnoreCase))
+                 else if (argument.StartsWith(arg, StringComparison.InvariantCultureIgnoreCase))
                  {
-                     return text.Substring(arg.Length).Trim();
+                     return argument.Substring(arg.Length).Trim();
                  }
              }
              return string.Empty;
@@ -67,7 +64,7 @@ using Newtonsoft.Json;
              catch (Exception ex)
              {
                  pairResult.Status = -1;
-                 pairResult.Message = "WinRT Internal Error." + " InnerExceptionMessage : "+ex?.InnerException?.Message+ " ExceptionMessage: " + ex.Message;
+                 pairResult.Message = "WinRT Internal Error." + " InnerExceptionMessage : "+ex.InnerException?.Message+ " ExceptionMessage: " + ex.Message;
              }
              return JsonConvert.SerializeObject(pairResult);
          }
