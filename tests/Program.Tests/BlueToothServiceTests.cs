@@ -16,7 +16,7 @@ namespace Program.Tests
             var devices = Path.Combine(TestHelper.NewFolder(), "devices.txt");
             File.WriteAllText(devices, "BTHENUM#dev1\n");
             var env = new Dictionary<string, string> { ["BLUETOOTH_DEVICES"] = devices };
-            var exe = TestHelper.PartExe("015_BlueToothService", "BlueToothService.exe");
+            var exe = TestHelper.PartExe("BlueToothService", "BlueToothService.exe");
 
             Assert.Equal("{\"Status\":0,\"Message\":\"Paired\"}", TestHelper.RunMono(exe, "-id BTHENUM#dev1 -kind 1 -level 0", env: env).Output.Trim());
             Assert.Equal("{\"Status\":3,\"Message\":\"AlreadyPaired\"}", TestHelper.RunMono(exe, "-id BTHENUM#dev1 -kind 1 -level 0", env: env).Output.Trim());
