@@ -63,8 +63,8 @@ namespace SideSlipService
 		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
 		{
 			this.HideInTaskView();
-			GestureHelper.Instance.Starting += Gesture_Starting; ;
-			GestureHelper.Instance.Completed += Gesture_Completed; ;
+			GestureHelper.Instance.Starting += Gesture_Starting;
+			GestureHelper.Instance.Completed += Gesture_Completed;
 			GestureHelper.Instance.StartMonitor();
 		}
 
@@ -124,9 +124,9 @@ namespace SideSlipService
 			var list = new List<AppModel>();
 			// The 32-bit view is opened explicitly so the same key is read whether the process
 			// runs as 32 or 64 bit.
-			using var regeditKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+			using var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
 				Microsoft.Win32.RegistryView.Registry32);
-			using var subKey = regeditKey.OpenSubKey(RunsAppRegisterPath);
+			using var subKey = baseKey.OpenSubKey(RunsAppRegisterPath);
 			// A missing key means no configured apps, so nothing is launched.
 			if (subKey == null)
 			{

@@ -27,13 +27,13 @@ namespace SideSlipService
         {
             try
             {
-                using (var sk1 = BaseRegistryKey.OpenSubKey(registryKeyPath, false))
+                using (var subKey = BaseRegistryKey.OpenSubKey(registryKeyPath, false))
                 {
-                    if (sk1 == null)
+                    if (subKey == null)
                     {
                         return string.Empty;
                     }
-                    return (string)sk1.GetValue(keyName);
+                    return (string)subKey.GetValue(keyName);
                 }
             }
             catch (Exception)
@@ -46,13 +46,13 @@ namespace SideSlipService
         {
             try
             {
-                using (var sk1 = BaseRegistryKey32.OpenSubKey(registryKeyPath, false))
+                using (var subKey = BaseRegistryKey32.OpenSubKey(registryKeyPath, false))
                 {
-                    if (sk1 == null)
+                    if (subKey == null)
                     {
                         return string.Empty;
                     }
-                    return (string)sk1.GetValue(keyName);
+                    return (string)subKey.GetValue(keyName);
                 }
             }
             catch (Exception)
@@ -65,21 +65,21 @@ namespace SideSlipService
         /// Never returns null. Any failure, including a missing key, gives an empty dictionary or
         /// the entries read so far.
         /// </summary>
-        public static Dictionary<string, object> ReadKeyValuePairs(string registryKeyPath, RegistryKey baseRegisteryKey = null)
+        public static Dictionary<string, object> ReadKeyValuePairs(string registryKeyPath, RegistryKey baseRegistryKey = null)
         {
             var keyValues = new Dictionary<string, object>();
 
             try
             {
-                baseRegisteryKey = baseRegisteryKey ?? BaseRegistryKey;
+                baseRegistryKey = baseRegistryKey ?? BaseRegistryKey;
 
-                using (var sk1 = baseRegisteryKey.OpenSubKey(registryKeyPath, false))
+                using (var subKey = baseRegistryKey.OpenSubKey(registryKeyPath, false))
                 {
-                    if (sk1 == null)
+                    if (subKey == null)
                     {
                         return keyValues;
                     }
-                    sk1.GetValueNames().ToList().ForEach(k => { keyValues.Add(k, sk1.GetValue(k)); });
+                    subKey.GetValueNames().ToList().ForEach(k => { keyValues.Add(k, subKey.GetValue(k)); });
                 }
 
                 return keyValues;

@@ -16,7 +16,7 @@ namespace SideSlipService
         /// again.
         /// </summary>
         private static readonly List<string> PrimaryMonitorDeviceId = new();
-        private static string PrimaryDisplayerAdapterName = string.Empty;
+        private static string _primaryDisplayerAdapterName = string.Empty;
         private static readonly ConcurrentDictionary<string, string> TouchMonitorMaps = new();
 
         static Screen()
@@ -26,7 +26,7 @@ namespace SideSlipService
 
         private static void SystemEvents_DisplaySettingsChanged(object? sender, EventArgs e)
         {
-            PrimaryDisplayerAdapterName = string.Empty;
+            _primaryDisplayerAdapterName = string.Empty;
             PrimaryMonitorDeviceId.Clear();
         }
 
@@ -69,9 +69,9 @@ namespace SideSlipService
         /// <returns></returns>
         public static string GetPrimaryDisplayerAdapterName()
         {
-            if (!string.IsNullOrEmpty(PrimaryDisplayerAdapterName))
+            if (!string.IsNullOrEmpty(_primaryDisplayerAdapterName))
             {
-                return PrimaryDisplayerAdapterName;
+                return _primaryDisplayerAdapterName;
             }
             NativeMethods.DISPLAY_DEVICE outer = new();
             outer.cb = Marshal.SizeOf(outer);
@@ -79,7 +79,7 @@ namespace SideSlipService
             {
                 if (!outer.StateFlags.HasFlag(NativeMethods.DisplayDeviceStateFlags.MirroringDriver) && outer.StateFlags.HasFlag(NativeMethods.DisplayDeviceStateFlags.PrimaryDevice))
                 {
-                    PrimaryDisplayerAdapterName = outer.DeviceName;
+                    _primaryDisplayerAdapterName = outer.DeviceName;
                     return outer.DeviceName;
                 }
             }
@@ -179,8 +179,7 @@ namespace SideSlipService
             }
             var kind = list[1];
             var id = list[2];
-            var driverId = RegistryHelper.Read("Driver", DisplayPath + "\\" + kind + "\\" + id);
-            return driverId;
+            return RegistryHelper.Read("Driver", DisplayPath + "\\" + kind + "\\" + id);
         }
     }
 }

@@ -17,16 +17,16 @@ namespace ResidentSideBar.Util
         /// </summary>
         public static bool IsIgnoreOtherConditions()
         {
-            var str = Environment.GetEnvironmentVariable("IgnoreOtherConditions", EnvironmentVariableTarget.Machine);
-            return str == "1" || string.Equals(str, "true", StringComparison.OrdinalIgnoreCase);
+            var ignoreOtherConditions = Environment.GetEnvironmentVariable("IgnoreOtherConditions", EnvironmentVariableTarget.Machine);
+            return ignoreOtherConditions == "1" || string.Equals(ignoreOtherConditions, "true", StringComparison.OrdinalIgnoreCase);
         }
 
         public static void LifeOrDeathByEnvironment()
         {
-            var str = Environment.GetEnvironmentVariable("MAUMainVersion",EnvironmentVariableTarget.Machine);
+            var mainVersion = Environment.GetEnvironmentVariable("MAUMainVersion",EnvironmentVariableTarget.Machine);
             // The machine-level variable takes priority: if it parses, only the value 6 keeps
             // running, and the MCU is never checked.
-            if (int.TryParse(str, out int value))
+            if (int.TryParse(mainVersion, out int value))
             {
                 if (value == 6)
                 {
