@@ -7,7 +7,7 @@ namespace Program.Tests
 {
     public class ComputerServiceTests
     {
-        private static readonly string Exe = TestHelper.PartExe("017_ComputerService", "ComputerService.exe");
+        private static readonly string Exe = TestHelper.PartExe("ComputerService", "ComputerService.exe");
 
         [Fact]
         public void SetComputerName_RenamesThroughKernel32AndPrintsTrue()
@@ -30,7 +30,7 @@ namespace Program.Tests
             var file = Path.Combine(folder, "name.txt");
 
             // A copy under the temp folder, which nobody may read wherever the repository is.
-            var run = TestHelper.RunMono(TestHelper.CopyPart("017_ComputerService", "ComputerService.exe"), "SetComputerName LOBBY-2", env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file }, asNobody: true);
+            var run = TestHelper.RunMono(TestHelper.CopyPart("ComputerService", "ComputerService.exe"), "SetComputerName LOBBY-2", env: new Dictionary<string, string> { ["COMPUTERNAME_FILE"] = file }, asNobody: true);
 
             Assert.Equal("true", run.Output.Trim());
             Assert.Equal("LOBBY-2", File.ReadAllText(file).Trim());
