@@ -6,7 +6,7 @@ namespace Program.Tests
 {
     public class MailServiceTests
     {
-        private static readonly string Exe = TestHelper.PartExe("018_MailService", "MailService.exe");
+        private static readonly string Exe = TestHelper.PartExe("MailService", "MailService.exe");
 
         [Fact]
         public void SendsTheTestMailThroughTheSmtpServer()
