@@ -12,7 +12,7 @@ namespace LogAnalyzer
     /// </summary>
     class Program
     {
-        private static string logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SOLLEVO", "ResidentSideBar", "Log");
+        private static string _logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SOLLEVO", "ResidentSideBar", "Log");
         private static Dictionary<string, DirectoryInfo> _logDirectoryInfo = new Dictionary<string, DirectoryInfo>();
 
         private static Dictionary<string, string> _newSceneDictionary = new Dictionary<string, string>();
@@ -21,33 +21,33 @@ namespace LogAnalyzer
         private static List<string> _deleteScene = new List<string>();
         private static string _currentScene;
 
-        private static FileInfo LogFile;
+        private static FileInfo _logFile;
 
         static void Main(string[] args)
         {
             Console.WriteLine("please write log file absolute path (default path is %appdata%/SOLLEVO/ResidentSideBar/Log)");
 
-            string dirStr = Console.ReadLine();
-            if (!string.IsNullOrEmpty(dirStr) && Directory.Exists(dirStr))
+            string inputFolder = Console.ReadLine();
+            if (!string.IsNullOrEmpty(inputFolder) && Directory.Exists(inputFolder))
             {
-                logFolder = dirStr;
+                _logFolder = inputFolder;
             }
 
             string date = GetDate();
             if (_logDirectoryInfo.ContainsKey(date))
             {
                 _logDirectoryInfo.TryGetValue(date, out DirectoryInfo directoryInfo);
-                // LogFile is only set when the folder holds a file named exactly "Log.txt".
+                // _logFile is only set when the folder holds a file named exactly "Log.txt".
                 var files = directoryInfo.GetFiles();
                 foreach (var file in files)
                 {
                     if (file.Name.Equals("Log.txt"))
                     {
-                        LogFile = file;
+                        _logFile = file;
                         break;
                     }
                 }
-                if (LogFile == null)
+                if (_logFile == null)
                 {
                     Console.WriteLine("There is no Log.txt in the folder of this date");
                     Console.ReadKey();
@@ -56,7 +56,7 @@ namespace LogAnalyzer
 
                 // FileShare.ReadWrite lets the log be read while the sidebar still has it open for
                 // writing.
-                using (StreamReader sr = new StreamReader(new FileStream(Path.Combine(logFolder, directoryInfo.Name, LogFile.Name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(new FileStream(Path.Combine(_logFolder, directoryInfo.Name, _logFile.Name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8))
                 {
                     string content;
                     while ((content = sr.ReadLine()) != null)
@@ -78,20 +78,20 @@ namespace LogAnalyzer
         private static string GetDate()
         {
             Console.WriteLine("The date list is as follows：");
-            DirectoryInfo dir = new DirectoryInfo(logFolder);
+            DirectoryInfo dir = new DirectoryInfo(_logFolder);
             DirectoryInfo[] dirInfo = dir.GetDirectories();
 
             foreach (var info in dirInfo)
             {
                 // Folders are keyed by their last-write date in the local short date format, so
                 // two folders written on the same day collapse to the first one listed.
-                string strLastWriteTime = info.LastWriteTime.ToShortDateString();
-                if (_logDirectoryInfo.ContainsKey(strLastWriteTime))
+                string lastWriteDate = info.LastWriteTime.ToShortDateString();
+                if (_logDirectoryInfo.ContainsKey(lastWriteDate))
                 {
                     continue;
                 }
-                _logDirectoryInfo.Add(strLastWriteTime, info);
-                Console.WriteLine(strLastWriteTime);
+                _logDirectoryInfo.Add(lastWriteDate, info);
+                Console.WriteLine(lastWriteDate);
             }
 
             // Keys come out in insertion order here, so the example is the date of the last
@@ -209,7 +209,7 @@ namespace LogAnalyzer
             switch (type)
             {
                 case "1":
-                    Analuzer();
+                    Analyzer();
                     break;
                 case "2":
                     Console.WriteLine("Current Scene：" + _currentScene);
@@ -224,7 +224,7 @@ namespace LogAnalyzer
             }
         }
 
-        private static void Analuzer()
+        private static void Analyzer()
         {
             if (_lockScene == null || _unLockScene == null)
             {
