@@ -27,7 +27,7 @@ namespace Program.Tests
         private static string Analyze(string folder, string answer)
         {
             var date = new DirectoryInfo(Directory.GetDirectories(folder)[0]).LastWriteTime.ToShortDateString();
-            return TestHelper.RunMono(TestHelper.PartExe("019_LogAnalyzer", "LogAnalyzer.exe"), input: $"{folder}\n{date}\n{answer}\n\n").Output;
+            return TestHelper.RunMono(TestHelper.PartExe("LogAnalyzer", "LogAnalyzer.exe"), input: $"{folder}\n{date}\n{answer}\n\n").Output;
         }
 
         [Fact]
