@@ -23,7 +23,6 @@ using Win.AppConfig;
 using Win32Api = ResidentSideBar.Util.Win32Util;
 using Forms = System.Windows.Forms;
 using LogHelper = Sytazo.IO.Log;
-using WinForm = System.Windows.Forms;
 using SetWindow = ResidentSideBar.Util.WindowExtension.WindowExtension;
 using System.IO;
 using Point = System.Windows.Point;
@@ -52,14 +51,14 @@ namespace ResidentSideBar.UI
         private void CheckModelType()
         {
             //到机型
-            if (IsPidVidMatch(pidVidListForCollapse))
+            if (IsPidVidMatch(_pidVidListForCollapse))
             {
                 //锁定状态
                 IsShrinkBtnVisible = false;
             }
 
             //瓷白机型
-            if (IsPidVidMatch(new List<string>() { lecturePidVid }))
+            if (IsPidVidMatch(new List<string>() { _lecturePidVid }))
             {
                 ChangeShrinkBtnSize();
             }
@@ -99,7 +98,7 @@ namespace ResidentSideBar.UI
                 ManagementObject usbDevice = device as ManagementObject;
                 if (usbDevice != null)
                 {
-                    var dependent = usbDevice?["Dependent"] as string;
+                    var dependent = usbDevice["Dependent"] as string;
                     if (dependent != null)
                     {
                         // Takes the text after the first '='. A value with no '=' would throw
@@ -170,7 +169,7 @@ namespace ResidentSideBar.UI
                 this.StopMonitorScreenInput();
                 if (!IsShrinkBtnVisible)
                 {
-                    this.UnRegisterHotKey(_intPtr);
+                    this.UnRegisterHotKey(_windowHandle);
                 }
             };
         }
@@ -240,8 +239,8 @@ namespace ResidentSideBar.UI
         private readonly Stopwatch _sw = new Stopwatch();
         private const int BestTime = 300;
         private const int ShortestDistance = 10;
-        private Point _pBefore;
-        private Point _eBefore;
+        private Point _pointerBefore;
+        private Point _elementBefore;
 
         // 控件按下
         private bool _inDrag;
@@ -257,7 +256,7 @@ namespace ResidentSideBar.UI
         private double _maxScreenHeight;
 
         // 缩放参数
-        private const double _screenRatio = 0.57423;
+        private const double ScreenRatio = 0.57423;
 
         // 侧边栏收缩计时器
         private Timer _shrinkTimer;
@@ -268,7 +267,7 @@ namespace ResidentSideBar.UI
         private DisplayControl _displayControl;
 
         // 特殊按钮功能
-        private IntPtr _intPtr;
+        private IntPtr _windowHandle;
 
         // 全集边栏 F20 热键消息和 Id
         private const int _idOfF20 = 170028;
@@ -276,17 +275,17 @@ namespace ResidentSideBar.UI
 
         #region 特殊需求
         // 需要支持侧边栏折叠的机型唯一标识
-        private readonly List<string> pidVidListForCollapse = new List<string> { "VID_1FF7&PID_0F28" };
+        private readonly List<string> _pidVidListForCollapse = new List<string> { "VID_1FF7&PID_0F28" };
 
         // 瓷白需要支持侧边栏折叠的机型唯一标识
-        private readonly string lecturePidVid = "VID_1FF7&PID_0F13";
+        private readonly string _lecturePidVid = "VID_1FF7&PID_0F13";
 
         //自动收起边栏和按钮的时间
         private Timer _autoHideWindowTimer;
         private ConcurrentQueue<bool> _inputRecords;
         private int _autoHideSeconds;
         private const int DefaultAutoHideSeconds = 5;
-        private bool _isAutoHideStoped = false;
+        private bool _isAutoHideStopped = false;
         private bool _isAutoHide;
         #endregion
 
@@ -344,8 +343,8 @@ namespace ResidentSideBar.UI
             DataContext = SideBarViewModel.SideBarViewModelInstance;
             //侧边栏注册全局快捷键监听
 
-            _intPtr = new WindowInteropHelper(this).EnsureHandle();
-            HwndSource hwndSource = HwndSource.FromHwnd(_intPtr);
+            _windowHandle = new WindowInteropHelper(this).EnsureHandle();
+            HwndSource hwndSource = HwndSource.FromHwnd(_windowHandle);
 
             if (hwndSource != null)
             {
@@ -355,7 +354,7 @@ namespace ResidentSideBar.UI
                 // load.
                 if (!IsShrinkBtnVisible)
                 {
-                    RegisterHotKey(_intPtr);
+                    RegisterHotKey(_windowHandle);
                     hwndSource.AddHook(this.KeyBoardWndProc);
                 }
 
@@ -439,7 +438,7 @@ namespace ResidentSideBar.UI
 
         private void Button_OnCheckedStateChanged(object sender, bool state)
         {
-            if (_isAutoHideStoped && state == false)
+            if (_isAutoHideStopped && state == false)
             {
                 _autoHideWindowTimer.Change(this._autoHideSeconds * 1000, -1);
             }
@@ -472,7 +471,7 @@ namespace ResidentSideBar.UI
                 // Records that a hide was skipped because a panel was open. When that panel's
                 // button is unchecked, Button_OnCheckedStateChanged restarts the countdown, so the
                 // window is not left visible with no timer running.
-                _isAutoHideStoped = true;
+                _isAutoHideStopped = true;
                 return;
             }
 
@@ -489,7 +488,7 @@ namespace ResidentSideBar.UI
             _inputRecords.TryDequeue(out _);
             if (_inputRecords.IsEmpty)
             {
-                _isAutoHideStoped = false;
+                _isAutoHideStopped = false;
                 _autoHideWindowTimer.Change(_autoHideSeconds * 1000, -1);
             }
         }
@@ -585,10 +584,10 @@ namespace ResidentSideBar.UI
             // e.Point is divided by _scale to turn screen pixels into canvas units. The panel is
             // then centred on that point and clamped inside the 10% margins. Example: Y 1080 on a
             // 2160-high screen gives 540.
-            var MarginTop = e.Point.Y / this._scale - _displayControl.ActualHeight / 2;
-            MarginTop = Math.Min(MarginTop, _maxScreenHeight - _displayControl.ActualHeight);
-            MarginTop = Math.Max(MarginTop, _miniScreenHeight);
-            _displayControl.Margin = new Thickness(0, MarginTop, 0, 0);
+            var marginTop = e.Point.Y / this._scale - _displayControl.ActualHeight / 2;
+            marginTop = Math.Min(marginTop, _maxScreenHeight - _displayControl.ActualHeight);
+            marginTop = Math.Max(marginTop, _miniScreenHeight);
+            _displayControl.Margin = new Thickness(0, marginTop, 0, 0);
         }
 
         private void SideBarViewModelInstance_SideSlipBarOpened(object sender, ButtonLocation location)
@@ -612,11 +611,11 @@ namespace ResidentSideBar.UI
 
             //增加去箭头的位置计算
             var leftGridTop = Canvas.GetTop(LeftGrid);
-            Point pArrow = location.Point;
+            Point arrowPoint = location.Point;
             // The arrow's Y position is measured relative to the panel's top. It is the distance
             // between the buttons' top and the panel's top.
-            pArrow.Y = Math.Abs(leftGridTop - marginTop);
-            _sideSlipBar.SetElementPosition(new ButtonLocation() { HorizontalAlignment = location.HorizontalAlignment, Point = pArrow });
+            arrowPoint.Y = Math.Abs(leftGridTop - marginTop);
+            _sideSlipBar.SetElementPosition(new ButtonLocation() { HorizontalAlignment = location.HorizontalAlignment, Point = arrowPoint });
         }
 
         private void ShrinkSideBarCallback(object state)
@@ -708,10 +707,10 @@ namespace ResidentSideBar.UI
                 HideSideSlipBar();
                 _btnName = button.Name;
                 _sw.Restart();
-                _pBefore = e.GetPosition(null);
+                _pointerBefore = e.GetPosition(null);
                 // Only LeftGrid's position is recorded, because the left and right grids are
                 // always given the same Top.
-                _eBefore = new Point(Canvas.GetLeft(LeftGrid), Canvas.GetTop(LeftGrid));
+                _elementBefore = new Point(Canvas.GetLeft(LeftGrid), Canvas.GetTop(LeftGrid));
                 _inDrag = true;
                 // Capturing the mouse keeps move and up events arriving while the pointer is
                 // outside the button.
@@ -721,8 +720,8 @@ namespace ResidentSideBar.UI
             // 侧滑栏
             if (e.Source is ISideSlipBar slipBar && slipBar.CanMove(e.OriginalSource))
             {
-                _pBefore = e.GetPosition(null);
-                _eBefore = _sideSlipBar.TranslatePoint(new Point(0, 0), MoveCanvas);
+                _pointerBefore = e.GetPosition(null);
+                _elementBefore = _sideSlipBar.TranslatePoint(new Point(0, 0), MoveCanvas);
                 _inSideSlipBarDrag = true;
                 MoveCanvas.CaptureMouse();
             }
@@ -732,12 +731,12 @@ namespace ResidentSideBar.UI
         {
             if (_inDrag)
             {
-                Point pAfter = e.GetPosition(null);
+                Point pointerAfter = e.GetPosition(null);
 
                 // Pointer movement is in device-independent pixels, so it is multiplied by _ratio
                 // to become canvas units on the 1080-high reference canvas. Example: _ratio 0.5
                 // and a 100-pixel drag moves the buttons by 50 units.
-                double marginTop = _eBefore.Y + (pAfter.Y - _pBefore.Y) * _ratio;
+                double marginTop = _elementBefore.Y + (pointerAfter.Y - _pointerBefore.Y) * _ratio;
 
                 if (marginTop < _miniScreenHeight)
                 {
@@ -755,8 +754,8 @@ namespace ResidentSideBar.UI
 
             if (_inSideSlipBarDrag)
             {
-                Point pAfter = e.GetPosition(null);
-                double marginTop = _eBefore.Y + (pAfter.Y - _pBefore.Y) * _ratio;
+                Point pointerAfter = e.GetPosition(null);
+                double marginTop = _elementBefore.Y + (pointerAfter.Y - _pointerBefore.Y) * _ratio;
                 // 侧滑栏存在并打开
                 if (_sideSlipBar.IsVisible)
                 {
@@ -797,12 +796,12 @@ namespace ResidentSideBar.UI
                 _sw.Stop();
                 _inDrag = false;
                 MoveCanvas.ReleaseMouseCapture();
-                Point pAfter = e.GetPosition(null);
+                Point pointerAfter = e.GetPosition(null);
                 // 去抖
-                if (_sw.ElapsedMilliseconds <= BestTime && Math.Abs((pAfter.Y - _pBefore.Y) * _ratio) < ShortestDistance)
+                if (_sw.ElapsedMilliseconds <= BestTime && Math.Abs((pointerAfter.Y - _pointerBefore.Y) * _ratio) < ShortestDistance)
                 {
-                    HorizontalAlignment horizontalAlignment = pAfter.X < MoveCanvas.Width / 2 ? HorizontalAlignment.Left : HorizontalAlignment.Right;
-                    ButtonLocation buttonLocation = new ButtonLocation() { Point = pAfter, HorizontalAlignment = horizontalAlignment };
+                    HorizontalAlignment horizontalAlignment = pointerAfter.X < MoveCanvas.Width / 2 ? HorizontalAlignment.Left : HorizontalAlignment.Right;
+                    ButtonLocation buttonLocation = new ButtonLocation() { Point = pointerAfter, HorizontalAlignment = horizontalAlignment };
                     SideBarViewModel.SideBarViewModelInstance.InvokeSideSlipBarOpenedEvent(sender, buttonLocation);
                     //用活动窗口激活主窗口，让它获取焦点
                     SetWindow.SetForegroundWindow(SetWindow.GetHandle(this));
@@ -958,8 +957,8 @@ namespace ResidentSideBar.UI
         {
             double halfHeight = GetExpandBtnListHeight() / 2.0;
             // The button list is centred at 57.423% of the canvas height, about 620 units of 1080.
-            Canvas.SetTop(LeftGrid, _referenceHeight * _screenRatio - halfHeight);
-            Canvas.SetTop(RightGrid, _referenceHeight * _screenRatio - halfHeight);
+            Canvas.SetTop(LeftGrid, _referenceHeight * ScreenRatio - halfHeight);
+            Canvas.SetTop(RightGrid, _referenceHeight * ScreenRatio - halfHeight);
             //用活动窗口激活主窗口，让它获取焦点
             SetWindow.SetForegroundWindow(SetWindow.GetHandle(this));
             // The handler is removed before it is added so it is never attached twice.
@@ -1007,8 +1006,8 @@ namespace ResidentSideBar.UI
             CommandLineArgs commandLineArgs = new CommandLineArgs(argsList, true, "ResidentSideBar 5.1");
             if (commandLineArgs.IsOperate)
             {
-                bool isExpand = "ExpandSideBar".Equals(commandLineArgs.ActionType, StringComparison.InvariantCultureIgnoreCase);
-                bool isCollapse = "CollapseSideBar".Equals(commandLineArgs.ActionType, StringComparison.InvariantCultureIgnoreCase);
+                bool isExpand = Command.ExpandSideBar.Equals(commandLineArgs.ActionType, StringComparison.InvariantCultureIgnoreCase);
+                bool isCollapse = Command.CollapseSideBar.Equals(commandLineArgs.ActionType, StringComparison.InvariantCultureIgnoreCase);
 
                 if (isExpand || isCollapse)
                 {

@@ -231,7 +231,7 @@ namespace ResidentSideBar.UI
                 }
             });
 			// 向全局区添加APPS列表按钮
-			Api.Service.GlobalManager.AddStaticGlobalButton();
+			Service.GlobalManager.AddStaticGlobalButton();
             
             Service.SceneManager.CurrentSceneBarChanged += Instance_CurrentSceneBarChanged; //订阅优先级改变的事件
             Service.SceneManager.FunctionBtnClicked += BtnClicked; //订阅场景区的点击事件
@@ -434,7 +434,7 @@ namespace ResidentSideBar.UI
                     Service.SceneManager.CreatDefaultScene();
                     Log.Info("批注被安装");
                 }
-                else if (string.IsNullOrEmpty(markRegName))
+                else
                 {
                     Service.SceneManager.DeleteDefaultScene();
                     Log.Info("批注被卸载");
@@ -551,11 +551,11 @@ namespace ResidentSideBar.UI
 		            DeactiveEvent?.Invoke(this, EventArgs.Empty);
 
 		            var openResult = false;
-		            var backInfo = RegistryHelper.GetBackActionInfos();
+		            var backInfos = RegistryHelper.GetBackActionInfos();
 
 		            // Every registered Back action is launched, not just the first. The shortcut
 		            // fallback runs only when none of them started.
-		            foreach (var info in backInfo)
+		            foreach (var info in backInfos)
 		            {
 		                var param = info.ParamsStr;
 		                // Apps that need the toolbar side get "Left" or "Right" appended as an
@@ -739,8 +739,8 @@ namespace ResidentSideBar.UI
 		            // When the control is a CheckBox that was just unchecked, the press only
 		            // closes the panel and raises no open event. A null IsChecked state skips this
 		            // check and still opens the panel.
-		            if (element is CheckBox {IsChecked: { }} isCheckBox)
-		                if (!isCheckBox.IsChecked.Value)
+		            if (element is CheckBox {IsChecked: { }} checkBox)
+		                if (!checkBox.IsChecked.Value)
 		                    return;
 
 		            // The button's top-left corner in screen pixels and its side are passed on, so
@@ -803,8 +803,8 @@ namespace ResidentSideBar.UI
 					// unchecks the other.
 					UnCheckedSidebar();
 
-					if (element is CheckBox {IsChecked: { }} isCheckBox)
-						if (!isCheckBox.IsChecked.Value)
+					if (element is CheckBox {IsChecked: { }} checkBox)
+						if (!checkBox.IsChecked.Value)
 							return;
 
 					var pointToScreen = element.PointToScreen(new System.Windows.Point(0, 0));

@@ -43,14 +43,14 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             // Event handlers may run off the UI thread, so every change to IsShow is marshalled
             // onto the dispatcher before the bound property changes.
-            Service.EventAggregator.Subscribe("ShowQuickAppTab", (sender, args) =>
+            Service.EventAggregator.Subscribe(Command.ShowQuickAppTab, (sender, args) =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     return IsShow = true;
                 });
             });
-            Service.EventAggregator.Subscribe("HideQuickAppTab", (sender, args) =>
+            Service.EventAggregator.Subscribe(Command.HideQuickAppTab, (sender, args) =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -279,7 +279,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
             // Special items are computed from the registry list and appended before hiding and
             // sorting, so they follow the same rules.
-            itemInfos.AddRange(ViewModelHelper.GetSpecialQucikItemsInfo(itemInfos));
+            itemInfos.AddRange(ViewModelHelper.GetSpecialQuickItemsInfo(itemInfos));
             //筛选要隐藏的
             List<ItemInfo> showItemInfos = ViewModelHelper.GetShowItemInfos(itemInfos, GetHideIds());
             // Highest Priority comes first, which also decides which four buttons appear in the

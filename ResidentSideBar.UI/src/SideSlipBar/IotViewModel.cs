@@ -142,7 +142,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                                     // If this registry entry cannot be read, the "more" button
                                     // does nothing: no process is opened, no event is raised and
                                     // nothing is reported.
-                                    ItemInfo itemInfo = ViewModelHelper.GetLooseItemInfo("SOFTWARE\\ResidentSideBar\\Iot\\More");
+                                    ItemInfo itemInfo = ViewModelHelper.GetLooseItemInfo(RegConfig.IotMoreRegPath);
                                     if (itemInfo != null)
                                     {
                                         CommonSetup.TryOpenProcessByPath(itemInfo.ExePath, itemInfo.Params);

@@ -74,14 +74,14 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// <summary>
         /// 行数
         /// </summary>
-        private int ROW = 3;
+        private int _rows = 3;
 
         /// <summary>
         /// 列数
         /// </summary>
-        private int COLUMN = 4;
+        private int _columns = 4;
 
-        private Rect _tempRect = new Rect(0, 0, ITEM_WIDTH, ITEM_HEIGHT);
+        private Rect _itemRect = new Rect(0, 0, ITEM_WIDTH, ITEM_HEIGHT);
 
         private readonly TranslateTransform _panelTransform;
 
@@ -97,7 +97,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         protected override Size MeasureOverride(Size constraint)
         {
-            // Page count uses a fixed 12 items per page, regardless of ROW and COLUMN. For
+            // Page count uses a fixed 12 items per page, regardless of _rows and _columns. For
             // example, 13 children give Ceiling(13/12) = 2 pages, and 0 children give 0 pages.
             _pageCount = (int)Math.Ceiling((decimal)InternalChildren.Count / 12);
             if (_pageCount > 1)
@@ -116,12 +116,12 @@ namespace ResidentSideBar.UI.SideSlipBar
             // This is raised on every measure pass, even when the count has not changed.
             OnPageCountChanged();
 
-            // ROW shrinks to the rows actually used, at most 3. For example, 6 children give
+            // _rows shrinks to the rows actually used, at most 3. For example, 6 children give
             // Ceiling(6/4) = 2 rows, so the height is 2 * (72 + 20) + 16 = 200.
-            int count = (int)Math.Ceiling((decimal)InternalChildren.Count / COLUMN);
-            ROW = Math.Min(3, count);
+            int count = (int)Math.Ceiling((decimal)InternalChildren.Count / _columns);
+            _rows = Math.Min(3, count);
 
-            return new Size(_pageCount * PANEL_WIDTH, ROW * (ITEM_HEIGHT + ROW_PADDING) + 16);
+            return new Size(_pageCount * PANEL_WIDTH, _rows * (ITEM_HEIGHT + ROW_PADDING) + 16);
         }
 
         protected override Size ArrangeOverride(Size arrangeSize)
@@ -131,29 +131,29 @@ namespace ResidentSideBar.UI.SideSlipBar
                 int page = 0;
                 // Fills one page row by row. After the last slot of a page it restarts the rows on
                 // the next page. It stops at the first index past the last child.
-                for (int i = 0; i < ROW; i++)
+                for (int i = 0; i < _rows; i++)
                 {
-                    for (int j = 0; j < COLUMN; j++)
+                    for (int j = 0; j < _columns; j++)
                     {
-                        int index = ((ROW * COLUMN) * page) + COLUMN * i + j;
+                        int index = ((_rows * _columns) * page) + _columns * i + j;
                         if (index < InternalChildren.Count)
                         {
                             // Each page is offset by one PANEL_WIDTH. Columns step 60 + 25 = 85,
                             // so the fourth column starts at 255 within its page.
                             double left = PANEL_WIDTH * page + (ITEM_WIDTH * j) + (j * COLUMN_PADDING);
                             double top = (ITEM_HEIGHT * i) + (i * ROW_PADDING);
-                            _tempRect.X = left;
-                            _tempRect.Y = top;
-                            InternalChildren[index].Arrange(_tempRect);
+                            _itemRect.X = left;
+                            _itemRect.Y = top;
+                            InternalChildren[index].Arrange(_itemRect);
                         }
                         else
                         {
                             return arrangeSize;
                         }
 
-                        // With ROW = 3 and COLUMN = 4, this is true at index 11, then 23, and so
+                        // With _rows = 3 and _columns = 4, this is true at index 11, then 23, and so
                         // on, which is the last slot of each page.
-                        if (index >= ((ROW * COLUMN) * (page + 1)) - 1)
+                        if (index >= ((_rows * _columns) * (page + 1)) - 1)
                         {
                             page++;
                             // The value -1 becomes 0 after the outer loop increments it, so the

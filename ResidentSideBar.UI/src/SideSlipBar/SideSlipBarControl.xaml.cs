@@ -190,7 +190,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         private async void SideSlipBarControl_Loaded(object sender, RoutedEventArgs e)
         {
             await RegistControl();
-            UdiHelper.BackLightChanged += InputSourceDetect_BacklightChanged;
+            UdiHelper.BackLightChanged += UdiHelper_BackLightChanged;
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void InputSourceDetect_BacklightChanged(object sender, double e)
+        private void UdiHelper_BackLightChanged(object sender, double e)
         {
             Dispatcher.Invoke(new System.Action(() => { LightSlider.Value = e; }));
         }
@@ -341,7 +341,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _delayAction.Throttle(1160, null, () => { SystemSounds.Beep.Play(); });
 
                 Sytazo.IO.Log.Info($"设置系统音量为{SoundSlider.Value}");
-                InfoCollection.ReportEvent("sidebar_option_volume", BuriedAddressId.VelsaTecId);
+                InfoCollection.ReportEvent(MYouId.AdjustVolume, BuriedAddressId.VelsaTecId);
             }
 
             VolumeUtil.VolumeChanged += VolumeUtil_VolumeChanged;
@@ -363,7 +363,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         private void LightSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            UdiHelper.BackLightChanged -= InputSourceDetect_BacklightChanged;
+            UdiHelper.BackLightChanged -= UdiHelper_BackLightChanged;
             // This is a one-shot timer that re-arms itself only after each awaited brightness
             // write finishes, so writes never overlap. Backlight notifications are detached for
             // the duration so the slider does not jump back under the finger.
@@ -397,11 +397,11 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             _setValueTimer?.Dispose();
             _setValueTimer = null;
-            UdiHelper.BackLightChanged -= InputSourceDetect_BacklightChanged;
+            UdiHelper.BackLightChanged -= UdiHelper_BackLightChanged;
             await UdiHelper.SetBrightnessAsync(LightSlider.Value);
-            UdiHelper.BackLightChanged += InputSourceDetect_BacklightChanged;
+            UdiHelper.BackLightChanged += UdiHelper_BackLightChanged;
             Log.Info($"设置系统亮度为{LightSlider.Value}");
-            InfoCollection.ReportEvent("sidebar_option_brightness", BuriedAddressId.VelsaTecId);
+            InfoCollection.ReportEvent(MYouId.AdjustBrightness, BuriedAddressId.VelsaTecId);
         }
 
         #endregion light
@@ -417,7 +417,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             var hasKey = RegistryHelper.TryRead("exePath", @"SOFTWARE\ResidentSideBar\Setting", out string path, RegistryHive.LocalMachine);
             if (hasKey && File.Exists(path))
             {
-                var hasParams = RegistryHelper.TryRead("params", @"SOFTWARE\ResidentSideBar\Setting", out string param, RegistryHive.LocalMachine);
+                RegistryHelper.TryRead("params", @"SOFTWARE\ResidentSideBar\Setting", out string param, RegistryHive.LocalMachine);
                 CommonSetup.TryOpenProcessByPath(path, param);
             }
         }
@@ -534,7 +534,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             // The owner is notified before launch, the same as the other open actions.
             OpenProcessEvent?.Invoke(this, EventArgs.Empty);
-            var iotInfo = ViewModelHelper.GetLooseItemInfo(@"SOFTWARE\ResidentSideBar\Iot\More");
+            var iotInfo = ViewModelHelper.GetLooseItemInfo(RegConfig.IotMoreRegPath);
             if (iotInfo != null)
             {
                 CommonSetup.TryOpenProcessByPath(iotInfo.ExePath, iotInfo.Params);
@@ -556,7 +556,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// Drag-scrolling starts only when content is taller than the visible MaxHeight, and never
         /// from a Slider, so slider thumbs keep their own drag.
         /// </summary>
-        private void ScrollCanvas_OnPrevieMouseDown(object sender, MouseButtonEventArgs e)
+        private void ScrollCanvas_OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             if (ScrollGrid.ActualHeight <= ScrollCanvas.MaxHeight)
             {

@@ -324,7 +324,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 return;
             }
 
-            var mainToolButton = new ToolButton
+            var toolButton = new ToolButton
             {
                 Id = itemInfo.AppId,
                 Text = itemInfo.DisplayName,
@@ -343,8 +343,8 @@ namespace ResidentSideBar.UI.SideSlipBar
                     CommonSetup.TryOpenProcessByPath(itemInfo.ExePath, param);
                 })
             };
-            mainToolButton.Image.Freeze();
-            _toolButtonDictionary.Add(itemInfo.AppId, mainToolButton);
+            toolButton.Image.Freeze();
+            _toolButtonDictionary.Add(itemInfo.AppId, toolButton);
         }
 
         /// <summary>
@@ -442,9 +442,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// <param name="appName">小工具名字</param>
         private ImageSource GetToolImage(string appManagerKey, string appName)
         {
-            string path = GetSvgPath(appManagerKey, appName);
-            ImageSource imageSource = SvgToImageSource(path);
-            return imageSource;
+            return SvgToImageSource(GetSvgPath(appManagerKey, appName));
         }
 
         /// <summary>
@@ -459,7 +457,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 return Application.Current.TryFindResource("IconDefault") as ImageSource;
             }
 
-            ImageSource imageSource = SvgtoDrawingImage(filePath);
+            ImageSource imageSource = SvgToDrawingImage(filePath);
             if (imageSource == null)
             {
                 Log.Info("获取该路径 " + filePath + " 图片为空， 返回默认图标");
@@ -483,7 +481,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 string sourceFileName = Path.Combine(sourcePath, fileName);
                 if (File.Exists(sourceFileName))
                 {
-                    string destFileName = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, string.Format(@"{0:d}.svg", Guid.NewGuid()));
+                    string destFileName = Path.Combine(Service.Path.TempFolder, string.Format(@"{0:d}.svg", Guid.NewGuid()));
                     try
                     {
                         File.Copy(sourceFileName, destFileName);
@@ -514,7 +512,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 string sourceFileName = Path.Combine(sourcePath, fileName);
                 if (File.Exists(sourceFileName))
                 {
-                    string destFileName = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, string.Format(@"{0:d}.svg", Guid.NewGuid()));
+                    string destFileName = Path.Combine(Service.Path.TempFolder, string.Format(@"{0:d}.svg", Guid.NewGuid()));
                     try
                     {
                         File.Copy(sourceFileName, destFileName);
@@ -536,7 +534,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// Svg图片资源格式转换
         /// </summary>
         /// <param name="filePath">资源路径</param> 
-        private DrawingImage SvgtoDrawingImage(string filePath)
+        private DrawingImage SvgToDrawingImage(string filePath)
         {
             if (File.Exists(filePath) && !string.IsNullOrEmpty(Path.GetExtension(filePath)))
             {
@@ -570,11 +568,11 @@ namespace ResidentSideBar.UI.SideSlipBar
                 mainToolButtonList.Add(button.Value);
             }
 
-            var sortMailToolButtons = mainToolButtonList.OrderByDescending(x => x.Priority).ThenByDescending(x => x.Id);
+            var sortMainToolButtons = mainToolButtonList.OrderByDescending(x => x.Priority).ThenByDescending(x => x.Id);
             Application.Current.Dispatcher.Invoke(() =>
             {
                 MainToolButtons.Clear();
-                foreach (var btn in sortMailToolButtons)
+                foreach (var btn in sortMainToolButtons)
                 {
                     MainToolButtons.Add(btn);
                 }
@@ -611,53 +609,53 @@ namespace ResidentSideBar.UI.SideSlipBar
         {
             var eyeMode = new ModeToolButton
             {
-                Id = "v1/touchmenu/eyecare/enable",
+                Id = UdiCommand.EyeCareEnableEvent,
                 Text = Lang.Get("eye_protection_mode"),
                 Image = Application.Current.TryFindResource("IconEyeProtectionMode") as ImageSource
             };
             eyeMode.Executor = new DelegateCommand(async () =>
             {
                 await _controlHardware.SetEyeCareState(eyeMode.IsChecked);
-                InfoCollection.ReportEvent("sidebar_option_protectionmode", BuriedAddressId.VelsaTecId);
+                InfoCollection.ReportEvent(MYouId.EyeCareMode, BuriedAddressId.VelsaTecId);
             });
             eyeMode.InitState(async () => { return await _controlHardware.GetEyeCareState(); });
 
             var energyMode = new ModeToolButton
             {
-                Id = "v1/device/energy/save",
+                Id = UdiCommand.EnergySaveEnableEvent,
                 Text = Lang.Get("energy_mode"),
                 Image = Application.Current.TryFindResource("IconEnergySaveMode") as ImageSource
             };
             energyMode.Executor = new DelegateCommand(async () =>
             {
                 await _controlHardware.SetEnergySaveState(energyMode.IsChecked);
-                InfoCollection.ReportEvent("sidebar_option_energymode", BuriedAddressId.VelsaTecId);
+                InfoCollection.ReportEvent(MYouId.EnergyMode, BuriedAddressId.VelsaTecId);
             });
             energyMode.InitState(async () => { return await _controlHardware.GetEnergySaveState(); });
 
             var readMode = new ModeToolButton
             {
-                Id = "v1/touchmenu/readmode/enable",
+                Id = UdiCommand.ReadModeEnableEvent,
                 Text = Lang.Get("read_mode"),
                 Image = Application.Current.TryFindResource("IconReadMode") as ImageSource
             };
             readMode.Executor = new DelegateCommand(async () =>
             {
                 await _controlHardware.SetReadingState(readMode.IsChecked);
-                InfoCollection.ReportEvent("sidebar_option_readingmode", BuriedAddressId.VelsaTecId);
+                InfoCollection.ReportEvent(MYouId.ReadingMode, BuriedAddressId.VelsaTecId);
             });
             readMode.InitState(async () => { return await _controlHardware.GetReadingState(); });
 
             var autoLight = new ModeToolButton
             {
-                Id = "v1/picture/autolight/enable",
+                Id = UdiCommand.AutoLightEnableEvent,
                 Text = Lang.Get("auto_light_mode"),
                 Image = Application.Current.TryFindResource("IconAutoLight") as ImageSource
             };
             autoLight.Executor = new DelegateCommand(async () =>
             {
                 await _controlHardware.SetAutoLightState(autoLight.IsChecked);
-                InfoCollection.ReportEvent("sidebar_option_automode", BuriedAddressId.VelsaTecId);
+                InfoCollection.ReportEvent(MYouId.AutoLightMode, BuriedAddressId.VelsaTecId);
             });
             autoLight.InitState(async () => { return await _controlHardware.GetAutoLightState(); });
 
@@ -791,13 +789,13 @@ namespace ResidentSideBar.UI.SideSlipBar
             string iconExtension = Path.GetExtension(createRegisterMode.Iconpath);
             if (File.Exists(createRegisterMode.Iconpath) && !string.IsNullOrEmpty(iconExtension))
             {
-                string destFileName = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, string.Format(@"{0:d}{1}", Guid.NewGuid(), iconExtension));
+                string destFileName = Path.Combine(Service.Path.TempFolder, string.Format(@"{0:d}{1}", Guid.NewGuid(), iconExtension));
                 try
                 {
                     File.Copy(createRegisterMode.Iconpath, destFileName);
                     if (iconExtension.Equals(@".svg"))
                     {
-                        image = SvgtoDrawingImage(destFileName);
+                        image = SvgToDrawingImage(destFileName);
                     }
                     else
                     {

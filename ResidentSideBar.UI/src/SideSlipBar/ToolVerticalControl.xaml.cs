@@ -52,7 +52,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             _viewModel = new ToolViewModel();
             _viewModel.InitInfos();
             DataContext = _viewModel;
-            _viewModel.ProcessHadOpened += AppViewModel_OnProcessHadOpened;
+            _viewModel.ProcessHadOpened += ToolViewModel_OnProcessHadOpened;
             // TryFindResource gives null if the image keys aren't reachable from here, and the
             // fields then stay null.
             _expandImage = TryFindResource("IconExpand") as ImageSource;
@@ -92,7 +92,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void AppViewModel_OnProcessHadOpened(object sender, EventArgs e)
+        private void ToolViewModel_OnProcessHadOpened(object sender, EventArgs e)
         {
             ProcessHadOpened?.Invoke(sender, e);
         }
@@ -117,7 +117,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 ControlsHelper.SetImage(ExpandItemsButton, _collapseImage);
                 // The event is reported only when the full list is opened, not when it is folded
                 // back.
-                InfoCollection.ReportEvent("sidebar_tools_more", BuriedAddressId.VelsaTecId, "", "");
+                InfoCollection.ReportEvent(MYouId.ToolMore, BuriedAddressId.VelsaTecId, "", "");
             }
 
             _isExpand = !_isExpand;

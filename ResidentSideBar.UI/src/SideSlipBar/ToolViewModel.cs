@@ -215,8 +215,8 @@ namespace ResidentSideBar.UI.SideSlipBar
                                    {
                                        // The side of the screen is appended as the last argument,
                                        // for example params "-a" become "-a Right".
-                                       var pos = IsRight ? "Right" : "Left";
-                                       fullParams = fullParams + " " + pos;
+                                       var position = IsRight ? "Right" : "Left";
+                                       fullParams = fullParams + " " + position;
                                    }
                                    CommonSetup.TryOpenProcessByPath(itemInfo.ExePath, fullParams);
                                })

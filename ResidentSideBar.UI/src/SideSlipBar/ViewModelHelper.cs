@@ -63,10 +63,10 @@ namespace ResidentSideBar.UI.SideSlipBar
             Sytazo.IO.Log.Info($"GetQuickItemInfos----{registryHive}----{subKeyNames.Length}");
             foreach (var appId in subKeyNames)
             {
-                var each = GetStrictItemInfo(regPath + "\\" + appId, registryHive);
-                if (each != null)
+                var itemInfo = GetStrictItemInfo(regPath + "\\" + appId, registryHive);
+                if (itemInfo != null)
                 {
-                    result.Add(each);
+                    result.Add(itemInfo);
                 }
             }
             return result;
@@ -76,7 +76,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// The built-in entries exist only when the launcher app is among the dependencies with a
         /// non-empty exe path; otherwise nothing is added.
         /// </summary>
-        public static IEnumerable<ItemInfo> GetSpecialQucikItemsInfo(IEnumerable<ItemInfo> dependencies)
+        public static IEnumerable<ItemInfo> GetSpecialQuickItemsInfo(IEnumerable<ItemInfo> dependencies)
         {
             var launcher = dependencies.FirstOrDefault(info => info.AppId == VelsatecDesktopAppId);
             var launcherPath = launcher?.ExePath;
@@ -214,8 +214,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         private ImageSource GetToolImage(string appManagerKey, string appName)
         {
-            var imageSource = SvgToImageSource(GetSvgPath(appManagerKey, appName));
-            return imageSource;
+            return SvgToImageSource(GetSvgPath(appManagerKey, appName));
         }
 
         private static ImageSource GetImageSource(string specificRegPath, RegistryHive registryHive = RegistryHive.LocalMachine)
@@ -240,7 +239,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             if (!string.IsNullOrEmpty(pngFileName) && File.Exists(pngFileName))
             {
                 //png直接拷贝
-                var copyFile = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, $"{ Guid.NewGuid():d}.png");
+                var copyFile = Path.Combine(Service.Path.TempFolder, $"{ Guid.NewGuid():d}.png");
                 try
                 {
                     File.Copy(pngFileName, copyFile);
@@ -268,7 +267,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             }
             // SVGs are likewise read from a temp copy; any copy or parse failure gives the default
             // icon.
-            var copyFile = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, $"{ Guid.NewGuid():d}.svg");
+            var copyFile = Path.Combine(Service.Path.TempFolder, $"{ Guid.NewGuid():d}.svg");
             try
             {
                 File.Copy(filePath, copyFile);
@@ -295,7 +294,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 var svgFullName = Path.Combine(path, fileName);
                 if (File.Exists(svgFullName))
                 {
-                    var copyFile = Path.Combine(ResidentSideBar.Api.Service.Path.TempFolder, $"{ Guid.NewGuid():d}.svg");
+                    var copyFile = Path.Combine(Service.Path.TempFolder, $"{ Guid.NewGuid():d}.svg");
                     try
                     {
                         File.Copy(svgFullName, copyFile);

@@ -57,12 +57,12 @@ namespace ResidentSideBar.UI.Topmost
         {
             // Each entry carries only the hub's full DeviceID, stored in Pid. Vid and State keep
             // their defaults.
-            var providers = GetUSBDevices();
-            foreach (var provider in providers)
+            var devices = GetUSBDevices();
+            foreach (var device in devices)
             {
                 // The vendor and product ids are read from the DeviceID's "VID_…&PID_…" token, with
                 // the same product ids as the USB watcher below.
-                if (Regex.IsMatch(provider.Pid, $"VID_{DongleVid}&PID_({DongleSm01Pid}|0F06|{DongleWT02Pid}|{DongleSL01Pid}[1-4])"))
+                if (Regex.IsMatch(device.Pid, $"VID_{DongleVid}&PID_({DongleSm01Pid}|0F06|{DongleWT02Pid}|{DongleSL01Pid}[1-4])"))
                     return true;
             }
 
@@ -140,12 +140,12 @@ namespace ResidentSideBar.UI.Topmost
                     if (strPnpNumber == null || strPnpNumber.Length <= 0) continue;
                     // Same pattern as in WhoUSBControllerDevice; keep both in step so the startup
                     // seed and later events agree. The match is case-sensitive.
-                    var matchCollection =
-                        Regex.Match(strPnpNumber, "VID_1FF7&PID_(0200|0F06|0F10|0F0[1-4])");
-                    if (matchCollection.Success &&
-                        !_pidvidList.Contains(matchCollection.Value))
+                    var match =
+                        Regex.Match(strPnpNumber, $"VID_{DongleVid}&PID_({DongleSm01Pid}|0F06|{DongleWT02Pid}|{DongleSL01Pid}[1-4])");
+                    if (match.Success &&
+                        !_pidvidList.Contains(match.Value))
                     {
-                        _pidvidList.Add(matchCollection.Value);
+                        _pidvidList.Add(match.Value);
                     }
                 }
 
@@ -284,30 +284,30 @@ namespace ResidentSideBar.UI.Topmost
                 {
                     return false;
                 }
-                var matchCollection =
-                    Regex.Match(pnpString, "VID_1FF7&PID_(0200|0F06|0F10|0F0[1-4])"); 
+                var match =
+                    Regex.Match(pnpString, $"VID_{DongleVid}&PID_({DongleSm01Pid}|0F06|{DongleWT02Pid}|{DongleSL01Pid}[1-4])"); 
                 Log.Poll("USB设备信息：" + pnpString);
-                if (matchCollection.Success)
+                if (match.Success)
                 {
                     {
                         // The match reads "VID_vvvv&PID_pppp": the vendor id sits at characters
                         // 4–7 and the product id at 13–16. For example, "VID_1FF7&PID_0200" gives
                         // Vid "1FF7" and Pid "0200".
-                        usbDetectInfo.Vid = matchCollection.Value.Substring(4, 4);
-                        usbDetectInfo.Pid = matchCollection.Value.Substring(13, 4);
+                        usbDetectInfo.Vid = match.Value.Substring(4, 4);
+                        usbDetectInfo.Pid = match.Value.Substring(13, 4);
                         // Returns true only on a state change: a tracked device removed, or an
                         // untracked one inserted. Insert and remove events come on two threads.
                         lock (_pidvidList)
                         {
-                            if (usbDetectInfo.State == 0 && _pidvidList.Contains(matchCollection.Value))
+                            if (usbDetectInfo.State == 0 && _pidvidList.Contains(match.Value))
                             {
-                                _pidvidList.Remove(matchCollection.Value);
+                                _pidvidList.Remove(match.Value);
                                 return true;
                             }
 
-                            if (usbDetectInfo.State == 1 && !_pidvidList.Contains(matchCollection.Value))
+                            if (usbDetectInfo.State == 1 && !_pidvidList.Contains(match.Value))
                             {
-                                _pidvidList.Add(matchCollection.Value);
+                                _pidvidList.Add(match.Value);
                                 return true;
                             }
                         }
