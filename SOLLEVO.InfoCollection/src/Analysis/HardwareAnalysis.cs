@@ -85,7 +85,7 @@ namespace SOLLEVO.InfoCollection.Analysis
 		/// <summary>
 		/// 硬盘空间
 		/// </summary>
-		static internal string GetHardDriverSize()
+		static internal string GetHardDriveSize()
 		{
 			DriveInfo[] dis = DriveInfo.GetDrives();
 			long totalSize = 0;

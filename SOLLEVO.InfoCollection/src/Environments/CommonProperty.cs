@@ -37,7 +37,7 @@ namespace SOLLEVO.InfoCollection.Environments
             PcSerialNumber = info.PcSerialNumber;
             Resolution = HardwareAnalysis.GetScreenResolution();
             Dpi = HardwareAnalysis.GetScreenDpi();
-            DiskSize = HardwareAnalysis.GetHardDriverSize();
+            DiskSize = HardwareAnalysis.GetHardDriveSize();
             RamSize = HardwareAnalysis.GetRamSize();
             Mac = HardwareAnalysis.GetDeviceMAC();
             Cpu = HardwareAnalysis.GetCpuInfo();

@@ -177,7 +177,7 @@ namespace SOLLEVO.InfoCollection.Utils
         /// <summary>
         /// An adapter that throws is logged and skipped so the rest are still returned.
         /// </summary>
-        private static List<NetworkAdapter> GetAllNetWorkAdapters()
+        private static List<NetworkAdapter> GetAllNetworkAdapters()
         {
             List<NetworkAdapter> vals = new List<NetworkAdapter>();
             //遍历所有的硬件设备 
@@ -193,7 +193,7 @@ namespace SOLLEVO.InfoCollection.Utils
                 }
                 catch (Exception ex)
                 {
-                    Log.Error($"[GetAllNetWorkAdapters]Exception: {ex}");
+                    Log.Error($"[GetAllNetworkAdapters]Exception: {ex}");
                     continue;
                 }
             }

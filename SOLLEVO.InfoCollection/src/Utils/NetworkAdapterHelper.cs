@@ -52,7 +52,7 @@ namespace SOLLEVO.InfoCollection.Utils
 
             NetworkAdapter adapterInfo = new NetworkAdapter
             {
-                Index = Getindex(ipIn),
+                Index = GetIndex(ipIn),
                 Id = ni.Id,
                 Speed = ni.Speed,
                 Name = ni.Name,
@@ -69,7 +69,7 @@ namespace SOLLEVO.InfoCollection.Utils
         }
         #region Private
 
-        private static int Getindex(IPInterfaceProperties ipIn)
+        private static int GetIndex(IPInterfaceProperties ipIn)
         {
             if (ipIn == null)
             {
