@@ -96,14 +96,14 @@ namespace ResidentSideBar.Business
         {
             SessionManager = sessionManager;
             // Not awaited, so the constructor returns before the registry monitors are attached.
-            RegistControl();
+            RegisterControl();
         }
 
         /// <summary>
         /// 监测注册表
         /// </summary>
         /// <returns></returns>
-        private async Task RegistControl()
+        private async Task RegisterControl()
         {
             // Both keys are watched in the LocalMachine hive with the same options; a monitor's
             // handler is attached only when it started. Monitors of an earlier call are stopped.
@@ -141,7 +141,7 @@ namespace ResidentSideBar.Business
             if (Registry.LocalMachine.OpenSubKey(RegistryPath) == null)
             {
                 _appToolsMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
-                await RegistControl();
+                await RegisterControl();
             }
 
             // Every registry-backed button is removed and the whole set is rebuilt from the

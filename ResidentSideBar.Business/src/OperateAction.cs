@@ -82,7 +82,7 @@ namespace ResidentSideBar.Business
             if (!_pidRecord.Contains(pId))
             {
                 _pidRecord.Add(pId);
-                DoSomethingWhenProcessExit(pId);
+                RecoverWhenProcessExit(pId);
             }
 
             // Commands with no mutual group use their own name as the stack key.
@@ -103,7 +103,7 @@ namespace ResidentSideBar.Business
         /// 处理进程结束
         /// </summary>
         /// <param name="processId">进程Id</param>
-        private void DoSomethingWhenProcessExit(int processId)
+        private void RecoverWhenProcessExit(int processId)
         {
             // Runs when the process exits, or at once if it is already gone, on the thread that
             // handles the requests (the UI thread), which alone touches the records.

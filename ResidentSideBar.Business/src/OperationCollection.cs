@@ -25,7 +25,7 @@ namespace ResidentSideBar.Business
             OperationDictionary.Add(SideBarActionType.RemoveGlobalButton, new RemoveGlobalButtonOperation());
 
             //创建场景
-            OperationDictionary.Add(SideBarActionType.CreatScene, new CreatSceneOperation());
+            OperationDictionary.Add(SideBarActionType.CreatScene, new CreateSceneOperation());
 
             //销毁场景
             OperationDictionary.Add(SideBarActionType.DestroyScene, new DestroySceneOperation());

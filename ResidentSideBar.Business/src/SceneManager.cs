@@ -113,7 +113,7 @@ namespace ResidentSideBar.Business
         /// <summary>
         /// 创建默认场景（批注场景）
         /// </summary>
-        public void CreatDefaultScene()
+        public void CreateDefaultScene()
         {
             // The default scene is created only when the mark app is registered with the app
             // manager and the scene does not already exist.

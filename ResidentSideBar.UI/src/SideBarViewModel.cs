@@ -237,10 +237,10 @@ namespace ResidentSideBar.UI
             Service.SceneManager.FunctionBtnClicked += BtnClicked; //订阅场景区的点击事件
 
             // 初始化场景区 批注
-            Service.SceneManager.CreatDefaultScene();
+            Service.SceneManager.CreateDefaultScene();
 
             // 写注册表
-            RegistControl();
+            RegisterControl();
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace ResidentSideBar.UI
 
         //-------------------------------------------监听卸载安装时操作和应用相关--------------------------------------
 
-        private async Task RegistControl()
+        private async Task RegisterControl()
         {
             _appMonitorResult =
                 await RegistryMonitorStarter.StartMonitorRegistry(RegistryPath, RegistryHive.LocalMachine, true);
@@ -391,7 +391,7 @@ namespace ResidentSideBar.UI
                 if (appManagerKey == null)
                 {
                     _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
-                    await RegistControl();
+                    await RegisterControl();
                 }
             }
 
@@ -431,7 +431,7 @@ namespace ResidentSideBar.UI
                 // 当批注应用被安装
                 if (!string.IsNullOrEmpty(markRegName))
                 {
-                    Service.SceneManager.CreatDefaultScene();
+                    Service.SceneManager.CreateDefaultScene();
                     Log.Info("批注被安装");
                 }
                 else

@@ -10,7 +10,7 @@ namespace ResidentSideBar.Api.Interface
         event EventHandler<ISceneBarMode> CurrentSceneBarChanged;
         event EventHandler FunctionBtnClicked;
 
-        void CreatDefaultScene();
+        void CreateDefaultScene();
         /// <summary>
         /// Adds a scene without making it current; call SetCurrentScene for that.
         /// </summary>

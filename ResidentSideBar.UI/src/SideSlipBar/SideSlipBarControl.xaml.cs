@@ -189,7 +189,7 @@ namespace ResidentSideBar.UI.SideSlipBar
 
         private async void SideSlipBarControl_Loaded(object sender, RoutedEventArgs e)
         {
-            await RegistControl();
+            await RegisterControl();
             UdiHelper.BackLightChanged += UdiHelper_BackLightChanged;
         }
 
@@ -197,7 +197,7 @@ namespace ResidentSideBar.UI.SideSlipBar
         /// 对注册表进行监听
         /// </summary>
         /// <returns></returns>
-        private async Task RegistControl()
+        private async Task RegisterControl()
         {
             // Item1 reports whether the monitor started. _registryIds stays null when it did not,
             // and RegChanged is only wired in the success case.
@@ -233,7 +233,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             if (regKey == null)
             {
                 _appMonitorResult.Item2.RegChanged -= RegistryMonitor_RegChanged;
-                await RegistControl();
+                await RegisterControl();
             }
             using (var registryKey = Registry.LocalMachine.OpenSubKey(RegistryPath))
             {

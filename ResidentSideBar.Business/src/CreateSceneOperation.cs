@@ -2,7 +2,7 @@ using ResidentSideBar.Api;
 
 namespace ResidentSideBar.Business
 {
-    public class CreatSceneOperation : OperationBase
+    public class CreateSceneOperation : OperationBase
     {
         public override (string, string) InterExecute(string sessionId, string content)
         {
