@@ -73,7 +73,7 @@ namespace SOLLEVO.UIStandard
         /// No default is given, so reading this on an element that never set it returns the default
         /// value of the FontWeight type.
         /// </summary>
-        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.RegisterAttached("FontWeight", typeof(FontWeight), typeof(ControlsHelper), new PropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.RegisterAttached("FontWeight", typeof(FontWeight), typeof(ControlsHelper), new PropertyMetadata(null));
 
         public static FontWeight GetFontWeight(DependencyObject obj)
         {

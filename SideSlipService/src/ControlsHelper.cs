@@ -53,7 +53,7 @@ namespace SideSlipService
         /// No default value is given here, so an unset element reads the default of the FontWeight
         /// struct, not the element's own inherited font weight.
         /// </summary>
-        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.RegisterAttached("FontWeight", typeof(FontWeight), typeof(ControlsHelper), new PropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.RegisterAttached("FontWeight", typeof(FontWeight), typeof(ControlsHelper), new PropertyMetadata(null));
         public static FontWeight GetFontWeight(DependencyObject obj)
         {
             return (FontWeight)obj.GetValue(FontWeightProperty);
@@ -297,7 +297,7 @@ namespace SideSlipService
 
         public static readonly DependencyProperty ControlOpacity1Property =
             DependencyProperty.RegisterAttached("ControlOpacity1", typeof (double), typeof (ControlsHelper),
-                new PropertyMetadata((object) 0.0));
+                new PropertyMetadata(0.0));
         public static void SetControlOpacity1(DependencyObject element, double value)
         {
             element.SetValue(ControlOpacity1Property, value);
