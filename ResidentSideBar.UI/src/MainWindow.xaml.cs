@@ -190,7 +190,7 @@ namespace ResidentSideBar.UI
                     SetValue(TouchCursor.IsTouchCursorVisibleProperty, TouchCursor.CursorMode.Hidden);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 SetValue(TouchCursor.IsTouchCursorVisibleProperty, TouchCursor.CursorMode.Hidden);
             }

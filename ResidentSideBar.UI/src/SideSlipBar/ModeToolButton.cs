@@ -35,7 +35,7 @@ namespace ResidentSideBar.UI.SideSlipBar
             {
                 return _getCheckStateFunc != null && await _getCheckStateFunc();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -54,7 +54,7 @@ namespace ResidentSideBar.UI.SideSlipBar
                 _getCheckStateFunc = func;
                 IsChecked = await func();
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }

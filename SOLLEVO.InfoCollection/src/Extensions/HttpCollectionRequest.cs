@@ -58,7 +58,7 @@ namespace SOLLEVO.InfoCollection.Extensions
                 // end in the catch with IsSuccess false.
                 return new HttpResult { Content = CommonResponse(webRequest), IsSuccess = true };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Console.Write("获取服务器返回失败");
                 return new HttpResult();
@@ -75,7 +75,7 @@ namespace SOLLEVO.InfoCollection.Extensions
             {
                 return new HttpResult { Content = CommonResponse(request), IsSuccess = true };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Console.Write("获取服务器返回失败");
                 return new HttpResult();

@@ -42,7 +42,7 @@ namespace SOLLEVO.InfoCollection.Utils
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return defaultValue;
             }
@@ -93,7 +93,7 @@ namespace SOLLEVO.InfoCollection.Utils
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -142,7 +142,7 @@ namespace SOLLEVO.InfoCollection.Utils
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return defaultValue;
             }
